@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace BrareLix.FSM 
+{
+	public class HandledRefNames
+	{
+		public const string DeltaTime = "Time";
+	}
+}

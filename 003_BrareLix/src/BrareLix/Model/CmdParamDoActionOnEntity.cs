@@ -1,0 +1,14 @@
+using BrareLix.Model;
+using System;
+
+namespace BrareLix.Model
+{
+	[Serializable]
+	public class CmdParamDoActionOnEntity
+	{
+	    public int id;
+	    public int mapType;
+		public string newStateNodeID;
+		public long timestamp;
+	}
+}

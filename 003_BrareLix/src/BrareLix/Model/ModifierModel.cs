@@ -1,0 +1,25 @@
+namespace BrareLix.Model
+{
+    using BrareLix.BehaviorTree;
+    using BrareLix.FSM;
+
+    using Facebook.MiniJSON;
+
+    using ServerModels;
+
+    using UnityEngine;
+
+    public enum ModifierCategory
+    {
+        Buff,
+        Debuff,
+        Invocation
+    }
+
+    public enum ModifierType
+    {
+        NonDebuffable,
+        Punctual,
+        Debuffable
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class CmdParamFightOverEvent
+{
+    public bool hasWon;
+    public bool isDefender;
+    public string opponentID;
+}

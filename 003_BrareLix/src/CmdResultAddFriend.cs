@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class CmdResultAddFriend
+{
+    public string FriendPlayFabId;
+    public string NotificationMessage;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using System;
+
+[Serializable]
+public class CmdResultFightRequest
+{
+	public bool Success;
+	public string Error;
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class CmdResultHelloWorld
+{
+    public string messageValue;
+
+    public long timestamp;
+}

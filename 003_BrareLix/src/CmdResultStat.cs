@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class CmdResultStat
+{
+    public string[] Stats;
+    public string PlayFabId;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class DevComponentScript : MonoBehaviour {
+
+
+	void Awake ()
+    {
+        gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,14 @@
+using BrareLix.Lang;
+using PlayFab;
+using PlayFab.ClientModels;
+using BrareLix.Controller;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Events;
+using TagPool = BrareLix.Controller.Tag;
+using Facebook.Unity;
+
+public class FriendSocialMenuScript : FriendMenuScript
+{
+  
+}

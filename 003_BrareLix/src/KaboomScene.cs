@@ -1,0 +1,14 @@
+using BrareLix.Model;
+
+using UnityEngine;
+using TouchScript.Gestures;
+using BrareLix.Core;
+using BrareLix.Helper;
+using BrareLix.Controller;
+using BrareLix.MathExtends;
+
+public class KaboomScene
+{
+	public static IUpgradable Context { get; set; }
+	public static bool AutoCloseIsAuthorized = true;
+}
