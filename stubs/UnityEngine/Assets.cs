@@ -1,0 +1,95 @@
+// Stand-in for the Unity engine (UnityEngine): assets read from folders. Resources.Load reads the
+// folder Resources.Root (by default "Resources" beside the program); an AssetBundle is a folder of
+// files; WWW reads file:// URLs and local paths. An asset is found by its name without extension:
+// a TextAsset is the file's text, a ScriptableObject is filled from the file's JSON.
+using System;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        public TextAsset(string text) { this.text = text; }
+        public string text { get; private set; }
+        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
+    }
+
+    internal static class AssetFiles
+    {
+        internal static Object Load(string folder, string assetName, Type type)
+        {
+            string dir = Path.Combine(folder, Path.GetDirectoryName(assetName) ?? "");
+            string stem = Path.GetFileName(assetName);
+            string file = Directory.Exists(dir)
+                ? Directory.GetFiles(dir).FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), stem, StringComparison.OrdinalIgnoreCase)
+                                                            || string.Equals(Path.GetFileName(f), stem, StringComparison.OrdinalIgnoreCase))
+                : null;
+            if (file == null) return null;
+            Object asset;
+            if (type.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(File.ReadAllText(file));
+            else if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                asset = ScriptableObject.CreateInstance(type);
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
+            }
+            else return null;
+            asset.name = Path.GetFileNameWithoutExtension(file);
+            return asset;
+        }
+    }
+
+    public static class Resources
+    {
+        public static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
+        public static T Load<T>(string path) where T : Object { return AssetFiles.Load(Root, path, typeof(T)) as T; }
+        public static Object Load(string path) { return Load<Object>(path); }
+    }
+
+    public class AssetBundle : Object
+    {
+        readonly string _folder;
+        public AssetBundle(string folder) { _folder = folder; name = Path.GetFileName(folder); }
+        public Object LoadAsset(string assetName) { return LoadAsset<Object>(assetName); }
+        public T LoadAsset<T>(string assetName) where T : Object
+        {
+            if (assetName == "AssetBundleManifest" && typeof(T).IsAssignableFrom(typeof(AssetBundleManifest)))
+            {
+                string file = Path.Combine(_folder, assetName);
+                return File.Exists(file) ? new AssetBundleManifest(File.ReadAllLines(file)) as T : null;
+            }
+            return AssetFiles.Load(_folder, assetName, typeof(T)) as T;
+        }
+        public void Unload(bool unloadAllLoadedObjects) { destroyed = true; }
+    }
+
+    /// <summary>A manifest is a file named AssetBundleManifest listing one bundle name a line.</summary>
+    public class AssetBundleManifest : Object
+    {
+        readonly string[] _bundles;
+        internal AssetBundleManifest(string[] lines) { _bundles = lines.Select(l => l.Trim()).Where(l => l.Length > 0).ToArray(); }
+        public string[] GetAllAssetBundles() { return _bundles.ToArray(); }
+    }
+
+    /// <summary>Reads file:// URLs and local paths at once; a folder gives an AssetBundle.</summary>
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        readonly string _path;
+        public WWW(string url)
+        {
+            this.url = url;
+            _path = url.StartsWith("file://") ? new Uri(url).LocalPath : url;
+            if (!File.Exists(_path) && !Directory.Exists(_path)) error = "404 Not Found: " + url;
+        }
+        public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
+        public string url { get; private set; }
+        public string error { get; private set; }
+        public bool isDone { get { return true; } }
+        public float progress { get { return 1f; } }
+        public override bool keepWaiting { get { return false; } }
+        public string text { get { return error == null && File.Exists(_path) ? File.ReadAllText(_path) : ""; } }
+        public byte[] bytes { get { return error == null && File.Exists(_path) ? File.ReadAllBytes(_path) : new byte[0]; } }
+        public AssetBundle assetBundle { get { return error == null && Directory.Exists(_path) ? new AssetBundle(_path) : null; } }
+        public void Dispose() { }
+    }
+}

@@ -1,0 +1,127 @@
+// Stand-in for the Unity engine (UnityEngine): MonoBehaviour messages, coroutines and Invoke, and
+// EngineLoop, the entry point the host calls once a frame (Tick) in place of the Unity player.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+    public class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float Seconds;
+        public WaitForSeconds(float seconds) { Seconds = seconds; }
+    }
+    public class WaitForEndOfFrame : YieldInstruction { }
+    public class Coroutine : YieldInstruction
+    {
+        internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
+        internal float WaitUntil;
+        internal bool Done;
+        internal MonoBehaviour Owner;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool awoken, started;
+        readonly Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
+
+        internal void Message(string method)
+        {
+            MethodInfo m;
+            if (!_methods.TryGetValue(method, out m))
+            {
+                for (Type t = GetType(); t != null && m == null; t = t.BaseType)
+                    m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                _methods[method] = m;
+            }
+            if (m == null) return;
+            object r = m.Invoke(this, null);
+            if (r is IEnumerator e) StartCoroutine(e);
+        }
+        internal void Awaken()
+        {
+            awoken = true;
+            EngineLoop.Behaviours.Add(this);
+            Message("Awake");
+            if (enabled && !destroyed && gameObject.activeInHierarchy) Message("OnEnable");
+        }
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            var c = new Coroutine { Owner = this };
+            c.Stack.Push(routine);
+            EngineLoop.Coroutines.Add(c);
+            EngineLoop.Step(c);
+            return c;
+        }
+        public Coroutine StartCoroutine(string method)
+        {
+            MethodInfo m = GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            return StartCoroutine((IEnumerator)m.Invoke(this, null));
+        }
+        public void StopCoroutine(Coroutine c) { if (c != null) c.Done = true; }
+        public void StopCoroutine(IEnumerator e) { foreach (Coroutine c in EngineLoop.Coroutines.Where(c => c.Stack.Contains(e))) c.Done = true; }
+        public void StopCoroutine(string method) { }
+        public void StopAllCoroutines() { foreach (Coroutine c in EngineLoop.Coroutines.Where(c => c.Owner == this)) c.Done = true; }
+
+        public void Invoke(string method, float delay) { EngineLoop.Later(delay, () => { if (!destroyed) Message(method); }); }
+        public void CancelInvoke() { }
+        public static void print(object message) { Debug.Log(message); }
+    }
+
+    /// <summary>The Unity player's frame loop: the host (example or test) calls Tick once a frame.</summary>
+    public static class EngineLoop
+    {
+        internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
+        internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
+        static readonly List<KeyValuePair<float, Action>> _later = new List<KeyValuePair<float, Action>>();
+
+        internal static void Later(float delay, Action a) { _later.Add(new KeyValuePair<float, Action>(Time.time + delay, a)); }
+
+        /// <summary>Runs one frame of <paramref name="deltaTime"/> seconds: Start, Update, coroutines, Invoke, LateUpdate.</summary>
+        public static void Tick(float deltaTime = 1f / 30f)
+        {
+            Time.Advance(deltaTime);
+            Behaviours.RemoveAll(b => b.destroyed);
+            foreach (MonoBehaviour b in Behaviours.ToList())
+                if (!b.started && Runs(b)) { b.started = true; b.Message("Start"); }
+            foreach (MonoBehaviour b in Behaviours.ToList())
+                if (b.started && Runs(b)) b.Message("Update");
+            foreach (Coroutine c in Coroutines.ToList()) if (Time.time >= c.WaitUntil) Step(c);
+            Coroutines.RemoveAll(c => c.Done);
+            foreach (var l in _later.Where(l => l.Key <= Time.time).ToList()) { _later.Remove(l); l.Value(); }
+            foreach (MonoBehaviour b in Behaviours.ToList())
+                if (b.started && Runs(b)) b.Message("LateUpdate");
+        }
+        static bool Runs(MonoBehaviour b) { return !b.destroyed && b.enabled && b.gameObject.activeInHierarchy; }
+
+        internal static void Step(Coroutine c)
+        {
+            while (!c.Done)
+            {
+                if (c.Owner.destroyed || !c.Owner.gameObject.activeInHierarchy || c.Stack.Count == 0) { c.Done = true; return; }
+                IEnumerator top = c.Stack.Peek();
+                if (!top.MoveNext()) { c.Stack.Pop(); continue; }
+                object y = top.Current;
+                if (y is IEnumerator nested) { c.Stack.Push(nested); continue; }
+                if (y is WaitForSeconds w) c.WaitUntil = Time.time + w.Seconds;
+                else if (y is Coroutine other) c.Stack.Push(Wait(other));
+                else if (y is CustomYieldInstruction cy) c.Stack.Push(Wait(cy));
+                return;
+            }
+        }
+        static IEnumerator Wait(Coroutine other) { while (!other.Done) yield return null; }
+        static IEnumerator Wait(CustomYieldInstruction y) { while (y.keepWaiting) yield return null; }
+    }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current { get { return null; } }
+        public bool MoveNext() { return keepWaiting; }
+        public void Reset() { }
+    }
+}
