@@ -24,7 +24,7 @@ public class AnalyticsUtils
 			return;
 
 		IAnalyticsController analyticsController = GameController.Instance.AnalyticsController;
-		CostAndReward costAndRewards = pCosts.Find((c)=>c.type == CostAndRewardType.HC);
+		CostAndReward costAndRewards = pCosts.Find((c)=>c.type == CostAndRewardType.HardCurrency);
 		if(costAndRewards != null)
 		{
 			analyticsController.TrackCustomEvent("hc_used", "amount", costAndRewards.amount, pParams);

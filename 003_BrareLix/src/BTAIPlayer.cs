@@ -321,8 +321,8 @@ public class BTAIPlayer : BoomizFightingPlayer
         _timeLeft = _fightContext.GetCurrentStat("fightTimer") - _timePassed;
 
 
-        bt.context.Set<float>("FIGHT_TIME", _timePassed);
-        bt.context.Set<float>("FIGHT_TIME_LEFT", _timeLeft);
+        bt.context.Set("FIGHT_TIME", _timePassed);
+        bt.context.Set("FIGHT_TIME_LEFT", _timeLeft);
 
         // Update the AI
         if (!bt.IsRunning)
@@ -1235,7 +1235,7 @@ public class BTAIPlayer : BoomizFightingPlayer
                                 _position,
                             };
 
-                            CreateMissile(_missile, _customTrajectory, IsDefending ? FightSide.FightSide_Right : FightSide.FightSide_Left, IsLocalPlayer ? _fightContext.Player : _fightContext.Opponent);
+                            CreateMissile(_missile, _customTrajectory, IsDefending ? FightSide.Defense : FightSide.Attack, IsLocalPlayer ? _fightContext.Player : _fightContext.Opponent);
 
 
                             RestartFightEntityCooldown(_missile.id);
@@ -1969,7 +1969,7 @@ public class BTAIPlayer : BoomizFightingPlayer
         }
 
 
-        GameObject _missileObject = CreateMissile((MissileDefinition)selectedDefinition, _customTrajectory, IsDefending ? FightSide.FightSide_Right : FightSide.FightSide_Left, IsLocalPlayer ? _fightContext.Player : _fightContext.Opponent);
+        GameObject _missileObject = CreateMissile((MissileDefinition)selectedDefinition, _customTrajectory, IsDefending ? FightSide.Defense : FightSide.Attack, IsLocalPlayer ? _fightContext.Player : _fightContext.Opponent);
         if (_missileObject != null)
         {
             LastLaunchTime = Time.time;

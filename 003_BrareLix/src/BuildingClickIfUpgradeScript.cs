@@ -186,7 +186,7 @@ public class BuildingClickIfUpgradeScript : MonoBehaviour
         {
             ActionResult result = doRush();
 
-            if (result == ActionResult.Success)
+            if (result == ActionResult.ok)
             {
                 buttonRush.interactable = false;
                 SingletonMonoBehaviour<SoundController>.Instance.Play("building_upgrade_over", "Notification");

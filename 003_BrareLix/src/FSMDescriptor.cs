@@ -1,5 +1,4 @@
 using UnityEngine;
-using Willow.Core;
 using Willow.Unity;
 using BrareLix.FSM;
 using Willow.Model;

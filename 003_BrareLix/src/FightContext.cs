@@ -532,15 +532,15 @@ public abstract class FightContext : StatsHandler
         List<CostAndReward> rewards = new List<CostAndReward>();
         if (rbAmount > 0)
         {
-            rewards.Add(new CostAndReward { type = CostAndRewardType.RB, amount = rbAmount });
+            rewards.Add(new CostAndReward { type = CostAndRewardType.RedBar, amount = rbAmount });
         }
         if (nsAmount > 0)
         {
-            rewards.Add(new CostAndReward { type = CostAndRewardType.NS, amount = nsAmount });
+            rewards.Add(new CostAndReward { type = CostAndRewardType.NukeNSoda, amount = nsAmount });
         }
         if (bfAmount > 0)
         {
-            rewards.Add(new CostAndReward { type = CostAndRewardType.BF, amount = bfAmount });
+            rewards.Add(new CostAndReward { type = CostAndRewardType.BlueFizz, amount = bfAmount });
         }
 
         rewards = pPlayerData.Bonuses.CalculateFightCostAndRewardWithBonus(rewards);

@@ -105,7 +105,7 @@ public class LaunchBuildingUpgrade : MonoBehaviour
 
         // The title shows the level being reached, one above the current level.
         TitleLevel.text = String.Format(LocalizationManager.ToLocalized("$upgrade_to_level"), (currentLevel + 1));
-        TextButtonTime.text = LocalizationManager.ToLocalized(Utils.RemainingTimeToString(_duration, DateDisplay.DAY_HOUR_MINUTE));
+        TextButtonTime.text = LocalizationManager.ToLocalized(Utils.RemainingTimeToString(_duration, DateDisplay.Days | DateDisplay.Hours | DateDisplay.Minutes));
         generateStatToDisplay();
         setCurrenciesUpdatePrice();
 
@@ -150,14 +150,14 @@ public class LaunchBuildingUpgrade : MonoBehaviour
         // The instant price starts from the duration in whole seconds, converted to globes with
         // bonus. For example, 6,000,000,000 ticks passes 600; the integer division drops partial
         // seconds before the float cast.
-        _instantCost = new CostAndReward() { amount = _playerData.Bonuses.CalculateHCWithBonus(_convertResource.ConvertResource((float)(_duration / TimeSpan.TicksPerSecond), "HC to time", "Buildings")), id = String.Empty, type = CostAndRewardType.GLOBE };
+        _instantCost = new CostAndReward() { amount = _playerData.Bonuses.CalculateHCWithBonus(_convertResource.ConvertResource((float)(_duration / TimeSpan.TicksPerSecond), "HC to time", "Buildings")), id = String.Empty, type = CostAndRewardType.HardCurrency };
 
         int i = 0;
         foreach (CostAndReward cost in _resourceCosts)
         {
             // Globe costs are added as they are; every other resource is converted to globes with
             // bonus, one cost at a time.
-            if (cost.type == CostAndRewardType.GLOBE)
+            if (cost.type == CostAndRewardType.HardCurrency)
             {
                 _instantCost.amount += cost.amount;
             }
@@ -420,7 +420,7 @@ public class LaunchBuildingUpgrade : MonoBehaviour
                     // Only the first production entry is examined; population and globe production
                     // never trigger the warning.
                     if (prod.type != CostAndRewardType.NEEDED_POPULATION
-                        && prod.type != CostAndRewardType.GLOBE)
+                        && prod.type != CostAndRewardType.HardCurrency)
                     {
                         EntityDefinitionModel model = MapView.Instance.GetEntityModel(playerEntity);
                         float maxProd = GameController.Instance.MapController.GetMaxProduction(model, node);

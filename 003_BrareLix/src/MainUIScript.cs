@@ -377,7 +377,7 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 		{
 			CanFightResult fightStatus =  GameController.Instance.PlayerData.CanFight();
 			
-			if(fightStatus == CanFightResult.OK)
+			if(fightStatus == CanFightResult.Ok)
 			{
 				NewFightTransitionScreen.NextDestination = NewFightTransitionScreen.TransitionDestination.Fight;
 				// play animation
@@ -482,7 +482,7 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 	{
 		foreach(CostAndReward reward in pReward)
 		{
-			if(reward.IsCurrency() || reward.type == CostAndRewardType.XP)
+			if(reward.IsCurrency() || reward.type == CostAndRewardType.Experience)
 			{
 				PopResourcesFrom(reward.type, reward.amount, SingletonMonoBehaviour<MapView>.instance.GetEntityGameObject(pEntity).transform.position);
 			}
@@ -527,7 +527,7 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 		Vector3 iconeposition = Vector3.zero;
 		if(gauge == null)
 		{
-			if(pType == CostAndRewardType.XP)
+			if(pType == CostAndRewardType.Experience)
 			{
 				if(ProfileButton == null)
 				{
@@ -582,10 +582,10 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 	{
 		switch(pType)
 		{
-			case CostAndRewardType.BlueBottle:		return BlueFizzGauge;
-			case CostAndRewardType.Diamond:			return HardCurrencyGauge;
-			case CostAndRewardType.NukeNSode:		return NukeNSodaGauge;
-			case CostAndRewardType.RedBull:			return RedBarGauge;
+			case CostAndRewardType.BlueFizz:		return BlueFizzGauge;
+			case CostAndRewardType.HardCurrency:			return HardCurrencyGauge;
+			case CostAndRewardType.NukeNSoda:		return NukeNSodaGauge;
+			case CostAndRewardType.RedBar:			return RedBarGauge;
 			default:								return null;
 		}
 	}

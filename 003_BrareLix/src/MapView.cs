@@ -794,7 +794,7 @@ public class MapView : SingletonMonoBehaviour<MapView>
 			if (edgeResult != null)
 			{
 				ActionResult response = _mapController.RecoltEntity(pPlayerEntity);
-				if(response == ActionResult.OK)
+				if(response == ActionResult.ok)
 					this.createRecoltText(pPlayerEntity, edgeResult);
 
 				currentNode = model.FindNodeOrEntry(n => n.Id == pPlayerEntity.currentNode);

@@ -55,12 +55,12 @@ public class PayToSaveTimeConvert : MonoBehaviour
         _missingResourceNS.SetActive(false);
         _missingResourceBF.SetActive(false);
         _convertedCosts = new List<CostAndReward>();
-        _complementary = new CostAndReward {amount = 0, id = string.Empty, type = CostAndRewardType.hc};
+        _complementary = new CostAndReward {amount = 0, id = string.Empty, type = CostAndRewardType.HardCurrency};
 
         foreach (var cost in _costsToConvert)
         {
 
-            if (cost.type == CostAndRewardType.hc)
+            if (cost.type == CostAndRewardType.HardCurrency)
             {
                 _complementary.amount += cost.amount;
                 continue;
@@ -75,11 +75,11 @@ public class PayToSaveTimeConvert : MonoBehaviour
             _convertedCosts.Add(new CostAndReward { amount = cost.amount - missingAmount, type = cost.type, id = cost.id });
 
             GameObject newObject = null;
-            if (cost.type == CostAndRewardType.rb)
+            if (cost.type == CostAndRewardType.RedBar)
                 newObject = _missingResourceRB;
-            else if(cost.type == CostAndRewardType.ns)
+            else if(cost.type == CostAndRewardType.NukeNSoda)
                 newObject = _missingResourceNS;
-            else if(cost.type == CostAndRewardType.bf)
+            else if(cost.type == CostAndRewardType.BlueFizz)
                 newObject = _missingResourceBF;
 
             if (newObject != null && missingAmount != 0)
@@ -154,7 +154,7 @@ public class PayToSaveTimeConvert : MonoBehaviour
         {
             Singleton<GameController>.Instance.ScreenManager.Goto(ScreenManager.LayerName.SCREENS, "Shop", false);
         }
-        else if(res == ActionResult.completed)
+        else if(res == ActionResult.ok)
         {
             AnalyticsUtils.SendHCUsedEvent(_convertedCosts, new[]{
                 "action", "convert_resources",

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using BrareLix.Controller;
-using BrareLix.DataProvider;
 using BrareLix.Lang;
 using UnityEngine;
-using ProtoModel;
 using BrareLix.Model;
 
 public abstract class PlayerFightEntity : IUpgradable

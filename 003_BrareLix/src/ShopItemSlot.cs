@@ -60,7 +60,7 @@ public class ShopItemSlot : MonoBehaviour
 
 			if (buildingTime != null)
 			{
-				BuildingTime.text = Utils.RemainingTimeToString(buildingTime.Value.delay * 10000000L, DateDisplay.HH_MM_SS);
+				BuildingTime.text = Utils.RemainingTimeToString(buildingTime.Value.delay * 10000000L, DateDisplay.Hours | DateDisplay.Minutes | DateDisplay.Seconds);
 			}
 			else
 			{
@@ -98,7 +98,7 @@ public class ShopItemSlot : MonoBehaviour
 			}
 			if (displayTownhallProgress)
 			{
-				Condition condition = new Condition() { Type = ConditionType.TOWNHALL_LEVEL, Amount = nextTownhallLevel };
+				Condition condition = new Condition() { Type = ConditionType.TownHallAtLevelOrMore, Amount = nextTownhallLevel };
 				MaxBuilt.text = condition.ToString("maxbuilt");
 			}
 			else

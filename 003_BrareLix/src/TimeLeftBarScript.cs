@@ -40,7 +40,7 @@ public class TimeLeftBarScript : MonoBehaviour
 
         float barFill = (float) (timestampNow - _timestampBegin) / (_timestampEnd - _timestampBegin);
         BarImg.fillAmount = barFill;
-        TimeLeft.text = LocalizationManager.ToLocalized(Utils.RemainingTimeToString(_timestampEnd - timestampNow, DateDisplay.DayHoursMinuteSeconds));
+        TimeLeft.text = LocalizationManager.ToLocalized(Utils.RemainingTimeToString(_timestampEnd - timestampNow, DateDisplay.Days | DateDisplay.Hours | DateDisplay.Minutes | DateDisplay.Seconds));
 	}
 
     private void destroyBar()

@@ -10,7 +10,7 @@ public class TimerCartouche : MonoBehaviour
     public Text TimerText;
 
     [UnityMask]
-    public DateDisplay DateDisplay = DateDisplay.DayHoursMinute;
+    public DateDisplay DateDisplay = DateDisplay.Days | DateDisplay.Hours | DateDisplay.Minutes;
 
     public void SetTimer(long pSeconds)
     {

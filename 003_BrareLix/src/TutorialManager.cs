@@ -960,7 +960,7 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager>
         {
             amount = 10,
             id = String.Empty,
-            type = CostAndRewardType.credit
+            type = CostAndRewardType.HardCurrency
         };
 
         List<CostAndReward> tempPlayerMissionReward = new List<CostAndReward>();

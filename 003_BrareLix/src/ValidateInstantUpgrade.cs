@@ -29,7 +29,7 @@ public class ValidateInstantUpgrade : MonoBehaviour
             return;
 
         _costs = pCosts;
-        CostAndReward hc = _costs.Find(c => c.type == CostAndRewardType.Hardcurrency);
+        CostAndReward hc = _costs.Find(c => c.type == CostAndRewardType.HardCurrency);
 
         // Only the hard-currency entry is shown, and it is flagged by whether the player can
         // afford it.
@@ -71,7 +71,7 @@ public class ValidateInstantUpgrade : MonoBehaviour
 
         ActionResult result = GameController.Instance.MapController.UpgradeEntity(KaboomScene.Context, TimeProvider.GetServersNow().Ticks, _costs);
 
-        if (result == ActionResult.success)
+        if (result == ActionResult.ok)
         {
             // Completion is passed only CostAndReward.Free, because the real costs went to
             // UpgradeEntity.

@@ -112,7 +112,7 @@ public class WarningAlreadyUpdatingScript : MonoBehaviour {
 		
 		_cost = new CostAndReward();
 		_cost.amount = HC;
-		_cost.type = CostAndRewardType.RESOURCES_HARD_CURRENCY;
+		_cost.type = CostAndRewardType.HardCurrency;
 		
 		bool hasCost = data.HasCost(_cost);
 		
@@ -168,7 +168,7 @@ public class WarningAlreadyUpdatingScript : MonoBehaviour {
 
 		// Only a completed finish is sent to analytics; any other result leads to the shop
 		// instead.
-		if( result == ActionResult.ACTION_DONE )
+		if( result == ActionResult.ok )
 		{
 			
 			AnalyticsUtils.SendHCUsedEvent(new System.Collections.Generic.List<CostAndReward>() {_cost}, new string[]{"action","accelerate_time","entity",AnalyticsUtils.GetEntitySelectedAnalyticsID() } );

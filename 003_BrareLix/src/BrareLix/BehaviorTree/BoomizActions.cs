@@ -120,12 +120,12 @@ namespace BrareLix.BehaviorTree {
         // Select Building
         private static Dictionary<int, string> BuildingNamesString = new Dictionary<int, string>()
         {
-            {(int)BuildingNames.Entity_Any, "Any"},
-            { (int)BuildingNames.Entity_Bunker, "Bunker" },
-            { (int)BuildingNames.Entity_MissileTower, "Missile_launcher" },
-            { (int)BuildingNames.Entity_AstralPortal, "Emp_tower" },
-            { (int)BuildingNames.Entity_GoldenHorn, "Local_shield" },
-            { (int)BuildingNames.Entity_FreezeMine, "Freeze_mine" }
+            {(int)BuildingNames.Any, "Any"},
+            { (int)BuildingNames.Bunker, "Bunker" },
+            { (int)BuildingNames.Missile_launcher, "Missile_launcher" },
+            { (int)BuildingNames.Emp_tower, "Emp_tower" },
+            { (int)BuildingNames.Local_shield, "Local_shield" },
+            { (int)BuildingNames.Freeze_mine, "Freeze_mine" }
         };
 
         [Action, Outputs(SELECTED_BUILDING, typeof(int))]
@@ -144,7 +144,7 @@ namespace BrareLix.BehaviorTree {
         [Action, Outputs(SELECTED_TRAJECTORY, typeof(string))]
         public ActionLibrary.Status SetBoomizTrajectory(PresetTrajectoriesNames pPresetTrajectoryName, string pCustomTraj)
         {
-            if(pPresetTrajectoryName == PresetTrajectoriesNames.random)
+            if(pPresetTrajectoryName == PresetTrajectoriesNames.randomStraight)
             {
                 List<Vector2> pTrajectory = new List<Vector2>
                 {
@@ -178,9 +178,9 @@ namespace BrareLix.BehaviorTree {
             {
                 // If SelectedTrajection configure
                 if (context.ContainsKey(SELECTED_TRAJECTORY))
-                    return ((BoomizFightingPlayer)context.Get(SELF) as BTAIPlayer).LaunchSelectedMissile(pDoCheckCooldown, (List<Vector2>)context.Get(SELECTED_TRAJECTORY));
+                    return (ActionLibrary.Status)((BoomizFightingPlayer)context.Get(SELF) as BTAIPlayer).LaunchSelectedMissile(pDoCheckCooldown, (List<Vector2>)context.Get(SELECTED_TRAJECTORY));
                 else if (context.ContainsKey(SELECTED_TARGET))
-                    return ((BoomizFightingPlayer)context.Get(SELF) as BTAIPlayer).LaunchSelectedMissile(pDoCheckCooldown, null);
+                    return (ActionLibrary.Status)((BoomizFightingPlayer)context.Get(SELF) as BTAIPlayer).LaunchSelectedMissile(pDoCheckCooldown, null);
             }
             return ActionLibrary.Status.Error;
         }
@@ -190,7 +190,7 @@ namespace BrareLix.BehaviorTree {
         public ActionLibrary.Status UsePower()
         {
             if (context.ContainsKey(SELECTED_POWER))
-                return ((BoomizFightingPlayer)context.Get(SELF) as BTAIPlayer).UseSelectedPower();
+                return (ActionLibrary.Status)((BoomizFightingPlayer)context.Get(SELF) as BTAIPlayer).UseSelectedPower();
             else return ActionLibrary.Status.Error;
         }
 

@@ -7,7 +7,6 @@ namespace BrareLix.BehaviorTree
 	using BrareLix.Model;
 
 
-	using ServerModels;
 
 
 

@@ -114,11 +114,11 @@ namespace BrareLix.BehaviorTree {
                 {
                     if (stringify)
                     {
-                        context.Set<string>(fieldName, "0");
+                        context.Set(fieldName, "0");
                     }
-                    else context.Set<float>(fieldName, 0);
+                    else context.Set(fieldName, 0);
                 }
-                else context.Set<string>(fieldName, string.Empty);
+                else context.Set(fieldName, string.Empty);
             }
 
             switch (pOperator)
@@ -128,11 +128,11 @@ namespace BrareLix.BehaviorTree {
                     {
                         if (stringify)
                         {
-                            context.Set<string>(fieldName, fValue.ToString());
+                            context.Set(fieldName, fValue.ToString());
                         }
-                        else context.Set<float>(fieldName, fValue);
+                        else context.Set(fieldName, fValue);
                     }
-                    else context.Set<string>(fieldName, textValue);
+                    else context.Set(fieldName, textValue);
                     
                     break;
                 case ("+"):
@@ -140,32 +140,32 @@ namespace BrareLix.BehaviorTree {
                     {
                         if (stringify)
                         {
-                            context.Set<string>(fieldName, (context.GetFloat(fieldName) + fValue).ToString());
+                            context.Set(fieldName, (context.GetFloat(fieldName) + fValue).ToString());
                         }
-                        else context.Set<float>(fieldName, context.GetFloat(fieldName) + fValue);
+                        else context.Set(fieldName, context.GetFloat(fieldName) + fValue);
                     }
-                    else context.Set<string>(fieldName, context.GetString(fieldName) + textValue);
+                    else context.Set(fieldName, context.GetString(fieldName) + textValue);
                     break;
                 case ("*"):
                         if (stringify)
                         {
-                            context.Set<string>(fieldName, (context.GetFloat(fieldName) * fValue).ToString());
+                            context.Set(fieldName, (context.GetFloat(fieldName) * fValue).ToString());
                         }
-                        else context.Set<float>(fieldName, context.GetFloat(fieldName) * fValue);
+                        else context.Set(fieldName, context.GetFloat(fieldName) * fValue);
                     break;
                 case ("-"):
                         if (stringify)
                         {
-                            context.Set<string>(fieldName, (context.GetFloat(fieldName) - fValue).ToString());
+                            context.Set(fieldName, (context.GetFloat(fieldName) - fValue).ToString());
                         }
-                        else context.Set<float>(fieldName, context.GetFloat(fieldName) - fValue);
+                        else context.Set(fieldName, context.GetFloat(fieldName) - fValue);
                     break;
                 case ("/"):
                         if (stringify)
                         {
-                            context.Set<string>(fieldName, (context.GetFloat(fieldName) / fValue).ToString());
+                            context.Set(fieldName, (context.GetFloat(fieldName) / fValue).ToString());
                         }
-                        else context.Set<float>(fieldName, context.GetFloat(fieldName) / fValue);
+                        else context.Set(fieldName, context.GetFloat(fieldName) / fValue);
                     break;
                 default: break;
             }

@@ -273,7 +273,7 @@ namespace BrareLix.Controller
             List<T> fightEntitiesList = new List<T>();
             foreach (FightEntityDefinition fightEntityDefinition in AllFightEntityDefinitions.Values)
             {                
-                if (fightEntityDefinition.UnlockCondition.Type == ConditionType.FactoryLevel
+                if (fightEntityDefinition.UnlockCondition.Type == ConditionType.MissileFactoryAtLevelOrMore
                     && fightEntityDefinition.UnlockCondition.Amount == pFactoryLevel)
                 {
                     T castedFightEntityDef = fightEntityDefinition as T;

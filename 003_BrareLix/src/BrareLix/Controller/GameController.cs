@@ -416,25 +416,25 @@ namespace BrareLix.Controller
             int level = this.DataController.GetPlayerLevel(PlayerData);
             switch (pCondition.Type)
             {
-                case ConditionType.CharacterExperiencePoints:
+                case ConditionType.PlayerLevel:
                     return (pCondition.Amount <= level);
-                case ConditionType.RequiredBuilding:
+                case ConditionType.OwnBuildingOnMap:
                     PlayerEntity building = PlayerData.GetCityEntity(pCondition.TargetId);
                     return (building != null);
-                case ConditionType.TownHallLevel:
+                case ConditionType.TownHallAtLevelOrMore:
                     return (pCondition.Amount <= DataController.GetCityEntityLevel(PlayerData, "townhall", MapType.City));
-                case ConditionType.LaboratoryLevel:
+                case ConditionType.GeoLabAtLevelOrMore:
                     return (pCondition.Amount <= DataController.GetCityEntityLevel(PlayerData, "geo_lab", MapType.City));
-                case ConditionType.FactoryLevel:
+                case ConditionType.MissileFactoryAtLevelOrMore:
                     return (pCondition.Amount <= DataController.GetCityEntityLevel(PlayerData, "missile_factory", MapType.City));
-                case ConditionType.EntityLevel:
+                case ConditionType.BuildingAtLevelOrMore:
                     PlayerEntity entity = PlayerData.GetCityEntity(pCondition.TargetId);
                     if (entity != null)
                     {
                         return (pCondition.Amount <= DataController.GetCityEntityLevel(PlayerData, entity));
                     }
                     break;
-                case ConditionType.ResearchCenterLevel:
+                case ConditionType.ResearchCenterAtLevelOrMore:
                     return (pCondition.Amount <= DataController.GetCityEntityLevel(PlayerData, "research_center", MapType.City));
                 default:
                     throw new System.NotImplementedException(pCondition.Type.ToString());

@@ -734,7 +734,7 @@ namespace BrareLix.Controller {
       List<MissileDefinition> lstMissiles = new List<MissileDefinition>();
 
       foreach (MissileDefinition missile in _entityDefinitionController.GetAllDictionnaryMissileDefinitions().Values) {
-        if (missile.UnlockCondition.type == ConditionType.MissileFactoryAtLevelOrMore && missile.UnlockCondition.amount == pMissileFactoryLevel) {
+        if (missile.UnlockCondition.Type == ConditionType.MissileFactoryAtLevelOrMore && missile.UnlockCondition.Amount == pMissileFactoryLevel) {
           lstMissiles.Add(missile);
         }
       }

@@ -241,7 +241,7 @@ namespace BrareLix.Controller {
 
             TitleData.Init(GameController.CustomConfig.version);
 
-            return TitleData.available && TitleData.Current.Status != TitleData.UpdateStatus.FORCE_UPDATE;
+            return TitleData.available && TitleData.Current.Status != TitleVersionStatus.Deprecate;
         }
 
         private void OnCatalogsReceived(List<CatalogItem> pItems) {
@@ -906,7 +906,7 @@ namespace BrareLix.Controller {
                     }
 
 
-                } else if (cost.type == CostAndRewardType.XP) {
+                } else if (cost.type == CostAndRewardType.Experience) {
 
                     needUpdateXP = true;
                 } else {
@@ -951,7 +951,7 @@ namespace BrareLix.Controller {
                     }
 
 
-                } else if (cost.type == CostAndRewardType.XP) {
+                } else if (cost.type == CostAndRewardType.Experience) {
 
                     needUpdateXP = true;
                 }

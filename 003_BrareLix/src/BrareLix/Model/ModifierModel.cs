@@ -3,9 +3,7 @@ namespace BrareLix.Model
     using BrareLix.BehaviorTree;
     using BrareLix.FSM;
 
-    using Facebook.MiniJSON;
 
-    using ServerModels;
 
     using UnityEngine;
 

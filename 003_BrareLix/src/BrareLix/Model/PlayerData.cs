@@ -5,11 +5,8 @@ using BrareLix.Core;
 using BrareLix.Controller;
 using BrareLix.Error;
 using BrareLix.Lang;
-using BrareLix.Misc;
-using BrareLix.WebServices;
 using PlayFab;
 using PlayFab.ClientModels;
-using ProtoModel;
 using System;
 
 namespace BrareLix.Model
@@ -275,13 +272,13 @@ namespace BrareLix.Model
 					VirtualCurrency[CostAndReward.GetVirtualCurrencyCode(car)] = space;
 					shouldInvokeOnVirtualCurrencyChanged=true;
 					realRewards.Add(new CostAndReward(){amount=realamount,id=car.id,type=car.type});
-				}else if(car.type==CostAndRewardType.XP)
+				}else if(car.type==CostAndRewardType.Experience)
 				{
 					UpdateExperiencePlayer(car.amount);
 					shouldInvokeOnVirtualCurrencyChanged=true;
 					shouldInvokeOnXpChanged=true;
 					realRewards.Add(car.Clone() as CostAndReward);
-				}else if(car.type==CostAndRewardType.PlayerBonus)
+				}else if(car.type==CostAndRewardType.Bonus)
 				{
 					Bonuses.AddTimedBonus(new PlayerTimedBonusModel(){
 						Value=car.amount,

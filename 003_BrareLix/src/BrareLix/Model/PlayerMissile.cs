@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using BrareLix.Controller;
-using BrareLix.DataProvider;
 using BrareLix.Lang;
-using ProtoModel;
 using UnityEngine;
 
 namespace BrareLix.Model

@@ -2,7 +2,6 @@ namespace BrareLix.Model
 {
     using System.Collections.Generic;
 
-    using ServerModels;
 
     using UnityEngine;
 

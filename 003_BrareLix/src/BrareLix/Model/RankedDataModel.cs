@@ -10,7 +10,7 @@ namespace BrareLix.Model
 
 
     [Serializable]
-    [CSVSerializable(isStrict: false, indexOfFirstDataLine: 44)]
+    [CSVSerializable(pUseImplicitFieldDefinition: false, pStartLineWhenImplicit: 44)]
     public class RankedDataModel
     {
         [CSVColumnIndex(0)]
