@@ -35,8 +35,8 @@ namespace BrareLix.Model
 						{
 							var objective = Objectives[0];
 							_objectiveToLocalize = string.Format("${0}{1}{2}", objective.MissionT.ToString(),
-							(string.IsNullOrEmpty(objective.TypeArgument) ? "_" + objective.TypeArgument : string.Empty),
-							(string.IsNullOrEmpty(objective.EntityName) ? "_" + objective.EntityName : string.Empty)).ToLower();
+							(!string.IsNullOrEmpty(objective.TypeArgument) ? "_" + objective.TypeArgument : string.Empty),
+							(!string.IsNullOrEmpty(objective.EntityName) ? "_" + objective.EntityName : string.Empty)).ToLower();
 						}
 					}
 				}

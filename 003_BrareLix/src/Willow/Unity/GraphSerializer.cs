@@ -37,7 +37,8 @@ namespace Willow.Unity
         public List<SerializedNode> Nodes = new List<SerializedNode>();
 
         /// <summary>
-        /// Builds the graph; an edge to an id that no node has throws.
+        /// Builds the graph. An edge with no target leads to no node (it ends an FSM run); an edge
+        /// to an id that no node has throws KeyNotFoundException.
         /// </summary>
         public TGraph GetCurrentGraph()
         {
@@ -53,11 +54,7 @@ namespace Willow.Unity
             {
                 foreach (SerializedEdge serialized in Nodes[i].Edges)
                 {
-                    TNode target;
-                    if (!byId.TryGetValue(serialized.Target, out target))
-                    {
-                        throw new KeyNotFoundException("Graph " + GraphID + ": no node " + serialized.Target);
-                    }
+                    TNode target = string.IsNullOrEmpty(serialized.Target) ? null : byId[serialized.Target];
                     graph.nodes[i].Edges.Add(new TEdge { Value = serialized.Value, TargetNode = target });
                 }
             }
