@@ -27,7 +27,7 @@ namespace BrareLix.Core
         protected bool hasExploded;
 
         public FightActor Destroyer = null;
-        public FightActorZIndex ZIndex = null;
+        public FightActorZIndex ZIndex;
         public BoomizFightingPlayer Owner { get; set; }
 
         public virtual string GameDefinitionId
