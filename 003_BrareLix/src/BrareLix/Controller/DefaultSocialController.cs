@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
-using PlayFab.Json;
 using PlayFab.ClientModels;
 
 
