@@ -172,6 +172,7 @@ namespace PlayFab.ClientModels
         public string ItemId { get; set; }
         public string ItemClass { get; set; }
         public string DisplayName { get; set; }
+        public string Description { get; set; }
         public List<string> Tags { get; set; }
         public Dictionary<string, uint> VirtualCurrencyPrices { get; set; }
         public CatalogItemBundleInfo Bundle { get; set; }

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Account = PlayFab.PlayFabServer.Account;
 
 namespace PlayFab
 {

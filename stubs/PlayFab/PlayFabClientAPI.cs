@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PlayFab.ClientModels;
+using Account = PlayFab.PlayFabServer.Account;
 
 namespace PlayFab
 {

@@ -211,52 +211,52 @@ namespace PlayFab
                 pAccount.DisplayName = start.DisplayName + "#" + n;
             }
         }
+
+        internal class Account
+        {
+            public string PlayFabId;
+            public DateTime Created;
+            public string DisplayName;
+            public string PushToken;
+            /// <summary>Login ids by kind: CustomId, AndroidDevice, IOSDevice, Facebook, GameCenter, Google.</summary>
+            public Dictionary<string, string> Links = new Dictionary<string, string>();
+            public Dictionary<string, string> UserData = new Dictionary<string, string>();
+            public HashSet<string> PublicKeys = new HashSet<string>();
+            public Dictionary<string, string> ReadOnlyData = new Dictionary<string, string>();
+            public Dictionary<string, int> Statistics = new Dictionary<string, int>();
+            public Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
+            public List<ItemInstance> Inventory = new List<ItemInstance>();
+            public List<string> Friends = new List<string>();
+            /// <summary>Friend and fight requests received: {type, args:{PlayFabID, Username}, timestamp}.</summary>
+            public List<JObject> Requests = new List<JObject>();
+        }
+
+        internal class Store
+        {
+            public List<Account> Accounts = new List<Account>();
+            public int LastItemInstance;
+        }
+
+        internal class ServerData
+        {
+            public Dictionary<string, JToken> TitleData = new Dictionary<string, JToken>();
+            public Dictionary<string, List<CatalogItem>> Catalogs = new Dictionary<string, List<CatalogItem>>();
+            public NewPlayer NewPlayer = new NewPlayer();
+        }
+
+        internal class NewPlayer
+        {
+            public string DisplayName = "Player";
+            public Dictionary<string, JToken> UserData = new Dictionary<string, JToken>();
+            public Dictionary<string, JToken> ReadOnlyData = new Dictionary<string, JToken>();
+            public Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
+            public Dictionary<string, int> Statistics = new Dictionary<string, int>();
+        }
     }
 
     internal class PlayFabException : Exception
     {
         public readonly PlayFabErrorCode Code;
         public PlayFabException(PlayFabErrorCode pCode, string pMessage) : base(pMessage) { Code = pCode; }
-    }
-
-    internal class Account
-    {
-        public string PlayFabId;
-        public DateTime Created;
-        public string DisplayName;
-        public string PushToken;
-        /// <summary>Login ids by kind: CustomId, AndroidDevice, IOSDevice, Facebook, GameCenter, Google.</summary>
-        public Dictionary<string, string> Links = new Dictionary<string, string>();
-        public Dictionary<string, string> UserData = new Dictionary<string, string>();
-        public HashSet<string> PublicKeys = new HashSet<string>();
-        public Dictionary<string, string> ReadOnlyData = new Dictionary<string, string>();
-        public Dictionary<string, int> Statistics = new Dictionary<string, int>();
-        public Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
-        public List<ItemInstance> Inventory = new List<ItemInstance>();
-        public List<string> Friends = new List<string>();
-        /// <summary>Friend and fight requests received: {type, args:{PlayFabID, Username}, timestamp}.</summary>
-        public List<JObject> Requests = new List<JObject>();
-    }
-
-    internal class Store
-    {
-        public List<Account> Accounts = new List<Account>();
-        public int LastItemInstance;
-    }
-
-    internal class ServerData
-    {
-        public Dictionary<string, JToken> TitleData = new Dictionary<string, JToken>();
-        public Dictionary<string, List<CatalogItem>> Catalogs = new Dictionary<string, List<CatalogItem>>();
-        public NewPlayer NewPlayer = new NewPlayer();
-    }
-
-    internal class NewPlayer
-    {
-        public string DisplayName = "Player";
-        public Dictionary<string, JToken> UserData = new Dictionary<string, JToken>();
-        public Dictionary<string, JToken> ReadOnlyData = new Dictionary<string, JToken>();
-        public Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
-        public Dictionary<string, int> Statistics = new Dictionary<string, int>();
     }
 }
