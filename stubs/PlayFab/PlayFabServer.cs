@@ -103,6 +103,7 @@ namespace PlayFab
             {
                 if (pCreate != true) throw Fail(PlayFabErrorCode.AccountNotFound, "no account for this " + pLink);
                 account = new Account { PlayFabId = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant(), Created = DateTime.UtcNow };
+                account.VirtualCurrency = new Dictionary<string, int>(Data.NewPlayer.VirtualCurrency);
                 account.Links[pLink] = pId;
                 Accounts.Add(account);
             }
@@ -192,7 +193,8 @@ namespace PlayFab
             return instance;
         }
 
-        /// <summary>Replaces the account's game state by the data file's new player: data, currencies, statistics, no items.</summary>
+        /// <summary>Replaces the account's game state by the data file's new player: data, currencies, statistics, no items.
+        /// (A new account already gets the new player's currencies when it is created, as the client reads them at login only.)</summary>
         internal static void StartNewGame(Account pAccount)
         {
             NewPlayer start = Data.NewPlayer;
