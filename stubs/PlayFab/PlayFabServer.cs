@@ -3,7 +3,12 @@
 // platform ids), their user data, read-only data, statistics, virtual currencies, inventory,
 // display names, friends and friend/fight requests, and writes them all to a JSON file after
 // each call (StorePath), so a second start finds the same account. Title data, the catalogs and
-// the new player's starting data come from a data file (DataPath, stubs/PlayFab/ServerData.json).
+// the new player's starting data come from a data file (DataPath, stubs/PlayFab/ServerData.json,
+// copied beside the program as PlayFab/ServerData.json):
+//   "TitleData": { key: value }         a value that is not a string is handed out as its JSON text
+//   "Catalogs":  { version: [CatalogItem] }
+//   "NewPlayer": { "DisplayName": base of "<base>#<n>", "UserData", "ReadOnlyData": { key: value },
+//                  "VirtualCurrency", "Statistics": { name: int } }   (UserData and ReadOnlyData keys apart)
 using System;
 using System.Collections.Generic;
 using System.IO;
