@@ -4,6 +4,7 @@ using Xunit;
 
 namespace BrareLix.Tests
 {
+    [Collection("static")]
     public class LocalizationTests
     {
         [Fact]
