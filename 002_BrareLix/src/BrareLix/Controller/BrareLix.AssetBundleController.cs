@@ -67,7 +67,7 @@ namespace BrareLix.Controller
 				if (entry == null || (entry.LoadingMode & AssetBundleLoadingOptions.FORCE_RELOAD) == 0)
 					return cacheInfo;
 			}
-			return cacheInfo;
+			return -1;
 		}
 		
 		public void AssignBundle(AssetBundle pAssetBundle)
