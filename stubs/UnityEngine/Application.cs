@@ -19,6 +19,13 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static string dataPath { get { return AppContext.BaseDirectory; } }
         public static string streamingAssetsPath { get { return System.IO.Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
+        public static bool isPlaying { get { return true; } }
+        public static bool runInBackground { get; set; }
+        /// <summary>The old name of identifier (the application's id).</summary>
+        public static string bundleIdentifier { get { return identifier; } }
+        public static string identifier { get; set; } = "com.Company.ProductName";
+        public static void Quit() { Console.WriteLine("Application.Quit"); }
+        public static void OpenURL(string url) { Console.WriteLine("Application.OpenURL " + url); }
         public static string persistentDataPath { get { return System.IO.Path.Combine(AppContext.BaseDirectory, "PersistentData"); } }
     }
 
@@ -34,6 +41,9 @@ namespace UnityEngine
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception e) { LogError(e); }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) { }
+        public static void ClearDeveloperConsole() { }
     }
 
     public static class Time
@@ -41,6 +51,7 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float time { get; private set; }
         public static float timeScale { get; set; } = 1f;
+        public static float fixedTime { get { return time; } }
         public static float unscaledDeltaTime { get { return deltaTime; } }
         public static float realtimeSinceStartup { get { return time; } }
         public static int frameCount { get; private set; }
@@ -54,7 +65,11 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { } }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+    public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { Type = t; } internal readonly Type Type; }
+    /// <summary>Base of the attributes that change how the Inspector shows a field.</summary>
+    [AttributeUsage(AttributeTargets.Field, Inherited = true)] public abstract class PropertyAttribute : Attribute { }
+    public interface ISerializationCallbackReceiver { void OnBeforeSerialize(); void OnAfterDeserialize(); }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; public int order; }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): JsonUtility on Newtonsoft.Json. Like Unity's, it
-// reads and writes public fields and [SerializeField] private fields, not properties.
+// reads and writes public fields and [SerializeField] private fields, not properties, and calls
+// ISerializationCallbackReceiver's hooks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,6 +21,16 @@ namespace UnityEngine
                     fields.InsertRange(0, t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                         .Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)))));
                 return fields;
+            }
+            protected override JsonContract CreateContract(Type objectType)
+            {
+                JsonContract c = base.CreateContract(objectType);
+                if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
+                {
+                    c.OnSerializingCallbacks.Add((o, ctx) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());
+                    c.OnDeserializedCallbacks.Add((o, ctx) => ((ISerializationCallbackReceiver)o).OnAfterDeserialize());
+                }
+                return c;
             }
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
             {

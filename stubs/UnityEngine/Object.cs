@@ -8,10 +8,13 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public class Object
+    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+
+    public partial class Object
     {
         internal bool destroyed;
-        public string name { get; set; }
+        public virtual string name { get; set; }
+        public HideFlags hideFlags { get; set; }
 
         public static implicit operator bool(Object o) { return !ReferenceEquals(o, null) && !o.destroyed; }
         public static bool operator ==(Object a, Object b)
@@ -35,7 +38,12 @@ namespace UnityEngine
             else o.destroyed = true;
         }
         public static void DestroyImmediate(Object o) { Destroy(o); }
-        public static void DontDestroyOnLoad(Object o) { }
+        /// <summary>Keeps the object's root GameObject through Single scene loads.</summary>
+        public static void DontDestroyOnLoad(Object o)
+        {
+            GameObject go = o is Component c ? c.gameObject : o as GameObject;
+            if (go != null) go.transform.root.gameObject.keptOnLoad = true;
+        }
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
         public static T[] FindObjectsOfType<T>() where T : Object
         {
@@ -52,7 +60,9 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
+        public override string name { get { return gameObject != null ? gameObject.name : base.name; } set { if (gameObject != null) gameObject.name = value; else base.name = value; } }
         public Transform transform { get { return gameObject.transform; } }
+        public bool CompareTag(string tag) { return gameObject.CompareTag(tag); }
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
         public Component GetComponent(Type t) { return gameObject.GetComponent(t); }
@@ -65,7 +75,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool _enabled = true;
+        internal bool _enabled = true;
         public bool enabled
         {
             get { return _enabled; }
@@ -84,7 +94,8 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> All = new List<GameObject>();
         internal readonly List<Component> Components = new List<Component>();
-        bool _active = true;
+        internal bool _active = true;
+        internal bool keptOnLoad;
         public Transform transform { get; private set; }
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
@@ -112,15 +123,29 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        /// <summary>Adds the components <paramref name="t"/> requires first; a RectTransform replaces the Transform.</summary>
         public Component AddComponent(Type t)
         {
-            var c = (Component)Activator.CreateInstance(t);
-            c.gameObject = this;
-            c.name = name;
+            if (typeof(Transform).IsAssignableFrom(t))
+            {
+                if (!t.IsInstanceOfType(transform)) transform.ReplaceBy((Transform)NewComponent(t));
+                return transform;
+            }
+            foreach (RequireComponent r in t.GetCustomAttributes(typeof(RequireComponent), true))
+                if (GetComponent(r.Type) == null) AddComponent(r.Type);
+            Component c = NewComponent(t);
             Components.Add(c);
             if (c is MonoBehaviour mb && activeInHierarchy) mb.Awaken();
             return c;
         }
+        internal Component NewComponent(Type t)
+        {
+            var c = (Component)Activator.CreateInstance(t);
+            c.gameObject = this;
+            Serialised.FillDefaults(c);
+            return c;
+        }
+        internal void SetTransform(Transform t) { transform = t; Components[Components.IndexOf(Components.First(x => x is Transform))] = t; }
         internal void RemoveComponent(Component c)
         {
             if (c is MonoBehaviour mb && !mb.destroyed)
@@ -166,6 +191,8 @@ namespace UnityEngine
 
         public static GameObject Find(string name) { return All.FirstOrDefault(g => g.activeInHierarchy && g.name == name); }
         public static GameObject FindWithTag(string tag) { return All.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag); }
+        public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
+        public bool CompareTag(string tag) { return this.tag == tag; }
         public static GameObject[] FindGameObjectsWithTag(string tag) { return All.Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
     }
 
@@ -203,6 +230,17 @@ namespace UnityEngine
             if (was != gameObject.activeInHierarchy) BroadcastActive(gameObject.activeInHierarchy);
         }
         public Transform GetChild(int i) { return Children[i]; }
+        internal void ReplaceBy(Transform t)
+        {
+            t.localPosition = localPosition; t.localRotation = localRotation; t.localScale = localScale;
+            t._parent = _parent;
+            if (_parent != null) _parent.Children[_parent.Children.IndexOf(this)] = t;
+            foreach (Transform c in Children) { c._parent = t; t.Children.Add(c); }
+            Children.Clear();
+            _parent = null;
+            destroyed = true;
+            gameObject.SetTransform(t);
+        }
         public Transform Find(string path)
         {
             Transform t = this;
@@ -217,7 +255,16 @@ namespace UnityEngine
         public void SetAsLastSibling() { if (_parent != null) { _parent.Children.Remove(this); _parent.Children.Add(this); } }
         public void SetAsFirstSibling() { if (_parent != null) { _parent.Children.Remove(this); _parent.Children.Insert(0, this); } }
         public int GetSiblingIndex() { return _parent == null ? 0 : _parent.Children.IndexOf(this); }
+        public void SetSiblingIndex(int index) { if (_parent != null) { _parent.Children.Remove(this); _parent.Children.Insert(Math.Min(index, _parent.Children.Count), this); } }
         public void Translate(Vector3 v) { localPosition += v; }
+        public Vector3 right { get { return rotation * Vector3.right; } }
+        public Vector3 up { get { return rotation * Vector3.up; } }
+        public Vector3 forward { get { return Vector3.forward; } }
+        public Vector3 TransformPoint(Vector3 p) { return position + Vector3.Scale(lossyScale, p); }
+        public Vector3 InverseTransformPoint(Vector3 p) { return Vector3.Scale(Inverse(lossyScale), p - position); }
+        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
+        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t._parent) if (t == p) return true; return false; }
         public IEnumerator GetEnumerator() { return Children.ToList().GetEnumerator(); }
 
         internal void BroadcastActive(bool active)
@@ -232,11 +279,30 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>The rect is its sizeDelta placed around the pivot (anchors are kept but do not stretch it).</summary>
     public class RectTransform : Transform
     {
+        public enum Axis { Horizontal = 0, Vertical = 1 }
         public Rect rect { get; set; }
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 sizeDelta { get { return rect.size; } set { rect = new Rect(rect.x, rect.y, value.x, value.y); } }
-        public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = value; } }
+        public Vector2 pivot { get { return _pivot; } set { _pivot = value; sizeDelta = sizeDelta; } }
+        Vector2 _pivot = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 sizeDelta { get { return rect.size; } set { rect = new Rect(-value.x * _pivot.x, -value.y * _pivot.y, value.x, value.y); } }
+        public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
+        public Vector2 offsetMin
+        {
+            get { return anchoredPosition - Vector2.Scale(sizeDelta, _pivot); }
+            set { Vector2 max = offsetMax; sizeDelta = max - value; anchoredPosition = value + Vector2.Scale(sizeDelta, _pivot); }
+        }
+        public Vector2 offsetMax
+        {
+            get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - _pivot); }
+            set { Vector2 min = offsetMin; sizeDelta = value - min; anchoredPosition = min + Vector2.Scale(sizeDelta, _pivot); }
+        }
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
+        }
     }
 }

@@ -1,0 +1,20 @@
+// Stand-in for the Unity engine (UnityEngine.Random): one seeded generator.
+using System;
+
+namespace UnityEngine
+{
+    public static class Random
+    {
+        static System.Random _random = new System.Random();
+        public static void InitState(int seed) { _random = new System.Random(seed); }
+        public static float value { get { return (float)_random.NextDouble(); } }
+        /// <summary>Between min and max, both included.</summary>
+        public static float Range(float min, float max) { return min + (max - min) * value; }
+        /// <summary>From min included to max excluded (min when max &lt;= min).</summary>
+        public static int Range(int min, int max) { return max <= min ? min : _random.Next(min, max); }
+        public static Vector2 insideUnitCircle
+        {
+            get { double a = _random.NextDouble() * 2 * Math.PI, r = Math.Sqrt(_random.NextDouble()); return new Vector2((float)(r * Math.Cos(a)), (float)(r * Math.Sin(a))); }
+        }
+    }
+}
