@@ -278,7 +278,7 @@ public class NetworkCalls
     {
         if (!IsEnable) return;
 
-        if (pPriority == NetworkCallPriority.High || !networkCallMerger.MergeCall(pType, pRequest, pCallback))
+        if (pPriority == NetworkCallPriority.Critical || !networkCallMerger.MergeCall(pType, pRequest, pCallback))
         {
             PutWaitiginDataToCallstack();
             _callStack.Add(new NetworkCallObject { type = pType, Request = pRequest, Callback = pCallback });

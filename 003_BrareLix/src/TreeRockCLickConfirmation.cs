@@ -32,7 +32,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 			return;
 		}
 		_currentNode = _model.FindNodeOrEntry((EntityDefinitionNode n) => n.Id == entity.currentNode);
-		_actionEdge = _currentNode.Edges.Find((EntityDefinitionEdge e) => e.Value.actionId == GameConstant.CUT_ACTION_ID);
+		_actionEdge = _currentNode.Edges.Find((EntityDefinitionEdge e) => e.Value.actionId == GameConstants.CUT_ACTION_ID);
 		if (_actionEdge == null)
 		{
 			return;
@@ -40,7 +40,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 		_costs = _actionEdge.Value.costs;
         _rewards = _actionEdge.Value.rewards;
 	
-		ActionText.text = LocalizationManager.ToLocalized(string.Format("${0}_{1}", GameConstant.CUT_ACTION_ID.ToLower(), entity.gameDefinitionId.ToLower()));
+		ActionText.text = LocalizationManager.ToLocalized(string.Format("${0}_{1}", GameConstants.CUT_ACTION_ID.ToLower(), entity.gameDefinitionId.ToLower()));
 		ConditionText.text = string.Empty;
 		bool condition = GameController.Instance.CheckConditions(_actionEdge.Value.conditions);
 		buttonToUpdate.gameObject.SetActive(condition);
@@ -61,7 +61,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
         }
         _displayedReward.Clear();
 		
-        GameObject display = GameController.Instance.AssetBundleController.GetAssetInBundle<GameObject>(GameConstant.BUNDLE_SCREENS, "Cartouche_Resource");
+        GameObject display = GameController.Instance.AssetBundleController.GetAssetInBundle<GameObject>(GameConstants.BUNDLE_SCREENS, "Cartouche_Resource");
 		int posBase = 0;
 		int width = (int)((RectTransform)display.transform).rect.width;
 		int spaceBetween = 20;
@@ -77,7 +77,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 			cartouche.SetValue(r._type, r._amount,true, r._id);
 		}
 		PriceText.text = _costs[0]._amount.ToString();
-		PriceImage.texture = GameController.Instance.AssetBundleController.GetAssetInBundle<Texture>(GameConstant.BUNDLE_HUD,GameConstant.CURRENCY_ICON_STEM+CostAndReward.GetVirtualCurrencyCode(_costs[0]));
+		PriceImage.texture = GameController.Instance.AssetBundleController.GetAssetInBundle<Texture>(GameConstants.BUNDLE_HUD,GameConstants.CURRENCY_ICON_STEM+CostAndReward.GetVirtualCurrencyCode(_costs[0]));
 		
 	}
 

@@ -1,0 +1,10 @@
+// What a missile effect does to the enemy missiles it touches (MissileEffect.DoInteractionOn).
+public enum MissileEffectType
+{
+    SpeedBoost,
+    Glouton,
+    Magnet,
+    BlackHat,
+    BlackHole,
+    DustBin
+}
