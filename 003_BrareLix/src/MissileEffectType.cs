@@ -1,7 +1,6 @@
 // What a missile effect does to the enemy missiles it touches (MissileEffect.DoInteractionOn).
 public enum MissileEffectType
 {
-    SpeedBoost,
     Glouton,
     Magnet,
     BlackHat,

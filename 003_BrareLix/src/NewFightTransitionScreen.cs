@@ -70,7 +70,7 @@ public class NewFightTransitionScreen : MonoBehaviour
         anim = GetComponent<Animation>();
         _cameraController = FindObjectOfType<CameraController>();
         _gestureListener = GameObject.FindObjectOfType<GestureListener>();
-        graphRunner = gameObject.AddComponent<IxlarioGraphRunner>();
+        graphRunner = gameObject.AddComponent<BoomizGraphRunner>();
     }
 
     // Use this for initialization

@@ -123,7 +123,7 @@ public class TheaterMenuScript : MonoBehaviour
         {
             GameController.Instance.MapController.DoActionOnEntity(_theatre, "AD_WATCHED");
         }
-        catch (IxlarioGameLogicException)
+        catch (BoomizGameLogicException)
         {
         }
     }

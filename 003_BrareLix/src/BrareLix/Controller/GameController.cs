@@ -939,7 +939,7 @@ namespace BrareLix.Controller
             else if (pActorDoingTheAction is TrailsView)
             {
                 TrailsView trail = pActorDoingTheAction as TrailsView;
-                if (trail.Type == MissileEffectType.SpeedBoost)
+                if (trail.Type == TrailsView.MissileParentType.Freeze)
                 {
                     this.storeFightAchievement(MissionType.SlowMissile, string.Empty);
                 }
