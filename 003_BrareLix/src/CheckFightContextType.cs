@@ -46,11 +46,11 @@ public class CheckFightContextType : IFSMState {
     {
         _comp.IsRunning = true;
         if (_fight == null) _outputValue = 0;
+        else if (_fight is TutorialFight) _outputValue = 5;
         else if (_fight is LocalFight)          _outputValue = 1;
         else if (_fight is PhotonFight) _outputValue = 2;
         else if (_fight is FriendlyFight) _outputValue = 3;
         else if (_fight is BoomizFightContext) _outputValue = 4;
-        else if (_fight is TutorialFight) _outputValue = 5;
 
         _comp.Completion = 1;
         _comp.IsDone = true;

@@ -715,8 +715,9 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager>
         IsLoaded = false;
 
         FightContext context = FindObjectOfType<FightContext>();
+        _fightContext = context as TutorialFight;
 
-        if (context == null)
+        if (_fightContext == null)
         {
             GameObject contextGO = new GameObject("Fight Context", typeof(TutorialFight));
             DontDestroyOnLoad(contextGO);
