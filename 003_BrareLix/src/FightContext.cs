@@ -629,6 +629,19 @@ public abstract class FightContext : StatsHandler
     }
 
     /// <summary>
+    /// Go to map scene, without the transition; the context stays for what follows or is destroyed
+    /// </summary>
+    public void LoadMapScene(bool pKeepContext)
+    {
+        LoadSceneOperation = SceneManager.LoadSceneAsync("Map");
+
+        if (!pKeepContext)
+        {
+            Destroy(gameObject);
+        }
+    }
+
+    /// <summary>
     /// Tell the fight if he can really leave the map scene to the fight scene
     /// </summary>
     public void SetLoadSceneOperation(bool pAllowScene)

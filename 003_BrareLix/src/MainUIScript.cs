@@ -54,6 +54,12 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 	private NetworkCalls _networkCalls;
 	public GameObject _cheatPanel;
 
+	/// <summary>
+	/// False when the map is entered behind the doors of a fight: the HUD then starts hidden and shows
+	/// at the next screen change.
+	/// </summary>
+	public static bool IsNeedToDisplayUI = true;
+
 	void Start()
 	{
 		_fightUI = transform.FindChild("Attack");
@@ -137,6 +143,12 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 		if(currentScreen != null)
 		{
 			Display(currentScreen.uiToShow);
+		}
+
+		if(!IsNeedToDisplayUI)
+		{
+			Display(UIMask.Nothing);
+			IsNeedToDisplayUI = true;
 		}
 	}
 

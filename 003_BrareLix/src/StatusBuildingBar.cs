@@ -116,7 +116,7 @@ public class StatusBuildingBar : MonoBehaviour
 		EntityDefinitionModel definition = GameController.Instance.EntityDefinitionController.GetGameDefinition(_playerEntity.gameDefinitionId);
 		EntityDefinitionNode node = definition.FindNodeOrEntry(n => n.Id == _playerEntity.currentNode);
 		EntityDefinitionEdge edgeUpgrade = node.Edges.Find(e => e.Value.actionId == "UPGRADE");
-		var currentScreen = GameController.Instance.ScreenManager.GetCurrentScreen();
+		var currentScreen = GameController.Instance.ScreenManager.GetCurrent();
 		// True when a screen is open and it is none of the three building or rock click screens.
 		var data = currentScreen != null && (currentScreen.GetComponent<BuildingClickScript>() == null && currentScreen.GetComponent<TreeRockClickScript>() == null && currentScreen.GetComponent<BuildingClickIfUpgradeScript>() == null);
 		// The sign shows only for nodes with an UPGRADE edge, and only when no other screen is

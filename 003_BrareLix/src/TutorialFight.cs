@@ -24,9 +24,11 @@ public class TutorialFight : LocalFight
 
 	public override void PreInit()
 	{
+		// A context kept from an earlier tutorial fight gets the players of this one's sides
 		if (Player != null)
 		{
-			return;
+			Destroy(Player);
+			Destroy(Opponent);
 		}
 
 		PlayerData playerData = GameController.Instance.PlayerData;

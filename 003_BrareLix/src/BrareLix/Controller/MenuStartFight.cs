@@ -76,6 +76,37 @@ namespace BrareLix.Controller
             return playerName + " V.S. " + opponentName;
         }
 
+        public void SetOpponentInfo(string pName, int pRank)
+        {
+            setInfo(Opponent, pName, pRank);
+        }
+
+        public void SetPlayerInfo(string pName, int pRank)
+        {
+            setInfo(LocalePlayer, pName, pRank);
+        }
+
+        // Writes the name and the rank into the texts "Name" and "Rank" of a player's panel
+        private void setInfo(GameObject pPanel, string pName, int pRank)
+        {
+            if (pPanel == null)
+            {
+                return;
+            }
+
+            foreach (Text text in pPanel.GetComponentsInChildren<Text>())
+            {
+                if (text.gameObject.name == "Name")
+                {
+                    text.text = pName;
+                }
+                else if (text.gameObject.name == "Rank")
+                {
+                    text.text = pRank.ToString();
+                }
+            }
+        }
+
         private string SelectNameForIA()
         {
             string[] candidatesName = { "Kevin", "Fred", "Arlette", "Edwin", "Bill", "Ludo", "Marianne", "Albert" };

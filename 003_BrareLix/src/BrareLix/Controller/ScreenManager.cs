@@ -89,7 +89,7 @@ namespace BrareLix.Controller {
         /// </summary>
         /// <param name="pLayer">The layer from which to pick the screen</param>
         /// <returns>The current screen present on the layer</returns>
-        public BaseScreenScript GetCurrent(LayerName pLayer)
+        public BaseScreenScript GetCurrent(LayerName pLayer = LayerName.SCREENS)
         {
             return _uiManager.GetCurrentScreenOnLayer(pLayer.ToString());
         }
@@ -125,6 +125,16 @@ namespace BrareLix.Controller {
             }
 
             return _uiManager.GotoScreenOnLayer(pLayer.ToString(), pScreenName, pRegisterCurrentToHistory); ;
+        }
+
+        /// <summary>
+        /// Goto a screen on the screens layer (the single-layer form of Goto).
+        /// </summary>
+        /// <returns>The object of the screen shown, null when none is</returns>
+        public GameObject GotoScreen(string pScreenName, bool pRegisterCurrentToHistory = false)
+        {
+            BaseScreenScript screen = Goto(LayerName.SCREENS, pScreenName, pRegisterCurrentToHistory);
+            return screen != null ? screen.gameObject : null;
         }
 
         /// <summary>
