@@ -182,7 +182,7 @@ public class FriendListMenuScript : FriendMenuScript
     
   protected override void onCartoucheButtonPressed(FriendItemScript pCartouche)
   {
-    if (pCartouche.Status == FriendItemScript.FriendStatus.UNKNOWN) {
+    if (pCartouche.Status == FriendItemScript.FriendStatus.SEARCHED) {
       if (BaseSocialController.Friends.Count >= MAX_NUMBER_FRIEND) {
         BrareLix.Controller.Singleton<GameController>.Instance.ScreenManager.ShowSimpleDialog (LocalizationManager.ToLocalized ("$friend_limit_title"),
           LocalizationManager.ToLocalized ("$friend_limit_desc"),
@@ -210,7 +210,7 @@ public class FriendListMenuScript : FriendMenuScript
 
   protected override void onCartoucheCrossButtonPressed(FriendItemScript pCartouche)
   {
-    if (pCartouche.Status == FriendItemScript.FriendStatus.UNKNOWN) {
+    if (pCartouche.Status == FriendItemScript.FriendStatus.SEARCHED) {
       RemoveCartouche (pCartouche, false);
     } else {
       AskForRemovingFriend (pCartouche);

@@ -113,7 +113,7 @@ public class FriendMenuScript : MonoBehaviour
   {
     FriendItemScript item = createFriendItem(pStats, pStatus);
 
-    if (pStatus != FriendItemScript.FriendStatus.UNKNOWN)
+    if (pStatus != FriendItemScript.FriendStatus.SEARCHED)
       _cartouches.Add(item);
 
     return item;
@@ -186,7 +186,7 @@ public class FriendMenuScript : MonoBehaviour
       FriendItemScript.FriendStatus tag = pFriend.Status;
       switch(tag)
       {
-        case FriendItemScript.FriendStatus.UNKNOWN:
+        case FriendItemScript.FriendStatus.SEARCHED:
           prepanelLayoutRT.SetAsFirstSibling();
           break;
       }

@@ -39,9 +39,9 @@ public class MissileMissingScript : MonoBehaviour
 
     public void OnButtonGoFightStill()
     {
-        if (Singleton<GameController>.Instance.PlayerData.GetAllBuildings().Find(m => (m.gameDefinitionId == "bunker" && m.IsActiveDefenseEntity)) != null)
+        if (Singleton<GameController>.Instance.PlayerData.GetAllCityEntities().Find(m => (m.gameDefinitionId == "bunker" && m.IsActiveDefenseEntity)) != null)
         {
-            if (Singleton<GameController>.Instance.PlayerData.GetAllBuildings().Find(m => (m.gameDefinitionId == "missile_launcher" && m.IsActiveDefenseEntity)) != null)
+            if (Singleton<GameController>.Instance.PlayerData.GetAllCityEntities().Find(m => (m.gameDefinitionId == "missile_launcher" && m.IsActiveDefenseEntity)) != null)
                 Singleton<GameController>.Instance.ScreenManager.GotoScreen(GameObjectFightMenuName, false);
             else
                 Singleton<GameController>.Instance.ScreenManager.GotoScreen("WarningBunkerMissing", false);

@@ -56,7 +56,7 @@ public class StatusBuildingBar : MonoBehaviour
 	// Update is called once per frame
 	private void Update()
 	{
-		var pCurrBuilding = MapView.Instance.GetGameObjectOfBuilding(_playerEntity);
+		var pCurrBuilding = MapView.Instance.GetEntityGameObject(_playerEntity);
 		if (pCurrBuilding != null)
 		{
 			positionSprite(pCurrBuilding);
