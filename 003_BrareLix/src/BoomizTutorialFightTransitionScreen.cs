@@ -115,13 +115,13 @@ public class BoomizTutorialFightTransitionScreen : MonoBehaviour
     PlayerMissile pMissile = new PlayerMissile();
     // The player's missile is rebuilt at level 1 with one unit, keeping only its id.
     pMissile.MissileItem = new MissileItem { Id = Missile.MissileItem.Id, Amount = 1, Lvl = 1 };
-    pMissile.Missile = Singleton<GameController>.Instance.EntityDefinitionController.GetMissileDefinition(Missile.GetId());
+    pMissile.Missile = Singleton<GameController>.Instance.FightEntityController.GetFightEntityDefinition<MissileDefinition>(Missile.GetId());
     _context.SetBoomizTutorialMissile(pMissile);
 
     PlayerMissile pIAMissile = new PlayerMissile();
     // The scripted opponent always uses the bill missile at level 1.
     pIAMissile.MissileItem = new MissileItem { Id = "bill", Amount = 1, Lvl = 1 };
-    pIAMissile.Missile = Singleton<GameController>.Instance.EntityDefinitionController.GetMissileDefinition("bill");
+    pIAMissile.Missile = Singleton<GameController>.Instance.FightEntityController.GetFightEntityDefinition<MissileDefinition>("bill");
     _context.SetBoomizTutorialIAMissile(pIAMissile);
  
     // Both sides get the same generated island. The local side takes the HumanPlayerAttack role

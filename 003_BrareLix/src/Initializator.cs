@@ -166,12 +166,12 @@ public class Initializator : MonoBehaviour
                 Singleton<GameController>.Instance.RedirectToURL,
                 true);
         }
-        else if (TitleData.Instance.Current.Status == TitleVersionStatus.MUST_UPDATE)
+        else if (TitleData.Instance.Current.Status == TitleVersionStatus.Deprecate)
         {
             networkController.OnInit -= FetchBundles;
             Singleton<GameController>.Instance.ScreenManager.ShowSimpleDialog(LocalizationManager.ToLocalized("$version_error_title"), LocalizationManager.ToLocalized("$version_error_description"), Singleton<GameController>.Instance.RedirectToURL, false);
         }
-        else if (TitleData.Instance.Current.Status == TitleVersionStatus.UPDATE_AVAILABLE)
+        else if (TitleData.Instance.Current.Status == TitleVersionStatus.Available)
         {
             networkController.OnInit -= FetchBundles;
             Singleton<GameController>.Instance.ScreenManager.ShowYesNoDialog(

@@ -241,7 +241,7 @@ namespace BrareLix.Controller {
 
             TitleData.Init(GameController.CustomConfig.version);
 
-            return TitleData.available && TitleData.Current.Status != TitleData.UpdateStatus.FORCE_UPDATE;
+            return TitleData.available && TitleData.Current.Status != TitleVersionStatus.Deprecate;
         }
 
         private void OnCatalogsReceived(List<CatalogItem> pItems) {
