@@ -222,9 +222,9 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager>
             }
         }
 
-        if (_mapController.HasUpgradingEntity())
+        if (_mapController.HasUpgradingEntity(true))
         {
-            _mapController.FinishUpgrade(entity);
+            _mapController.FinishUpgrade(entity, TimeProvider.GetServersNow().Ticks);
         }
 
         while (_current.Objectives[0].MissionT != MissionType.Action)

@@ -15,6 +15,7 @@ using System.Linq;
 
 using UnityEngine;
 
+using BrareLix.Core;
 using BrareLix.Error;
 using BrareLix.Model;
 
@@ -379,7 +380,7 @@ namespace BrareLix.Controller {
           int missingQty = 0;
 
           if (!_playerData.HasCost(cost)) {
-            missingQty = cost.amount - _playerData.GetCurrency(CostAndReward.GetVirtualCurrencyCode(cost.type));
+            missingQty = cost.amount - _playerData.GetCurrency(CostAndReward.GetVirtualCurrencyCode(cost));
           }
 
           missileNewCost.Add(new CostAndReward(){amount = cost.amount - missingQty, type = cost.type, id = cost.id});

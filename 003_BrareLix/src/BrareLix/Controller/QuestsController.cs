@@ -107,7 +107,7 @@ namespace BrareLix.Controller
 
 			if (checkForNewQuest())
 			{
-				_networkController.UpdateMissions(forceSave: true, regenQuests: true);
+				_networkController.UpdateMissions(pMissionStatus: true, pMissionUpdate: true);
 			}
 		}
 
@@ -207,7 +207,7 @@ namespace BrareLix.Controller
 			}
 			if (needUpdatePlayfab)
 			{
-				_networkController.UpdateMissions(forceSave: true, regenQuests: false);
+				_networkController.UpdateMissions(pMissionStatus: true, pMissionUpdate: false);
 			}
 		}
 
@@ -321,7 +321,7 @@ namespace BrareLix.Controller
 				_playerData.MissionsInProgress.Remove(mis);
 				quests.Remove(mis);
 			}
-			_networkController.UpdateMissions(forceSave: true, regenQuests: true);
+			_networkController.UpdateMissions(pMissionStatus: true, pMissionUpdate: true);
 		}
 
 		#endregion
@@ -403,7 +403,7 @@ namespace BrareLix.Controller
 
 			if (needUpdatePlayFab)
 			{
-				_instance._networkController.UpdateMissions(forceSave: true, regenQuests: false);
+				_instance._networkController.UpdateMissions(pMissionStatus: true, pMissionUpdate: false);
 			}
 
 			return needUpdatePlayFab;
@@ -420,7 +420,7 @@ namespace BrareLix.Controller
 			_playerData.MissionsInProgress.Remove(pMissionInProgress);
 			createRandomNewMissionInProgress(pMissionInProgress.Id);
 
-			_networkController.UpdateMissions(forceSave: true, regenQuests: true);
+			_networkController.UpdateMissions(pMissionStatus: true, pMissionUpdate: true);
 			if (OnQuestsChanged_Internal != null)
 			{
 				OnQuestsChanged_Internal();
@@ -506,7 +506,7 @@ namespace BrareLix.Controller
 			}
 
 			_networkController.CreditRewards(_playerData.CreditRewards(CAR));
-			_networkController.UpdateMissions(forceSave: true, regenQuests: hasCreateQuest);
+			_networkController.UpdateMissions(pMissionStatus: true, pMissionUpdate: hasCreateQuest);
 
 			// Mise a jour UI
 			if (!mis.IsAchievement && OnQuestsChanged_Internal != null)
