@@ -1,8 +1,6 @@
 using UnityEngine;
 using TouchScript.Gestures;
 using BrareLix.Model;
-using Controller;
-using Model;
 using BrareLix.Controller;
 
 [RequireComponent(typeof(TransformGesture))]

@@ -5,7 +5,6 @@ using System.Linq;
 using BrareLix.Controller;
 using BrareLix.Core;
 using BrareLix.Model;
-using FullInspector;
 using BrareLix.BehaviorTree;
 
 public class BTAIPlayer : BoomizFightingPlayer

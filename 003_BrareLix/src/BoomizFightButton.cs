@@ -1,10 +1,8 @@
 using BrareLix.Core;
 using BrareLix.Controller;
-using BrareLix.Screen;
 using BrareLix.Model;
 using System;
 using System.Collections.Generic;
-using TUIOsharp.DataProcessors;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;

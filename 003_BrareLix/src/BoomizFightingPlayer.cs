@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using BrareLix.Map;
 using BrareLix.Error;
 using BrareLix.Model;
 using BrareLix.Controller;

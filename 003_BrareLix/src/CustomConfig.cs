@@ -2,9 +2,7 @@ using UnityEngine;
 using BrareLix.Tools;
 using BrareLix.Core;
 using UnityEngine.Serialization;
-using Save;
 using BrareLix.Controller;
-using BrareLix.AssetBundle;
 
 
 [CreateAssetMenu(fileName = "CustomConfig.asset", menuName = "Boomiz/Create Custom Config File")]

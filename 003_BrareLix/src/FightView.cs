@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BrareLix.Controller;
 using BrareLix.Core;
-using BrareLix.Core.UI.Jauge;
 using BrareLix.Lang;
 using BrareLix.Model;
 using BrareLix.Tools;

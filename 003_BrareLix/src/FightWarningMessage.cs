@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using BrareLix.Lang;
-using BrareLix.Core.Event;
 using BrareLix.Model;
 using BrareLix.Controller;
 

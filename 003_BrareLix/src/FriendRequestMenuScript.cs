@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using System.Collections.Generic;
-using TagPool = BrareLix.Controller.Tag;
 
 public class FriendRequestMenuScript : FriendMenuScript
 {

@@ -5,7 +5,6 @@ using BrareLix.Controller;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using TagPool = BrareLix.Controller.Tag;
 using Facebook.Unity;
 
 public class FriendSocialMenuScript : FriendMenuScript

@@ -1,6 +1,5 @@
 using UnityEngine;
 using BrareLix.Model;
-using BrareLix.Utilities;
 using System.Collections.Generic;
 using System.Linq;
 

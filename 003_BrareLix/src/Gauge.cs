@@ -1,6 +1,4 @@
 using UnityEngine;
-using Factories;
-using Managers;
 using BrareLix.Tools;
 using BrareLix.Lang;
 using UnityEngine.UI;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using TouchScript.Gestures;
-using Boomiz.Model;
-using Boomiz.Service;
 using BrareLix.Controller;
 using BrareLix.Model;
 

@@ -1,8 +1,5 @@
 using UnityEngine;
 using BrareLix.Model;
-using Boomiz.Service;
-using Boomiz.View;
-using Boomiz.Controller;
 using BrareLix.Controller;
 using BrareLix.Core;
 using BrareLix.Tools;

@@ -1,8 +1,6 @@
-using Boomiz.Controller;
 using BrareLix.Model;
 using BrareLix.Tools;
 using UnityEngine;
-using Boomiz.View;
 using BrareLix.Core;
 using BrareLix.Controller;
 

@@ -1,4 +1,3 @@
-using Boomiz.Controller;
 using BrareLix.Model;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using UnityEngine;
 using BrareLix.Controller;
 using BrareLix.Core;
 using TouchScript.Gestures;
-using Boomiz.View;
 
 	
 

@@ -1,5 +1,4 @@
 using BrareLix.Core;
-using BrareLix.ManagedButton;
 using BrareLix.Model;
 using TouchScript.Gestures;
 using UnityEngine;

@@ -1,7 +1,5 @@
 using BrareLix.Controller;
 using BrareLix.Core;
-using BrareLix.Helper;
-using BrareLix.Web;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -3,9 +3,7 @@ using BrareLix.Model;
 using UnityEngine;
 using TouchScript.Gestures;
 using BrareLix.Core;
-using BrareLix.Helper;
 using BrareLix.Controller;
-using BrareLix.MathExtends;
 
 public class KaboomScene
 {

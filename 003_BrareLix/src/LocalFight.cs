@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using BrareLix;
-using BrareLix.GameDefinition;
 using BrareLix.Model;
 using BrareLix.Controller;
 using BrareLix.Tools;

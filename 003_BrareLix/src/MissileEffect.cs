@@ -10,8 +10,6 @@ using BrareLix.Controller;
 using BrareLix.Core;
 using BrareLix.Lang;
 using BrareLix.Model;
-using BrareLix.Model.Controller;
-using BrareLix.Service;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using BrareLix.FSM;
 using BrareLix.Model;
-using BrareLix.Core.Utils;
 using BrareLix.Controller;
 
 public class NewFightTransitionScreen : MonoBehaviour

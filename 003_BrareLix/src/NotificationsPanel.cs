@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using BrareLix.Controller;
 using BrareLix.Core;
-using BrareLix.Core.Utils;
 using BrareLix.Lang;
 using BrareLix.Model;
 using UnityEngine.SceneManagement;

@@ -3,7 +3,6 @@ using UnityEngine;
 using BrareLix.Model;
 using BrareLix.Core;
 using BrareLix.Controller;
-using BrareLix.Enum;
 using BrareLix.Tools;
 
 [RequireComponent (typeof (DontDestroyOnLoad))]

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using BrareLix.Model;
 using BrareLix.Error;
-using BrareLix.Enum;
 using BrareLix.Controller;
 
 public class ProfileMenuScript : MonoBehaviour {

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using BrareLix.Controller;
 using BrareLix.Core;
 using BrareLix.Model;
-using Debug = BrareLix.Core.Debug;
 using System;
 
 public class TreeRockTimeBarScript : MonoBehaviour

@@ -1,7 +1,6 @@
 using UnityEngine;
 using BrareLix.Controller;
 
-using ServerModels;
 using System.Collections.Generic;
 using BrareLix.Model;
 
