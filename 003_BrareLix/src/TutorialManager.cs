@@ -1290,7 +1290,7 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager>
             BuildingView victim = defenseBuildings[UnityEngine.Random.Range(0, defenseBuildings.Count)];
             float finalPos =  20 * UnityEngine.Random.Range(-11, 11);
             missileStartPos = _fightContext.Opponent.SetStartPoint(finalPos, 123f + UnityEngine.Random.Range(0, 11));
-            trajectory = _fightContext.Opponent.SetTrajectory(missileStartPos, endPosition: SingletonMonoBehaviour<FightView>.Instance.DefenseMap.MapCoordToLocalPosition(victim.BuildingEntity.coordonates));
+            trajectory = _fightContext.Opponent.SetTrajectory(missileStartPos, null, SingletonMonoBehaviour<FightView>.Instance.DefenseMap.MapCoordToLocalPosition(victim.BuildingEntity.coordonates));
             _fightContext.Opponent.CreateMissile(missile, trajectory, FightSide.Attack, _fightContext.Opponent);
         }
     }
