@@ -46,7 +46,10 @@ public class TutorialFight : LocalFight
 	{
 		base.InitBattle(pDuration);
 
-		SingletonMonoBehaviour<TutorialManager>.Instance.IsLoaded = true;
+		if (TutorialManager.IsInstantiated)
+		{
+			TutorialManager.Instance.IsLoaded = true;
+		}
 	}
 
 	public override void CheckForGameOver()
