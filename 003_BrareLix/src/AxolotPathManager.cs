@@ -238,7 +238,7 @@ public class AxolotPathManager : MonoBehaviour
         {
             for (var j = 0; j < this._mapView.BuildingMap.NumberOfCaseJ; j++)
             {
-                if (_mapController.AreCoordonateAvailable(new int2() { i = i, j = j }, 1, MapType.City))
+                if (_mapController.AreCoordonateAvailable(new int2() { i = i, j = j }, 1, MapType.City, null))
                 {
                     int _dist = Math.Abs(_baseData.i - i) + Math.Abs(_baseData.j - j);
                     if (_dist < minDist)

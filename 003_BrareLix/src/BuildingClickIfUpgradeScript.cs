@@ -89,7 +89,7 @@ public class BuildingClickIfUpgradeScript : MonoBehaviour
     void OnEnable()
     {
         _time = 0;
-        SetEntity(KaboomScene.Context);
+        SetEntity((PlayerEntity)KaboomScene.Context);
 
         if (_playerEntity.gameDefinitionId == "missile_factory" && buttonEnter != null)
         {

@@ -35,7 +35,7 @@ public class BuildingClickScript : MonoBehaviour
             {
                 LaunchBuildingUpgrade uBuild = screen.GetComponent<LaunchBuildingUpgrade>();
                 var time = GameController.Instance.MapController.GetUpgradeDuration(_currentEntity)
-                    - GameController.Instance.PlayerData.Bonuses.GetNewTimestampWithBonus(_currentEntity, GameController.Instance.MapController);
+                    - GameController.Instance.PlayerData.Bonuses.GetNewTimestampWithBonus(_currentEntity, GameController.Instance.MapController, 0);
                 uBuild.SetEntity(_currentEntity, _upgradeEdge.Value.costs, _upgradeEdge.Value.conditions, time);
             }
         }

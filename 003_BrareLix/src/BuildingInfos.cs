@@ -31,7 +31,7 @@ public class BuildingInfos : MonoBehaviour
 
     void OnEnable()
     {
-        setPlayerEntity(KaboomScene.Context);
+        setPlayerEntity((PlayerEntity)KaboomScene.Context);
     }
 
     private void setPlayerEntity(PlayerEntity pPlayerEntity)

@@ -78,7 +78,7 @@ public class BuildingUpgradeBarHandler : BuildingUIElementHandler
 
     public void updateRemainingTimeText(long pRemainingTime)
     {
-        _remainingTimeText.text = LocalizationManager.ToLocalized(Utils.RemainingTimeToString(pRemainingTime));
+        _remainingTimeText.text = LocalizationManager.ToLocalized(Utils.RemainingTimeToString(pRemainingTime, DateDisplay.Days | DateDisplay.Hours | DateDisplay.Minutes | DateDisplay.Seconds));
     }
 
     private void updateProgressBar(long pNow)

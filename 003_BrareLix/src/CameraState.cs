@@ -41,7 +41,7 @@ public class CameraState : MonoBehaviour, IFSMState {
 
         switch (_actionToPerform)
         {
-            case CameraAction.AttackOrDefense:
+            case CameraAction.TransitToFight:
                 _cameraController.StartAnimationFight(!_fightContext.Player.IsDefending);
                 break;
         }

@@ -438,7 +438,7 @@ public class LaunchBuildingUpgrade : MonoBehaviour
                 if (maxStorageReached && notable)
                 {
                     // StartUpgrade runs only if the player confirms.
-                    _screenManager.ShowYesNoDialog("$warning", LocalizationManager.ToLocalized("$prod_will_be_lost_if_upgrade_yes_no"), StartUpgrade);
+                    _screenManager.ShowYesNoDialog("$warning", LocalizationManager.ToLocalized("$prod_will_be_lost_if_upgrade_yes_no"), StartUpgrade, null);
                 }
                 else
                 {

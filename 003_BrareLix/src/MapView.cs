@@ -222,7 +222,7 @@ public class MapView : SingletonMonoBehaviour<MapView>
 					EntityDefinitionEdge edge = pCurrentNode.Edges.Find(
 						(EntityDefinitionEdge e) => e.Value.actionType == ActionType.EndCycle);
 
-					_mapController.DoActionOnEntity(pEntity, edge.Value.actionId, cycleEnd.Ticks);
+					_mapController.DoActionOnEntity(pEntity, edge.Value.actionId, cycleEnd.Ticks, null);
 				}
 				break;
 

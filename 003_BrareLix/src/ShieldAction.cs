@@ -19,7 +19,7 @@ public class ShieldAction : BuildingAction
 		{
 			BoomizFightingPlayer player = (SingletonMonoBehaviour<FightView>.Instance.Context.Player.IsDefending) ? SingletonMonoBehaviour<FightView>.Instance.Context.Player : SingletonMonoBehaviour<FightView>.Instance.Context.Opponent;
 			UnityEngine.Vector3 position = new UnityEngine.Vector3(transform.localPosition.x, -58.0f, -1.05f);
-			SingletonMonoBehaviour<FightView>.Instance.Context.InstantiateShield(player.GetPlayerData().GetBuildingLevel(buildingView.BuildingEntity), position, buildingView.Owner);
+			SingletonMonoBehaviour<FightView>.Instance.Context.InstantiateShield(BrareLix.Controller.GameController.Instance.DataController.GetCityEntityLevel(player.GetPlayerData(), buildingView.BuildingEntity), position, buildingView.Owner);
 			_hasAlreadyCreatedAShield = true;
 		}
 	}

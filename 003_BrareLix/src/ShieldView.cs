@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using BrareLix.Controller;
 using BrareLix.Core;
+using BrareLix.Model;
 
 public class ShieldView : FightActor
 {

@@ -106,16 +106,16 @@ public class TrailsView : FightActor
         PlayerMissile playerMissile = GameController.Instance.FightEntityController.GetPlayerMissile(playerData, pMissileId);
         TrailData trailData = missileDefinition.TrailData[playerMissile.FightEntity.Lvl - 1];
         _modifier = trailData.Modifier;
-        trailData.trailStats.SetStat<float>(Stat.StatId.hitpoint, 1);
+        trailData.trailStats.SetStat(Stats.HITPOINT, 1);
         CurrentStats = new Stats(trailData.trailStats);
         MaxStats = new Stats(trailData.trailStats);
 
         EntityDefinitionController entityDefinitionController = GameController.Instance.EntityDefinitionController;
         BaseAnimTexture baseAnimTexture = GetComponent<BaseAnimTexture>();
         SpriteDefinition spriteDefinition = entityDefinitionController.GetSpriteDefinition(missileDefinition.trailID);
-        baseAnimTexture.SetSpriteDefinition(spriteDefinition, trailData.trailStats.GetStat((Stat.StatId.spriteWidth)), true);
+        baseAnimTexture.SetSpriteDefinition(spriteDefinition, trailData.trailStats.GetStat((Stats.SPRITE_WIDTH)), true);
 
-        GetComponent<CircleCollider2D>().radius = trailData.trailStats.GetStat(Stat.StatId.radius);
+        GetComponent<CircleCollider2D>().radius = trailData.trailStats.GetStat(Stats.RADIUS);
         _missileId = pMissileId;
 		if(_missileId == "freeze")
 		{
@@ -172,10 +172,10 @@ public class TrailsView : FightActor
             transform.localEulerAngles = transform.localEulerAngles + rotationSpeed * TimedGameObject.GetDeltaTime();
         }
         float state = 0;
-        if (HasStat((BrareLix.Model.Stat.StatId.lifeTime)))
+        if (HasStat((Stats.LIFETIME)))
         {
            
-            state = GetCurrentStat(BrareLix.Model.Stat.StatId.lifeTime) / MaxStats.GetStat(BrareLix.Model.Stat.StatId.lifeTime);
+            state = GetCurrentStat(Stats.LIFETIME) / MaxStats.GetStat(Stats.LIFETIME);
             _time += TimedGameObject.GetDeltaTime(); ;
             if(_time > _onFireTime && Type == MissileParentType.Arsonist)
             {
@@ -195,7 +195,7 @@ public class TrailsView : FightActor
             }
         }
             base.Update();
-        if (HasStat((BrareLix.Model.Stat.StatId.lifeTime)) &&  state < 0.1f && Type==MissileParentType.Freeze)
+        if (HasStat((Stats.LIFETIME)) &&  state < 0.1f && Type==MissileParentType.Freeze)
         {
             GetComponent<MeshRenderer>().material.SetColor("_TintColor", new Color(0.5f, 0.5f, 0.5f, state * 10));
         }
@@ -206,20 +206,20 @@ public class TrailsView : FightActor
         {
 				case arsonistTrailState.onFire:
 
-					_baseAnimTexture.SetSpriteDefinition(_sd, GetCurrentStat(BrareLix.Model.Stat.StatId.spriteWidth) * 1 * (1-percentageHeight), false);
+					_baseAnimTexture.SetSpriteDefinition(_sd, GetCurrentStat(Stats.SPRITE_WIDTH) * 1 * (1-percentageHeight), false);
 
 				break;
 				case arsonistTrailState.ash:
-					if(_baseAnimTexture.currentSpriteDef != _sd || _baseAnimTexture.spriteWidth < GetCurrentStat(BrareLix.Model.Stat.StatId.spriteWidth) * 0.3f)
+					if(_baseAnimTexture.currentSpriteDef != _sd || _baseAnimTexture.spriteWidth < GetCurrentStat(Stats.SPRITE_WIDTH) * 0.3f)
 					{
-						_baseAnimTexture.SetSpriteDefinition(_sd, GetCurrentStat(BrareLix.Model.Stat.StatId.spriteWidth) * Random.Range (1.1f,1f), false);
+						_baseAnimTexture.SetSpriteDefinition(_sd, GetCurrentStat(Stats.SPRITE_WIDTH) * Random.Range (1.1f,1f), false);
 					
 					}
 				break;
 				default:
 					if(_baseAnimTexture.currentSpriteDef != _sd)
 					{
-						_baseAnimTexture.SetSpriteDefinition(_sd, GetCurrentStat(BrareLix.Model.Stat.StatId.spriteWidth) , false);
+						_baseAnimTexture.SetSpriteDefinition(_sd, GetCurrentStat(Stats.SPRITE_WIDTH) , false);
 					}
 					
 				break;

@@ -24,7 +24,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 	private void DataDisplay()
 	{
 		_playerData = GameController.Instance.PlayerData;
-		PlayerEntity entity = KaboomScene.Context;
+		PlayerEntity entity = (PlayerEntity)KaboomScene.Context;
 		
 		_model = GameController.Instance.EntityDefinitionController.GetGameDefinition(entity.gameDefinitionId);
 		if(_model == null)
@@ -51,7 +51,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 			{
 				if(!GameController.Instance.CheckConditions(c))
 				{
-					ConditionText.text+= c.ToLocal("destruction")+"\n";
+					ConditionText.text+= c.ToString("destruction")+"\n";
 				}
 			}
 		}
@@ -74,9 +74,9 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 			temp.transform.localPosition = posBase * Vector3.right;
 			posBase += width + spaceBetween;
 			_displayedReward.Add(cartouche);
-			cartouche.SetValue(r._type, r._amount,true, r._id);
+			cartouche.SetValue(r.type, r.amount,true, r.id);
 		}
-		PriceText.text = _costs[0]._amount.ToString();
+		PriceText.text = _costs[0].amount.ToString();
 		PriceImage.texture = GameController.Instance.AssetBundleController.GetAssetInBundle<Texture>(GameConstants.BUNDLE_HUD,GameConstants.CURRENCY_ICON_STEM+CostAndReward.GetVirtualCurrencyCode(_costs[0]));
 		
 	}
@@ -97,7 +97,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 		{
 	 	 	if (_playerData.HasCosts(_costs))
         	{
-            	GameController.Instance.MapController.DoActionOnEntity(KaboomScene.Context, "CUT");
+            	GameController.Instance.MapController.DoActionOnEntity((PlayerEntity)KaboomScene.Context, "CUT", TimeProvider.GetServersNow().Ticks, null);
             	Close();
         	}
         	else
@@ -111,7 +111,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 	
 	ActionResult onConvert(List<CostAndReward> pAlternativeCosts)
 	{
-		ActionResult r = GameController.Instance.MapController.DoActionOnEntity(KaboomScene.Context, "CUT", TimeProvider.GetServersNow().Ticks, pAlternativeCosts);
+		ActionResult r = GameController.Instance.MapController.DoActionOnEntity((PlayerEntity)KaboomScene.Context, "CUT", TimeProvider.GetServersNow().Ticks, pAlternativeCosts);
 		return r;
 	}
 }

@@ -10,7 +10,7 @@ public class TreeRockClickScript : MonoBehaviour {
 	PlayerEntity _playerEntity;
 	void OnEnable()
 	{
-		SetEntity(KaboomScene.Context);
+		SetEntity((PlayerEntity)KaboomScene.Context);
 	}
 
 	public void SetEntity(PlayerEntity pPlayerEntity)

@@ -46,7 +46,7 @@ public class WarningAlreadyUpdatingScript : MonoBehaviour {
 	void OnEnable(){
 		// Pricing again on every enable keeps the cost current, because the remaining time keeps
 		// shrinking while the popup is hidden.
-		setEntity( KaboomScene.Context );
+		setEntity( (PlayerEntity)KaboomScene.Context );
 	}
 	
 	private void setEntity( PlayerEntity pPlayerEntity )
