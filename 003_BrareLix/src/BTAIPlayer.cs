@@ -1686,7 +1686,7 @@ public class BTAIPlayer : BoomizFightingPlayer
         string _powerName = pPowerName.ToString();
         if (PlayerFightEntities.ContainsKey(_powerName))
         {
-            UpdateCurrentFightEntity((EntityDefinitionModel)PlayerFightEntities[_powerName].Definition);
+            UpdateCurrentFightEntity(PlayerFightEntities[_powerName].Definition);
         }
 
         return selectedDefinition as PowerDefinition;

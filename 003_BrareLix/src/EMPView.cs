@@ -10,7 +10,7 @@ public class EMPView : FightActor
 	
 	public override string GameDefinitionId {
 		get {
-			return GameDefinitionId;
+			return base.GameDefinitionId;
 		}
 	}
 	

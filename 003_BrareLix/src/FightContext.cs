@@ -341,7 +341,7 @@ public abstract class FightContext : StatsHandler
                             foreach (FightActor actor in SingletonMonoBehaviour<FightView>.Instance.AllLiveMissiles)
                             {
                                 if ((actor != null && actor.Owner == pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.mine) != 0)
-                                    || (actor.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
+                                    || (actor != null && actor.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
                                 {
                                     targetedGroups.Add(actor);
                                 }
@@ -353,7 +353,7 @@ public abstract class FightContext : StatsHandler
                             foreach (FightActor building in SingletonMonoBehaviour<FightView>.Instance.GetAliveBuilding())
                             {
                                 if ((building != null && building.Owner == pOwner && ((modifierDefinition.AppliesBelonging & TargetedUnitBelonging.mine) != 0))
-                                    || (building.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
+                                    || (building != null && building.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
                                 {
                                     targetedGroups.Add(building);
                                 }
@@ -391,7 +391,7 @@ public abstract class FightContext : StatsHandler
                             foreach (FightActor actor in SingletonMonoBehaviour<FightView>.Instance.AllLiveMissiles)
                             {
                                 if ((actor != null && actor.Owner == pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.mine) != 0)
-                                    || (actor.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
+                                    || (actor != null && actor.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
                                 {
                                     targetedGroups.Add(actor);
                                 }
@@ -403,7 +403,7 @@ public abstract class FightContext : StatsHandler
                             foreach (FightActor building in SingletonMonoBehaviour<FightView>.Instance.GetAliveBuilding())
                             {
                                 if ((building != null && building.Owner == pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.mine) != 0)
-                                    || (building.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
+                                    || (building != null && building.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
                                 {
                                     targetedGroups.Add(building);
                                 }

@@ -811,6 +811,7 @@ public class FightView : SingletonMonoBehaviour<FightView>
 		missile.Definition = _fightEntityController.GetFightEntityDefinition<MissileDefinition>("bill");
 		missile.FightEntity = new FightEntityInfo (){ Id = "bill", Lvl = 1 };
 		((BoomizFightContext)Context).SetBoomizTutorialMissile (missile);
+		((BoomizFightContext)Context).SetBoomizTutorialIAMissile (missile);
         var boomizPlayerData = ((BoomizFightContext)Context).GenerateBoomizTutorialPlayerData (missile);
         var boomizIAPlayerData = ((BoomizFightContext)Context).GenerateBoomizTutorialPlayerData (missile);
         boomizIAPlayerData.MissileData.Infos = new List<FightEntityInfo> (){ new FightEntityInfo () { Id = "bill", Lvl = 1 } };
