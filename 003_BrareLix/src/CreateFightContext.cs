@@ -32,7 +32,7 @@ public class CreateFightContext : MonoBehaviour, IFSMState
 		_comp.IsDone = false;
 		_comp.IsRunning = false;
 		_comp.Information1 = "Creating Fight Context";
-		_fightContextToCreate = (FightContextType)pContext.GetEnum("Type");
+		_fightContextToCreate = (FightContextType)pContext.GetEnum("Context Type");
 	}
 
 	public void Run()
