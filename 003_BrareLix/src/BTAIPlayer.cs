@@ -5,7 +5,6 @@ using System.Linq;
 using BrareLix.Controller;
 using BrareLix.Core;
 using BrareLix.Model;
-using FullInspector;
 using BrareLix.BehaviorTree;
 
 public class BTAIPlayer : BoomizFightingPlayer
@@ -1687,7 +1686,7 @@ public class BTAIPlayer : BoomizFightingPlayer
         string _powerName = pPowerName.ToString();
         if (PlayerFightEntities.ContainsKey(_powerName))
         {
-            UpdateCurrentFightEntity((EntityDefinitionModel)PlayerFightEntities[_powerName].Definition);
+            UpdateCurrentFightEntity(PlayerFightEntities[_powerName].Definition);
         }
 
         return selectedDefinition as PowerDefinition;
