@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): assets read from folders. Resources.Load reads the
 // folder Resources.Root (by default "Resources" beside the program); an AssetBundle is a folder of
-// files; WWW reads file:// URLs and local paths. An asset is found by its name without extension:
-// a TextAsset is the file's text, a ScriptableObject is filled from the file's JSON.
+// files; WWW reads file:// URLs (a relative one, file://dir/..., against the program's folder) and
+// local paths. An asset is found by its name without extension: a TextAsset is the file's text, a
+// ScriptableObject is filled from the file's JSON.
 using System;
 using System.IO;
 using System.Linq;
@@ -71,14 +72,14 @@ namespace UnityEngine
         public string[] GetAllAssetBundles() { return _bundles.ToArray(); }
     }
 
-    /// <summary>Reads file:// URLs and local paths at once; a folder gives an AssetBundle.</summary>
+    /// <summary>Reads file:// URLs (file://dir/... relative to the program's folder) and local paths at once; a folder gives an AssetBundle.</summary>
     public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly string _path;
         public WWW(string url)
         {
             this.url = url;
-            _path = url.StartsWith("file://") ? new Uri(url).LocalPath : url;
+            _path = url.StartsWith("file:///") ? new Uri(url).LocalPath : url.StartsWith("file://") ? Path.Combine(AppContext.BaseDirectory, url.Substring(7)) : url;
             if (!File.Exists(_path) && !Directory.Exists(_path)) error = "404 Not Found: " + url;
         }
         public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
