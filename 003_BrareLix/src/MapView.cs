@@ -509,7 +509,7 @@ public class MapView : SingletonMonoBehaviour<MapView>
         for (int i = 0; i < edge.Value.conditions.Count; i++)
         {
             Condition condition = edge.Value.conditions[i];
-            if (condition.Type == ConditionType.Level || (condition.Type == ConditionType.Time && pEntity.gameDefinitionId == "townhall"))
+            if (condition.Type == ConditionType.TownHallAtLevelOrMore || (condition.Type == ConditionType.PlayerLevel && pEntity.gameDefinitionId == "townhall"))
             {
                 if ((condition.Amount <= this._dataController.GetCityEntityLevel(this._playerData, "townhall", MapType.City))
                     || (condition.Amount <= this._dataController.GetPlayerLevel(this._playerData) && pEntity.gameDefinitionId == "townhall"))
