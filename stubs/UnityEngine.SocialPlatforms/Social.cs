@@ -60,7 +60,7 @@ namespace UnityEngine
 {
     public static class Social
     {
-        public static ISocialPlatform Active { get; set; } = new NoSocialPlatform();
+        public static ISocialPlatform Active { get; } = new NoSocialPlatform();
         public static ILocalUser localUser { get { return Active.localUser; } }
     }
 }
