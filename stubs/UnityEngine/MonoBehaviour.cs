@@ -57,10 +57,11 @@ namespace UnityEngine
             EngineLoop.Step(c);
             return c;
         }
-        public Coroutine StartCoroutine(string method)
+        public Coroutine StartCoroutine(string method) { return StartCoroutine(method, null); }
+        public Coroutine StartCoroutine(string method, object value)
         {
             MethodInfo m = GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
+            return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
         }
         public void StopCoroutine(Coroutine c) { if (c != null) c.Done = true; }
         public void StopCoroutine(IEnumerator e) { foreach (Coroutine c in EngineLoop.Coroutines.Where(c => c.Stack.Contains(e))) c.Done = true; }

@@ -26,6 +26,7 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public override bool Equals(object o) { return o is Object other ? this == other : (o == null && destroyed); }
         public override int GetHashCode() { return base.GetHashCode(); }
+        public int GetInstanceID() { return base.GetHashCode(); }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
         public static void Destroy(Object o) { Destroy(o, 0f); }
@@ -35,6 +36,7 @@ namespace UnityEngine
             if (delay > 0f) { EngineLoop.Later(delay, () => Destroy(o)); return; }
             if (o is GameObject go) go.DestroyNow();
             else if (o is Component c) c.gameObject.RemoveComponent(c);
+            else if (o is ScriptableObject so && !so.destroyed) { so.Message("OnDisable"); so.Message("OnDestroy"); so.destroyed = true; }
             else o.destroyed = true;
         }
         public static void DestroyImmediate(Object o) { Destroy(o); }
@@ -53,8 +55,23 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T { name = typeof(T).Name }; }
-        public static ScriptableObject CreateInstance(Type t) { var o = (ScriptableObject)Activator.CreateInstance(t); o.name = t.Name; return o; }
+        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
+        /// <summary>Like Unity's, runs the new object's Awake and OnEnable.</summary>
+        public static ScriptableObject CreateInstance(Type t)
+        {
+            var o = (ScriptableObject)Activator.CreateInstance(t, true);
+            o.name = t.Name;
+            o.Message("Awake");
+            o.Message("OnEnable");
+            return o;
+        }
+        internal void Message(string method)
+        {
+            MethodInfo m = null;
+            for (Type t = GetType(); t != null && m == null; t = t.BaseType)
+                m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+            if (m != null) m.Invoke(this, null);
+        }
     }
 
     public class Component : Object
@@ -140,7 +157,7 @@ namespace UnityEngine
         }
         internal Component NewComponent(Type t)
         {
-            var c = (Component)Activator.CreateInstance(t);
+            var c = (Component)Activator.CreateInstance(t, true);
             c.gameObject = this;
             Serialised.FillDefaults(c);
             return c;
@@ -257,8 +274,10 @@ namespace UnityEngine
         public int GetSiblingIndex() { return _parent == null ? 0 : _parent.Children.IndexOf(this); }
         public void SetSiblingIndex(int index) { if (_parent != null) { _parent.Children.Remove(this); _parent.Children.Insert(Math.Min(index, _parent.Children.Count), this); } }
         public void Translate(Vector3 v) { localPosition += v; }
+        public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
+        public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
         public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
+        public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
         public Vector3 forward { get { return Vector3.forward; } }
         public Vector3 TransformPoint(Vector3 p) { return position + Vector3.Scale(lossyScale, p); }
         public Vector3 InverseTransformPoint(Vector3 p) { return Vector3.Scale(Inverse(lossyScale), p - position); }

@@ -141,6 +141,7 @@ namespace UnityEngine
         public int[] triangles { get; set; } = new int[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Bounds bounds { get; set; }
+        public void Clear() { _vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; bounds = new Bounds(); }
         public void RecalculateBounds()
         {
             if (_vertices.Length == 0) { bounds = new Bounds(); return; }
