@@ -5,7 +5,6 @@ using System.Linq;
 using BrareLix.Controller;
 using BrareLix.Core;
 using BrareLix.Model;
-using FullInspector;
 using BrareLix.BehaviorTree;
 
 public class BTAIPlayer : BoomizFightingPlayer
@@ -321,8 +320,8 @@ public class BTAIPlayer : BoomizFightingPlayer
         _timeLeft = _fightContext.GetCurrentStat("fightTimer") - _timePassed;
 
 
-        bt.context.Set<float>("FIGHT_TIME", _timePassed);
-        bt.context.Set<float>("FIGHT_TIME_LEFT", _timeLeft);
+        bt.context.Set("FIGHT_TIME", _timePassed);
+        bt.context.Set("FIGHT_TIME_LEFT", _timeLeft);
 
         // Update the AI
         if (!bt.IsRunning)
@@ -1235,7 +1234,7 @@ public class BTAIPlayer : BoomizFightingPlayer
                                 _position,
                             };
 
-                            CreateMissile(_missile, _customTrajectory, IsDefending ? FightSide.FightSide_Right : FightSide.FightSide_Left, IsLocalPlayer ? _fightContext.Player : _fightContext.Opponent);
+                            CreateMissile(_missile, _customTrajectory, IsDefending ? FightSide.Defense : FightSide.Attack, IsLocalPlayer ? _fightContext.Player : _fightContext.Opponent);
 
 
                             RestartFightEntityCooldown(_missile.id);
@@ -1687,7 +1686,7 @@ public class BTAIPlayer : BoomizFightingPlayer
         string _powerName = pPowerName.ToString();
         if (PlayerFightEntities.ContainsKey(_powerName))
         {
-            UpdateCurrentFightEntity((EntityDefinitionModel)PlayerFightEntities[_powerName].Definition);
+            UpdateCurrentFightEntity(PlayerFightEntities[_powerName].Definition);
         }
 
         return selectedDefinition as PowerDefinition;
@@ -1969,7 +1968,7 @@ public class BTAIPlayer : BoomizFightingPlayer
         }
 
 
-        GameObject _missileObject = CreateMissile((MissileDefinition)selectedDefinition, _customTrajectory, IsDefending ? FightSide.FightSide_Right : FightSide.FightSide_Left, IsLocalPlayer ? _fightContext.Player : _fightContext.Opponent);
+        GameObject _missileObject = CreateMissile((MissileDefinition)selectedDefinition, _customTrajectory, IsDefending ? FightSide.Defense : FightSide.Attack, IsLocalPlayer ? _fightContext.Player : _fightContext.Opponent);
         if (_missileObject != null)
         {
             LastLaunchTime = Time.time;

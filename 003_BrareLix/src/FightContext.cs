@@ -341,7 +341,7 @@ public abstract class FightContext : StatsHandler
                             foreach (FightActor actor in SingletonMonoBehaviour<FightView>.Instance.AllLiveMissiles)
                             {
                                 if ((actor != null && actor.Owner == pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.mine) != 0)
-                                    || (actor.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
+                                    || (actor != null && actor.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
                                 {
                                     targetedGroups.Add(actor);
                                 }
@@ -353,7 +353,7 @@ public abstract class FightContext : StatsHandler
                             foreach (FightActor building in SingletonMonoBehaviour<FightView>.Instance.GetAliveBuilding())
                             {
                                 if ((building != null && building.Owner == pOwner && ((modifierDefinition.AppliesBelonging & TargetedUnitBelonging.mine) != 0))
-                                    || (building.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
+                                    || (building != null && building.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
                                 {
                                     targetedGroups.Add(building);
                                 }
@@ -391,7 +391,7 @@ public abstract class FightContext : StatsHandler
                             foreach (FightActor actor in SingletonMonoBehaviour<FightView>.Instance.AllLiveMissiles)
                             {
                                 if ((actor != null && actor.Owner == pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.mine) != 0)
-                                    || (actor.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
+                                    || (actor != null && actor.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
                                 {
                                     targetedGroups.Add(actor);
                                 }
@@ -403,7 +403,7 @@ public abstract class FightContext : StatsHandler
                             foreach (FightActor building in SingletonMonoBehaviour<FightView>.Instance.GetAliveBuilding())
                             {
                                 if ((building != null && building.Owner == pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.mine) != 0)
-                                    || (building.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
+                                    || (building != null && building.Owner != pOwner && (modifierDefinition.AppliesBelonging & TargetedUnitBelonging.opponents) != 0))
                                 {
                                     targetedGroups.Add(building);
                                 }
@@ -532,15 +532,15 @@ public abstract class FightContext : StatsHandler
         List<CostAndReward> rewards = new List<CostAndReward>();
         if (rbAmount > 0)
         {
-            rewards.Add(new CostAndReward { type = CostAndRewardType.RB, amount = rbAmount });
+            rewards.Add(new CostAndReward { type = CostAndRewardType.RedBar, amount = rbAmount });
         }
         if (nsAmount > 0)
         {
-            rewards.Add(new CostAndReward { type = CostAndRewardType.NS, amount = nsAmount });
+            rewards.Add(new CostAndReward { type = CostAndRewardType.NukeNSoda, amount = nsAmount });
         }
         if (bfAmount > 0)
         {
-            rewards.Add(new CostAndReward { type = CostAndRewardType.BF, amount = bfAmount });
+            rewards.Add(new CostAndReward { type = CostAndRewardType.BlueFizz, amount = bfAmount });
         }
 
         rewards = pPlayerData.Bonuses.CalculateFightCostAndRewardWithBonus(rewards);
@@ -626,6 +626,19 @@ public abstract class FightContext : StatsHandler
         NewFightTransitionScreen.NextDestination = NewFightTransitionScreen.TransitionDestination.CityMap;
         GameController.Instance.ScreenManager.Goto(BrareLix.Controller.ScreenManager.LayerName.DOORS, "FightEntryDoors");
         Destroy(gameObject);
+    }
+
+    /// <summary>
+    /// Go to map scene, without the transition; the context stays for what follows or is destroyed
+    /// </summary>
+    public void LoadMapScene(bool pKeepContext)
+    {
+        LoadSceneOperation = SceneManager.LoadSceneAsync("Map");
+
+        if (!pKeepContext)
+        {
+            Destroy(gameObject);
+        }
     }
 
     /// <summary>

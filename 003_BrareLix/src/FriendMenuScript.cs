@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using System.Collections.Generic;
-using TagPool = BrareLix.Controller.Tag;
 using System.Linq;
 
 public class FriendMenuScript : MonoBehaviour
@@ -113,7 +112,7 @@ public class FriendMenuScript : MonoBehaviour
   {
     FriendItemScript item = createFriendItem(pStats, pStatus);
 
-    if (pStatus != FriendItemScript.FriendStatus.UNKNOWN)
+    if (pStatus != FriendItemScript.FriendStatus.SEARCHED)
       _cartouches.Add(item);
 
     return item;
@@ -186,7 +185,7 @@ public class FriendMenuScript : MonoBehaviour
       FriendItemScript.FriendStatus tag = pFriend.Status;
       switch(tag)
       {
-        case FriendItemScript.FriendStatus.UNKNOWN:
+        case FriendItemScript.FriendStatus.SEARCHED:
           prepanelLayoutRT.SetAsFirstSibling();
           break;
       }

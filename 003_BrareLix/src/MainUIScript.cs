@@ -54,6 +54,12 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 	private NetworkCalls _networkCalls;
 	public GameObject _cheatPanel;
 
+	/// <summary>
+	/// False when the map is entered behind the doors of a fight: the HUD then starts hidden and shows
+	/// at the next screen change.
+	/// </summary>
+	public static bool IsNeedToDisplayUI = true;
+
 	void Start()
 	{
 		_fightUI = transform.FindChild("Attack");
@@ -137,6 +143,12 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 		if(currentScreen != null)
 		{
 			Display(currentScreen.uiToShow);
+		}
+
+		if(!IsNeedToDisplayUI)
+		{
+			Display(UIMask.Nothing);
+			IsNeedToDisplayUI = true;
 		}
 	}
 
@@ -377,7 +389,7 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 		{
 			CanFightResult fightStatus =  GameController.Instance.PlayerData.CanFight();
 			
-			if(fightStatus == CanFightResult.OK)
+			if(fightStatus == CanFightResult.Ok)
 			{
 				NewFightTransitionScreen.NextDestination = NewFightTransitionScreen.TransitionDestination.Fight;
 				// play animation
@@ -482,7 +494,7 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 	{
 		foreach(CostAndReward reward in pReward)
 		{
-			if(reward.IsCurrency() || reward.type == CostAndRewardType.XP)
+			if(reward.IsCurrency() || reward.type == CostAndRewardType.Experience)
 			{
 				PopResourcesFrom(reward.type, reward.amount, SingletonMonoBehaviour<MapView>.instance.GetEntityGameObject(pEntity).transform.position);
 			}
@@ -527,7 +539,7 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 		Vector3 iconeposition = Vector3.zero;
 		if(gauge == null)
 		{
-			if(pType == CostAndRewardType.XP)
+			if(pType == CostAndRewardType.Experience)
 			{
 				if(ProfileButton == null)
 				{
@@ -582,10 +594,10 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 	{
 		switch(pType)
 		{
-			case CostAndRewardType.BlueBottle:		return BlueFizzGauge;
-			case CostAndRewardType.Diamond:			return HardCurrencyGauge;
-			case CostAndRewardType.NukeNSode:		return NukeNSodaGauge;
-			case CostAndRewardType.RedBull:			return RedBarGauge;
+			case CostAndRewardType.BlueFizz:		return BlueFizzGauge;
+			case CostAndRewardType.HardCurrency:			return HardCurrencyGauge;
+			case CostAndRewardType.NukeNSoda:		return NukeNSodaGauge;
+			case CostAndRewardType.RedBar:			return RedBarGauge;
 			default:								return null;
 		}
 	}

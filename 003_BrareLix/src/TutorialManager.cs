@@ -222,9 +222,9 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager>
             }
         }
 
-        if (_mapController.HasUpgradingEntity())
+        if (_mapController.HasUpgradingEntity(true))
         {
-            _mapController.FinishUpgrade(entity);
+            _mapController.FinishUpgrade(entity, TimeProvider.GetServersNow().Ticks);
         }
 
         while (_current.Objectives[0].MissionT != MissionType.Action)
@@ -715,8 +715,9 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager>
         IsLoaded = false;
 
         FightContext context = FindObjectOfType<FightContext>();
+        _fightContext = context as TutorialFight;
 
-        if (context == null)
+        if (_fightContext == null)
         {
             GameObject contextGO = new GameObject("Fight Context", typeof(TutorialFight));
             DontDestroyOnLoad(contextGO);
@@ -960,7 +961,7 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager>
         {
             amount = 10,
             id = String.Empty,
-            type = CostAndRewardType.credit
+            type = CostAndRewardType.HardCurrency
         };
 
         List<CostAndReward> tempPlayerMissionReward = new List<CostAndReward>();
@@ -1289,7 +1290,7 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager>
             BuildingView victim = defenseBuildings[UnityEngine.Random.Range(0, defenseBuildings.Count)];
             float finalPos =  20 * UnityEngine.Random.Range(-11, 11);
             missileStartPos = _fightContext.Opponent.SetStartPoint(finalPos, 123f + UnityEngine.Random.Range(0, 11));
-            trajectory = _fightContext.Opponent.SetTrajectory(missileStartPos, endPosition: SingletonMonoBehaviour<FightView>.Instance.DefenseMap.MapCoordToLocalPosition(victim.BuildingEntity.coordonates));
+            trajectory = _fightContext.Opponent.SetTrajectory(missileStartPos, null, SingletonMonoBehaviour<FightView>.Instance.DefenseMap.MapCoordToLocalPosition(victim.BuildingEntity.coordonates));
             _fightContext.Opponent.CreateMissile(missile, trajectory, FightSide.Attack, _fightContext.Opponent);
         }
     }

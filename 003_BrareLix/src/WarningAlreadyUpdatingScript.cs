@@ -46,7 +46,7 @@ public class WarningAlreadyUpdatingScript : MonoBehaviour {
 	void OnEnable(){
 		// Pricing again on every enable keeps the cost current, because the remaining time keeps
 		// shrinking while the popup is hidden.
-		setEntity( KaboomScene.Context );
+		setEntity( (PlayerEntity)KaboomScene.Context );
 	}
 	
 	private void setEntity( PlayerEntity pPlayerEntity )
@@ -112,7 +112,7 @@ public class WarningAlreadyUpdatingScript : MonoBehaviour {
 		
 		_cost = new CostAndReward();
 		_cost.amount = HC;
-		_cost.type = CostAndRewardType.RESOURCES_HARD_CURRENCY;
+		_cost.type = CostAndRewardType.HardCurrency;
 		
 		bool hasCost = data.HasCost(_cost);
 		
@@ -168,7 +168,7 @@ public class WarningAlreadyUpdatingScript : MonoBehaviour {
 
 		// Only a completed finish is sent to analytics; any other result leads to the shop
 		// instead.
-		if( result == ActionResult.ACTION_DONE )
+		if( result == ActionResult.ok )
 		{
 			
 			AnalyticsUtils.SendHCUsedEvent(new System.Collections.Generic.List<CostAndReward>() {_cost}, new string[]{"action","accelerate_time","entity",AnalyticsUtils.GetEntitySelectedAnalyticsID() } );
