@@ -8,6 +8,7 @@
  * IsQuittingFight, so each quit must set it again.
  */
 using BrareLix.Controller;
+using BrareLix.Lang;
 using BrareLix.Model;
 using UnityEngine;
 using UnityEngine.UI;
@@ -250,7 +251,7 @@ public class FightTransitionScreen : MonoBehaviour
 				{
 					_currentState = State.LoadingScene;
 					MainUIScript.IsNeedToDisplayUI = false;
-					_context.LoadMapScene();
+					_context.LoadMapScene(false);
 					_loadSceneStatus = _context.LoadSceneOperation;
 				}
 				break;
@@ -415,7 +416,7 @@ public class FightTransitionScreen : MonoBehaviour
 			// dialog the even branch is taken.
 			if (!int.TryParse(PhotonNetwork.room.customProperties["C3"].ToString(), out isDefending))
 			{
-				ScreenManager.ShowSimpleDialog("Room properties error", "The property IsDefending in the room " + PhotonNetwork.room.name + "nust be an integer.");
+				_screenManager.ShowSimpleDialog("Room properties error", "The property IsDefending in the room " + PhotonNetwork.room.name + "nust be an integer.");
 			}
 
 
@@ -437,7 +438,7 @@ public class FightTransitionScreen : MonoBehaviour
 			
 			if (!int.TryParse(PhotonNetwork.room.customProperties["C3"].ToString(), out isDefending))
 			{
-				ScreenManager.ShowSimpleDialog("Room properties error", "The property IsDefending in the room " + PhotonNetwork.room.name + "nust be an integer.");
+				_screenManager.ShowSimpleDialog("Room properties error", "The property IsDefending in the room " + PhotonNetwork.room.name + "nust be an integer.");
 			}
 
 			if(isDefending % 2 == 0)

@@ -146,7 +146,7 @@ public class FriendMenuScript : MonoBehaviour
     //When the position of the item is reached, play the pop animation
     sulg.OnEndTranslateOnce += () =>
     {
-      friend.PopAnimation ();
+      friend.PopAnimation (0f);
     };
 
     return friend;

@@ -153,7 +153,7 @@ public class StatusBuildingBar : MonoBehaviour
 		if (_collectButton != null)
 		{
 			// Collecting is allowed only while storage for these rewards is not at its maximum.
-			_collectButton.interactable = !_playerData.IsMaxStorageCapacityReached(_rewards);
+			_collectButton.interactable = !_playerData.AreMaxStorageCapacitiesReached(_rewards);
 		}
 	}
 
