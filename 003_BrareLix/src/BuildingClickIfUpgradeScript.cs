@@ -89,7 +89,7 @@ public class BuildingClickIfUpgradeScript : MonoBehaviour
     void OnEnable()
     {
         _time = 0;
-        SetEntity(KaboomScene.Context);
+        SetEntity((PlayerEntity)KaboomScene.Context);
 
         if (_playerEntity.gameDefinitionId == "missile_factory" && buttonEnter != null)
         {
@@ -186,7 +186,7 @@ public class BuildingClickIfUpgradeScript : MonoBehaviour
         {
             ActionResult result = doRush();
 
-            if (result == ActionResult.Success)
+            if (result == ActionResult.ok)
             {
                 buttonRush.interactable = false;
                 SingletonMonoBehaviour<SoundController>.Instance.Play("building_upgrade_over", "Notification");

@@ -222,7 +222,7 @@ public class MapView : SingletonMonoBehaviour<MapView>
 					EntityDefinitionEdge edge = pCurrentNode.Edges.Find(
 						(EntityDefinitionEdge e) => e.Value.actionType == ActionType.EndCycle);
 
-					_mapController.DoActionOnEntity(pEntity, edge.Value.actionId, cycleEnd.Ticks);
+					_mapController.DoActionOnEntity(pEntity, edge.Value.actionId, cycleEnd.Ticks, null);
 				}
 				break;
 
@@ -794,7 +794,7 @@ public class MapView : SingletonMonoBehaviour<MapView>
 			if (edgeResult != null)
 			{
 				ActionResult response = _mapController.RecoltEntity(pPlayerEntity);
-				if(response == ActionResult.OK)
+				if(response == ActionResult.ok)
 					this.createRecoltText(pPlayerEntity, edgeResult);
 
 				currentNode = model.FindNodeOrEntry(n => n.Id == pPlayerEntity.currentNode);

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using BrareLix.FSM;
 using BrareLix.Model;
-using BrareLix.Core.Utils;
 using BrareLix.Controller;
 
 public class NewFightTransitionScreen : MonoBehaviour
@@ -70,7 +69,7 @@ public class NewFightTransitionScreen : MonoBehaviour
         anim = GetComponent<Animation>();
         _cameraController = FindObjectOfType<CameraController>();
         _gestureListener = GameObject.FindObjectOfType<GestureListener>();
-        graphRunner = gameObject.AddComponent<IxlarioGraphRunner>();
+        graphRunner = gameObject.AddComponent<BoomizGraphRunner>();
     }
 
     // Use this for initialization

@@ -24,7 +24,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 	private void DataDisplay()
 	{
 		_playerData = GameController.Instance.PlayerData;
-		PlayerEntity entity = KaboomScene.Context;
+		PlayerEntity entity = (PlayerEntity)KaboomScene.Context;
 		
 		_model = GameController.Instance.EntityDefinitionController.GetGameDefinition(entity.gameDefinitionId);
 		if(_model == null)
@@ -32,7 +32,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 			return;
 		}
 		_currentNode = _model.FindNodeOrEntry((EntityDefinitionNode n) => n.Id == entity.currentNode);
-		_actionEdge = _currentNode.Edges.Find((EntityDefinitionEdge e) => e.Value.actionId == GameConstant.CUT_ACTION_ID);
+		_actionEdge = _currentNode.Edges.Find((EntityDefinitionEdge e) => e.Value.actionId == GameConstants.CUT_ACTION_ID);
 		if (_actionEdge == null)
 		{
 			return;
@@ -40,7 +40,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 		_costs = _actionEdge.Value.costs;
         _rewards = _actionEdge.Value.rewards;
 	
-		ActionText.text = LocalizationManager.ToLocalized(string.Format("${0}_{1}", GameConstant.CUT_ACTION_ID.ToLower(), entity.gameDefinitionId.ToLower()));
+		ActionText.text = LocalizationManager.ToLocalized(string.Format("${0}_{1}", GameConstants.CUT_ACTION_ID.ToLower(), entity.gameDefinitionId.ToLower()));
 		ConditionText.text = string.Empty;
 		bool condition = GameController.Instance.CheckConditions(_actionEdge.Value.conditions);
 		buttonToUpdate.gameObject.SetActive(condition);
@@ -51,7 +51,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 			{
 				if(!GameController.Instance.CheckConditions(c))
 				{
-					ConditionText.text+= c.ToLocal("destruction")+"\n";
+					ConditionText.text+= c.ToString("destruction")+"\n";
 				}
 			}
 		}
@@ -61,7 +61,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
         }
         _displayedReward.Clear();
 		
-        GameObject display = GameController.Instance.AssetBundleController.GetAssetInBundle<GameObject>(GameConstant.BUNDLE_SCREENS, "Cartouche_Resource");
+        GameObject display = GameController.Instance.AssetBundleController.GetAssetInBundle<GameObject>(GameConstants.BUNDLE_SCREENS, "Cartouche_Resource");
 		int posBase = 0;
 		int width = (int)((RectTransform)display.transform).rect.width;
 		int spaceBetween = 20;
@@ -74,10 +74,10 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 			temp.transform.localPosition = posBase * Vector3.right;
 			posBase += width + spaceBetween;
 			_displayedReward.Add(cartouche);
-			cartouche.SetValue(r._type, r._amount,true, r._id);
+			cartouche.SetValue(r.type, r.amount,true, r.id);
 		}
-		PriceText.text = _costs[0]._amount.ToString();
-		PriceImage.texture = GameController.Instance.AssetBundleController.GetAssetInBundle<Texture>(GameConstant.BUNDLE_HUD,GameConstant.CURRENCY_ICON_STEM+CostAndReward.GetVirtualCurrencyCode(_costs[0]));
+		PriceText.text = _costs[0].amount.ToString();
+		PriceImage.texture = GameController.Instance.AssetBundleController.GetAssetInBundle<Texture>(GameConstants.BUNDLE_HUD,GameConstants.CURRENCY_ICON_STEM+CostAndReward.GetVirtualCurrencyCode(_costs[0]));
 		
 	}
 
@@ -97,7 +97,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 		{
 	 	 	if (_playerData.HasCosts(_costs))
         	{
-            	GameController.Instance.MapController.DoActionOnEntity(KaboomScene.Context, "CUT");
+            	GameController.Instance.MapController.DoActionOnEntity((PlayerEntity)KaboomScene.Context, "CUT", TimeProvider.GetServersNow().Ticks, null);
             	Close();
         	}
         	else
@@ -111,7 +111,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 	
 	ActionResult onConvert(List<CostAndReward> pAlternativeCosts)
 	{
-		ActionResult r = GameController.Instance.MapController.DoActionOnEntity(KaboomScene.Context, "CUT", TimeProvider.GetServersNow().Ticks, pAlternativeCosts);
+		ActionResult r = GameController.Instance.MapController.DoActionOnEntity((PlayerEntity)KaboomScene.Context, "CUT", TimeProvider.GetServersNow().Ticks, pAlternativeCosts);
 		return r;
 	}
 }
