@@ -113,14 +113,14 @@ public class BoomizTutorialFightTransitionScreen : MonoBehaviour
     UnityEngine.Object.DontDestroyOnLoad(context);
 
     PlayerMissile pMissile = new PlayerMissile();
-    // The player's missile is rebuilt at level 1 with one unit, keeping only its id.
-    pMissile.MissileItem = new MissileItem { Id = Missile.MissileItem.Id, Amount = 1, Lvl = 1 };
+    // The player's missile is rebuilt at level 1, keeping only its id.
+    pMissile.FightEntity = new FightEntityInfo { Id = Missile.FightEntity.Id, Lvl = 1 };
     pMissile.Missile = Singleton<GameController>.Instance.FightEntityController.GetFightEntityDefinition<MissileDefinition>(Missile.GetId());
     _context.SetBoomizTutorialMissile(pMissile);
 
     PlayerMissile pIAMissile = new PlayerMissile();
     // The scripted opponent always uses the bill missile at level 1.
-    pIAMissile.MissileItem = new MissileItem { Id = "bill", Amount = 1, Lvl = 1 };
+    pIAMissile.FightEntity = new FightEntityInfo { Id = "bill", Lvl = 1 };
     pIAMissile.Missile = Singleton<GameController>.Instance.FightEntityController.GetFightEntityDefinition<MissileDefinition>("bill");
     _context.SetBoomizTutorialIAMissile(pIAMissile);
  
