@@ -115,7 +115,7 @@ public class BuildingClickIfUpgradeScript : MonoBehaviour
 
     public void SetEntity(PlayerEntity pPlayerEntity)
     {
-        _resourceCost = new CostAndReward() { type = CostAndRewardType.Currency, amount = 0, id = string.Empty };
+        _resourceCost = new CostAndReward() { type = CostAndRewardType.HardCurrency, amount = 0, id = string.Empty };
         _playerEntity = pPlayerEntity;
         _model = GameController.Instance.EntityDefinitionController.GetGameDefinition(_playerEntity.gameDefinitionId);
         _currentNode = _model.FindNodeOrEntry(n => n.Id == _playerEntity.currentNode);
