@@ -54,7 +54,7 @@ namespace BrareLix.Model
 			}
 
 			LinearEquation lastEquation = _conversionEquation.allEquation[_conversionEquation.allEquation.Count - 1];
-			if (lastEquation.maxValue < pReferenceAmountToConvert)
+			if (lastEquation.maxValue <= pReferenceAmountToConvert)
 			{
 				float lastCoeffOfEquation = lastEquation.coeff;
 				float lastYIntercertOfEquation = lastEquation.yIntercept;
