@@ -2,7 +2,8 @@
 // folder Resources.Root (by default "Resources" beside the program); an AssetBundle is a folder of
 // files; WWW reads file:// URLs (a relative one, file://dir/..., against the program's folder) and
 // local paths. An asset is found by its name without extension: a TextAsset is the file's text, a
-// ScriptableObject is filled from the file's JSON.
+// ScriptableObject is filled from the file's JSON, an AudioMixer's file lists its group names one a
+// line. A sprite, texture or audio clip is a blank placeholder (art and sound are not shipped).
 using System;
 using System.IO;
 using System.Linq;
@@ -26,17 +27,28 @@ namespace UnityEngine
                 ? Directory.GetFiles(dir).FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), stem, StringComparison.OrdinalIgnoreCase)
                                                             || string.Equals(Path.GetFileName(f), stem, StringComparison.OrdinalIgnoreCase))
                 : null;
+            Object asset = Placeholder(type);
+            if (asset != null) { asset.name = stem; return asset; }
             if (file == null) return null;
-            Object asset;
             if (type.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(File.ReadAllText(file));
             else if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
                 asset = ScriptableObject.CreateInstance(type);
                 JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
             }
+            else if (type == typeof(Audio.AudioMixer)) asset = new Audio.AudioMixer(File.ReadAllLines(file));
             else return null;
             asset.name = Path.GetFileNameWithoutExtension(file);
             return asset;
+        }
+
+        /// <summary>Art and sound are not shipped: a sprite, texture or audio clip is a blank one, found or not.</summary>
+        static Object Placeholder(Type type)
+        {
+            if (type == typeof(Texture) || type == typeof(Texture2D)) return new Texture2D(1024, 1024);
+            if (type == typeof(Sprite)) return new Sprite { texture = new Texture2D(1024, 1024) };
+            if (type == typeof(AudioClip)) return new AudioClip();
+            return null;
         }
     }
 

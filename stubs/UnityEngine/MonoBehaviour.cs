@@ -41,6 +41,15 @@ namespace UnityEngine
             object r = m.Invoke(this, null);
             if (r is IEnumerator e) StartCoroutine(e);
         }
+        /// <summary>Calls the one-parameter method <paramref name="method"/> if this behaviour has one.</summary>
+        internal void Message(string method, object arg)
+        {
+            MethodInfo m = null;
+            for (Type t = GetType(); t != null && m == null; t = t.BaseType)
+                m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsInstanceOfType(arg));
+            if (m != null) m.Invoke(this, new[] { arg });
+        }
         internal void Awaken()
         {
             awoken = true;
@@ -82,13 +91,14 @@ namespace UnityEngine
 
         internal static void Later(float delay, Action a) { _later.Add(new KeyValuePair<float, Action>(Time.time + delay, a)); }
 
-        /// <summary>Runs one frame of <paramref name="deltaTime"/> seconds: Start, Update, coroutines, Invoke, LateUpdate.</summary>
+        /// <summary>Runs one frame of <paramref name="deltaTime"/> seconds: Start, 2D triggers, Update, coroutines, Invoke, LateUpdate.</summary>
         public static void Tick(float deltaTime = 1f / 30f)
         {
             Time.Advance(deltaTime);
             Behaviours.RemoveAll(b => b.destroyed);
             foreach (MonoBehaviour b in Behaviours.ToList())
                 if (!b.started && Runs(b)) { b.started = true; b.Message("Start"); }
+            Physics2D.Step();
             foreach (MonoBehaviour b in Behaviours.ToList())
                 if (b.started && Runs(b)) b.Message("Update");
             foreach (Coroutine c in Coroutines.ToList()) if (Time.time >= c.WaitUntil) Step(c);

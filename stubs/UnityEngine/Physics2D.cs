@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's 2D physics (Collider2D, BoxCollider2D, CircleCollider2D,
 // RaycastHit2D, Physics2D, LayerMask) and the 3D Collider. Shapes are axis-aligned (rotation is
-// ignored) and placed by the Transform's position and scale; queries test them geometrically.
+// ignored) and placed by the Transform's position and scale; queries test them geometrically. Each
+// frame, pairs that start or stop overlapping, one of them a trigger, get OnTriggerEnter2D/Exit2D.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -99,6 +100,34 @@ namespace UnityEngine
         {
             return GameObject.All.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Collider2D>()).Where(c => c.enabled);
         }
+        static HashSet<KeyValuePair<Collider2D, Collider2D>> _touching = new HashSet<KeyValuePair<Collider2D, Collider2D>>();
+
+        /// <summary>One physics step: raises the trigger messages of pairs that began or ended overlapping.</summary>
+        internal static void Step()
+        {
+            var all = Active().ToList();
+            var now = new HashSet<KeyValuePair<Collider2D, Collider2D>>();
+            for (int i = 0; i < all.Count; i++)
+                for (int j = i + 1; j < all.Count; j++)
+                    if ((all[i].isTrigger || all[j].isTrigger) && all[i].gameObject != all[j].gameObject && Overlap(all[i], all[j]))
+                        now.Add(new KeyValuePair<Collider2D, Collider2D>(all[i], all[j]));
+            foreach (var p in now.Where(p => !_touching.Contains(p)).ToList()) { Send(p.Key, "OnTriggerEnter2D", p.Value); Send(p.Value, "OnTriggerEnter2D", p.Key); }
+            foreach (var p in _touching.Where(p => !now.Contains(p)).ToList()) { Send(p.Key, "OnTriggerExit2D", p.Value); Send(p.Value, "OnTriggerExit2D", p.Key); }
+            _touching = now;
+        }
+        static void Send(Collider2D to, string message, Collider2D other)
+        {
+            if (to && other)
+                foreach (MonoBehaviour mb in to.gameObject.GetComponents<MonoBehaviour>()) if (mb) mb.Message(message, other);
+        }
+        static bool Overlap(Collider2D a, Collider2D b)
+        {
+            if (a is CircleCollider2D ca) return b.DistanceTo(a.Center) <= ca.WorldRadius;
+            if (b is CircleCollider2D cb) return a.DistanceTo(b.Center) <= cb.WorldRadius;
+            Bounds x = a.bounds, y = b.bounds;
+            return x.min.x <= y.max.x && y.min.x <= x.max.x && x.min.y <= y.max.y && y.min.y <= x.max.y;
+        }
+
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = -1)
         {
             return Active().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0 && c.DistanceTo(point) <= radius).ToArray();
