@@ -21,7 +21,7 @@ namespace UnityEngine.AI
 
     public class NavMeshAgent : Behaviour
     {
-        Vector3? _destination;
+        [System.NonSerialized] Vector3? _destination;
         public float speed { get; set; } = 3.5f;
         public float stoppingDistance { get; set; }
         public bool pathPending { get { return false; } }

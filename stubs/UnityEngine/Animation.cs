@@ -18,8 +18,8 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, object> _parameters = new Dictionary<string, object>();
-        string _state;
+        [NonSerialized] readonly Dictionary<string, object> _parameters = new Dictionary<string, object>();
+        [NonSerialized] string _state;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
 
@@ -53,7 +53,7 @@ namespace UnityEngine
     /// <summary>Legacy animation: Play records the clip's name and reports it as playing.</summary>
     public class Animation : Behaviour
     {
-        string _playing;
+        [NonSerialized] string _playing;
         public bool Play(string animation) { _playing = animation; return true; }
         public bool IsPlaying(string name) { return _playing == name; }
         public bool isPlaying { get { return _playing != null; } }

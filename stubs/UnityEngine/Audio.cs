@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's audio (AudioSource, AudioClip, AudioListener, UnityEngine.Audio's
 // AudioMixer): silent. A source "plays" for its clip's length (for ever when looping).
+using System;
 using System.Linq;
 using UnityEngine.Audio;
 
@@ -19,7 +20,7 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        float _playedAt = float.NaN;
+        [NonSerialized] float _playedAt = float.NaN;
         public AudioClip clip { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool loop { get; set; }

@@ -1,9 +1,9 @@
 // Stand-in for the Unity engine (UnityEngine): Object.Instantiate and the serialised state it copies.
 // A clone of a GameObject (or of a component's GameObject) gets the same components and children,
 // with the serialised fields copied (public or [SerializeField], of serialisable types; the stand-in's
-// own engine components copy all their state); references into the cloned hierarchy point at the
-// clone's objects; then Awake/OnEnable run as for a new object. Listeners added at run time to
-// UnityEvents are not copied, as in Unity.
+// own engine components copy all their fields but the [NonSerialized] run-time ones); references into
+// the cloned hierarchy point at the clone's objects; then Awake/OnEnable run as for a new object.
+// Listeners added at run time to UnityEvents are not copied, as in Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -99,7 +99,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
                     if (typeof(Delegate).IsAssignableFrom(f.FieldType) || (t == typeof(Transform) && f.FieldType != typeof(Vector3) && f.FieldType != typeof(Quaternion))) continue;
-                    if (!engine && !IsSerialised(f)) continue;
+                    if (f.IsNotSerialized || (!engine && !IsSerialised(f))) continue;
                     f.SetValue(to, CopyValue(f.GetValue(from), map, depth, engine));
                 }
             }

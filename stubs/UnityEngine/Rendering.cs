@@ -105,7 +105,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        Material _instance;
+        [NonSerialized] Material _instance;
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
         /// <summary>Like Unity's: the first read makes the renderer's own copy of the shared material.</summary>
@@ -153,7 +153,7 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        Mesh _instance;
+        [NonSerialized] Mesh _instance;
         public Mesh sharedMesh { get; set; }
         /// <summary>Like Unity's: the first read makes the filter's own copy of the shared mesh.</summary>
         public Mesh mesh
