@@ -38,7 +38,10 @@ namespace UnityEngine
                 _methods[method] = m;
             }
             if (m == null) return;
-            object r = m.Invoke(this, null);
+            object r;
+            // As in Unity, an exception in a message is logged and the frame goes on.
+            try { r = m.Invoke(this, null); }
+            catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); return; }
             if (r is IEnumerator e) StartCoroutine(e);
         }
         /// <summary>Calls the one-parameter method <paramref name="method"/> if this behaviour has one.</summary>
@@ -115,7 +118,10 @@ namespace UnityEngine
             {
                 if (c.Owner.destroyed || !c.Owner.gameObject.activeInHierarchy || c.Stack.Count == 0) { c.Done = true; return; }
                 IEnumerator top = c.Stack.Peek();
-                if (!top.MoveNext()) { c.Stack.Pop(); continue; }
+                bool more;
+                try { more = top.MoveNext(); }
+                catch (Exception ex) { Debug.LogException(ex); c.Done = true; return; }
+                if (!more) { c.Stack.Pop(); continue; }
                 object y = top.Current;
                 if (y is IEnumerator nested) { c.Stack.Push(nested); continue; }
                 if (y is WaitForSeconds w) c.WaitUntil = Time.time + w.Seconds;

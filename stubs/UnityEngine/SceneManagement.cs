@@ -60,7 +60,13 @@ namespace UnityEngine.SceneManagement
                     Object.Destroy(go);
                 _active = scene;
             }
-            if (sceneLoaded != null) sceneLoaded(scene, mode);
+            if (sceneLoaded == null) return;
+            // As in Unity, an exception in a handler is logged and the other handlers still run.
+            foreach (UnityAction<Scene, LoadSceneMode> handler in sceneLoaded.GetInvocationList())
+            {
+                try { handler(scene, mode); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
     }
 }
