@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using BrareLix.Controller;
+using UnityEngine;
+using Xunit;
+
+// The engine, the console, the localisation tables and the game are static: tests run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BrareLix.Tests
+{
+    /// <summary>Starts the game once, as the example does, on a fresh device and a fresh server.</summary>
+    public class GameFixture
+    {
+        public readonly bool Ready;
+
+        public GameFixture()
+        {
+            if (Directory.Exists(Application.persistentDataPath))
+                Directory.Delete(Application.persistentDataPath, true);
+            Ready = Program.Start(3000);
+        }
+
+        public GameController Game { get { return Singleton<GameController>.Instance; } }
+    }
+
+    /// <summary>Tests through the started game share it (and the engine's static state) and run one after another.</summary>
+    [CollectionDefinition("game")]
+    public class GameCollection : ICollectionFixture<GameFixture> { }
+
+    [Collection("game")]
+    public class StartTests
+    {
+        private readonly GameFixture _game;
+        public StartTests(GameFixture pGame) { _game = pGame; }
+
+        [Fact]
+        public void TheStartReachesGameReadyWithANewAccountAndTheBundles()
+        {
+            Assert.True(_game.Ready);
+            Assert.True(_game.Game.PlayerData.IsInit);
+            Assert.False(string.IsNullOrEmpty(_game.Game.NetworkController.PlayFabId));
+            Assert.NotNull(_game.Game.AssetBundleController.GetAssetInBundle<TextAsset>("gamedata", "Levels"));
+        }
+    }
+}
