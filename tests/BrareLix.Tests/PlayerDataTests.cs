@@ -29,5 +29,58 @@ namespace BrareLix.Tests
             Assert.Equal(3, update[PlayerStatistics.TOTAL_WIN_KEY]);
             Assert.False(update.ContainsKey(PlayerStatistics.MISSILE_AMOUNT_PREFIX + "rocket"));
         }
+
+        [Fact]
+        public void CurrenciesAreCreditedUpToTheirStorageAndPaid()
+        {
+            var player = new PlayerData();
+            player.SetVirtualCurrencyData(new Dictionary<string, int> { { "RB", 50 }, { "HC", 5 } });
+            CurrencyCurrentMax redBar = player.VirtualCurrency["RB"];
+            redBar.Max = 100;
+            player.VirtualCurrency["RB"] = redBar;
+
+            List<CostAndReward> credited = player.CreditRewards(new List<CostAndReward>
+            {
+                new CostAndReward { type = CostAndRewardType.RedBar, amount = 80 },
+                new CostAndReward { type = CostAndRewardType.HardCurrency, amount = 1000 },
+                new CostAndReward { type = CostAndRewardType.Experience, amount = 30 },
+            });
+
+            Assert.Equal(50, credited[0].amount);
+            Assert.Equal(100, player.GetCurrency("RB"));
+            Assert.Equal(1005, player.GetCurrency("HC"));
+            Assert.Equal(0, player.GetCurrency("NS"));
+            Assert.Equal(30, player.PlayerStats.XP);
+            Assert.False(player.HasCost(new CostAndReward { type = CostAndRewardType.RedBar, amount = 101 }));
+            player.PayCosts(new List<CostAndReward> { new CostAndReward { type = CostAndRewardType.RedBar, amount = 40 } });
+            Assert.Equal(60, player.GetCurrency("RB"));
+        }
+
+        [Fact]
+        public void MapsLoadoutsAndMissionsComeFromTheSavedDataAndDecideWhetherThePlayerCanFight()
+        {
+            var player = new PlayerData();
+            player.SetData(new Dictionary<string, string>
+            {
+                { "nextID", "2" },
+                { "defMap", "{\"entitiesOnMap\":[{\"id\":1,\"gameDefinitionId\":\"bunker\",\"currentNode\":\"lvl_1\",\"coordonates\":{\"i\":2,\"j\":3}}]}" },
+                { "missile_data", "{\"Infos\":[{\"Id\":\"rocket\",\"Lvl\":2}],\"Attacks\":[\"rocket\"],\"Defenses\":[\"rocket\"]}" },
+                { "MissionStatus", "Build_1@3?1" },
+                { "tuto", "done" },
+            });
+            player.AddCityEntity(new PlayerEntity { gameDefinitionId = "missile_launcher" }, MapType.Defense);
+            player.AddCityEntity(new PlayerEntity { gameDefinitionId = "attack_whale" }, MapType.Whale);
+
+            Assert.False(player.IsInTuto);
+            Assert.Equal(3, player.GetCityEntity("missile_launcher").id);
+            Assert.Equal(3, player.GetAllCityEntities().Count);
+            Assert.Equal(new int2 { i = 2, j = 3 }, player.GetCityEntity(1, MapType.Defense).coordonates);
+            Assert.Equal(2, player.MissileData.GetFightEntityUpgradeLvl("rocket"));
+            Assert.Equal(1, player.GetFightEntityMaxCapacity(FightEntityType.Missile, false));
+            Assert.Equal(CanFightResult.DefenseMissing, player.CanFight());
+            player.GetAllCityEntities(MapType.Defense).ForEach(e => e.IsActiveDefenseEntity = true);
+            Assert.Equal(CanFightResult.Ok, player.CanFight());
+            Assert.Equal(MissionProgressStatus.InProgress, player.MissionsInProgress[0].objectives[0].Status);
+        }
     }
 }
