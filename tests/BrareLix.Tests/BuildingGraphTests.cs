@@ -60,5 +60,29 @@ namespace BrareLix.Tests
             Assert.Equal(300, (level2 * 2f).GetStat("hitpoint"));
             Assert.Equal(15000, (level1 * level2).GetStat(StatType.hitpoint));
         }
+
+        static ModifierDefinition Buff(ModifierType pType, Operand pOperand, float pValue, bool pIsPercent)
+        {
+            return new ModifierDefinition { Category = ModifierCategory.Buff, Type = pType, Duration = 10,
+                Buff = new ModifierOperation { StatName = Stats.SPEED, Operand = pOperand, Value = pValue, IsPercent = pIsPercent } };
+        }
+
+        [Fact]
+        public void BuffsApplyOnTheBaseStatAndADebuffRemovesTheDebuffableOnes()
+        {
+            var missile = new GameObject("missile").AddComponent<StatsHandler>();
+            missile.SetBaseStat(StatType.speed, 10);
+
+            missile.AddModifierFromDefinition("power_increasespeed", Buff(ModifierType.Debuffable, Operand.Add, 50, true));
+            Assert.Equal(15, missile.GetCurrentStat(StatType.speed));
+            missile.AddModifierFromDefinition("power_timer", Buff(ModifierType.NonDebuffable, Operand.Add, 2, false));
+            Assert.Equal(18, missile.GetCurrentStat(StatType.speed));
+            missile.AddModifierFromDefinition("power_reducespeed", Buff(ModifierType.Punctual, Operand.Mult, 2, false));
+            Assert.Equal(20, missile.GetBaseStat(StatType.speed));
+
+            missile.AddModifierFromDefinition("power_iem", new ModifierDefinition { Category = ModifierCategory.Debuff });
+            Assert.Equal(22, missile.GetCurrentStat(StatType.speed));
+            Object.Destroy(missile.gameObject);
+        }
     }
 }
