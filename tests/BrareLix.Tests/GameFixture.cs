@@ -1,11 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BrareLix.Controller;
 using UnityEngine;
 using Xunit;
+using Xunit.Abstractions;
 
-// The engine, the console, the localisation tables and the game are static: tests run one after another.
+// The engine, the console, the localisation tables and the game are static: tests run one after
+// another, and the tests through the started game last, on the tables its start loaded.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("BrareLix.Tests.GameLast", "BrareLix.Tests")]
 
 namespace BrareLix.Tests
 {
@@ -22,6 +27,14 @@ namespace BrareLix.Tests
         }
 
         public GameController Game { get { return Singleton<GameController>.Instance; } }
+    }
+
+    public class GameLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> pCollections)
+        {
+            return pCollections.OrderBy(c => c.DisplayName == "game");
+        }
     }
 
     /// <summary>Tests through the started game share it (and the engine's static state) and run one after another.</summary>
