@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
-// The allowed-buttons filter of the game's input: while the list holds names (tutorial steps, duel start),
-// only the buttons of these names take clicks; with an empty list every button does.
+// The allowed-buttons list of the game's input: the names of the buttons that tutorial steps and the duel
+// start let take clicks (an empty list: every button).
 public static class BoomizInputModule
 {
     private static readonly List<string> _allowedButtons = new List<string>();
@@ -17,10 +17,5 @@ public static class BoomizInputModule
     public static void ClearAllowedButtons()
     {
         _allowedButtons.Clear();
-    }
-
-    public static bool IsButtonAllowed(string pButtonName)
-    {
-        return _allowedButtons.Count == 0 || _allowedButtons.Contains(pButtonName);
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         public TextAsset(string text) { this.text = text; }
         public string text { get; private set; }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
     }
 
     internal static class AssetFiles
@@ -101,7 +100,6 @@ namespace UnityEngine
         public float progress { get { return 1f; } }
         public override bool keepWaiting { get { return false; } }
         public string text { get { return error == null && File.Exists(_path) ? File.ReadAllText(_path) : ""; } }
-        public byte[] bytes { get { return error == null && File.Exists(_path) ? File.ReadAllBytes(_path) : new byte[0]; } }
         public AssetBundle assetBundle { get { return error == null && Directory.Exists(_path) ? new AssetBundle(_path) : null; } }
         public void Dispose() { }
     }

@@ -81,7 +81,6 @@ namespace UnityEngine
         public void StopAllCoroutines() { foreach (Coroutine c in EngineLoop.Coroutines.Where(c => c.Owner == this)) c.Done = true; }
 
         public void Invoke(string method, float delay) { EngineLoop.Later(delay, () => { if (!destroyed) Message(method); }); }
-        public void CancelInvoke() { }
         public static void print(object message) { Debug.Log(message); }
     }
 

@@ -79,7 +79,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public override string name { get { return gameObject != null ? gameObject.name : base.name; } set { if (gameObject != null) gameObject.name = value; else base.name = value; } }
         public Transform transform { get { return gameObject.transform; } }
-        public bool CompareTag(string tag) { return gameObject.CompareTag(tag); }
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
         public Component GetComponent(Type t) { return gameObject.GetComponent(t); }
@@ -87,7 +86,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
-        public void SendMessage(string method) { gameObject.SendMessage(method); }
     }
 
     public class Behaviour : Component
@@ -201,15 +199,10 @@ namespace UnityEngine
             }
             return default(T);
         }
-        public void SendMessage(string method)
-        {
-            foreach (MonoBehaviour mb in Components.OfType<MonoBehaviour>().ToList()) mb.Message(method);
-        }
 
         public static GameObject Find(string name) { return All.FirstOrDefault(g => g.activeInHierarchy && g.name == name); }
         public static GameObject FindWithTag(string tag) { return All.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag); }
         public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-        public bool CompareTag(string tag) { return this.tag == tag; }
         public static GameObject[] FindGameObjectsWithTag(string tag) { return All.Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
     }
 
@@ -271,9 +264,7 @@ namespace UnityEngine
         public Transform FindChild(string path) { return Find(path); }
         public void SetAsLastSibling() { if (_parent != null) { _parent.Children.Remove(this); _parent.Children.Add(this); } }
         public void SetAsFirstSibling() { if (_parent != null) { _parent.Children.Remove(this); _parent.Children.Insert(0, this); } }
-        public int GetSiblingIndex() { return _parent == null ? 0 : _parent.Children.IndexOf(this); }
         public void SetSiblingIndex(int index) { if (_parent != null) { _parent.Children.Remove(this); _parent.Children.Insert(Math.Min(index, _parent.Children.Count), this); } }
-        public void Translate(Vector3 v) { localPosition += v; }
         public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
         public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
         public Vector3 right { get { return rotation * Vector3.right; } }
@@ -281,7 +272,6 @@ namespace UnityEngine
         public Vector3 forward { get { return Vector3.forward; } }
         public Vector3 TransformPoint(Vector3 p) { return position + Vector3.Scale(lossyScale, p); }
         public Vector3 InverseTransformPoint(Vector3 p) { return Vector3.Scale(Inverse(lossyScale), p - position); }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t._parent) if (t == p) return true; return false; }
         public IEnumerator GetEnumerator() { return Children.ToList().GetEnumerator(); }
