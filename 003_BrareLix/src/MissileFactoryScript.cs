@@ -97,7 +97,7 @@ public class MissileFactoryScript : MissileMenuScript
 		}
 
 		ActionResult actionResult = _missileController.DecrementStackProductionAt(pIndex);
-		if (actionResult == ActionResult.ok)
+		if (actionResult == ActionResult.success)
 		{
 			Refresh(true);
 		}
@@ -119,7 +119,7 @@ public class MissileFactoryScript : MissileMenuScript
 		}
 
 		ActionResult actionResult = _missileController.IncrementStackProductionOf(pName, false);
-		if (actionResult == ActionResult.ok)
+		if (actionResult == ActionResult.success)
 		{
 			/*
 			 * PROD BUG WORKAROUND: start the production if it has no started already
@@ -167,7 +167,7 @@ public class MissileFactoryScript : MissileMenuScript
 		Singleton<GameController>.Instance.ScreenManager.GotoScreen("BoomizMenuFactory", false);
 		ActionResult result = _missileController.IncrementStackProductionOf(_currentMissileName, true);
 
-		if (result == ActionResult.ok)
+		if (result == ActionResult.success)
 		{
 			/*
 			 * PROD BUG WORKAROUND: start the production if it has no started already

@@ -116,7 +116,7 @@ namespace BrareLix.BehaviorTree {
                     {
                         context.Set(fieldName, "0");
                     }
-                    else context.Set(fieldName, 0);
+                    else context.Set(fieldName, 0f);
                 }
                 else context.Set(fieldName, string.Empty);
             }

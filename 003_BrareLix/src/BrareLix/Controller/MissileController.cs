@@ -15,7 +15,6 @@ using System.Linq;
 
 using UnityEngine;
 
-using BrareLix.Core;
 using BrareLix.Error;
 using BrareLix.Model;
 
@@ -380,7 +379,7 @@ namespace BrareLix.Controller {
           int missingQty = 0;
 
           if (!_playerData.HasCost(cost)) {
-            missingQty = cost.amount - _playerData.GetCurrency(CostAndReward.GetVirtualCurrencyCode(cost));
+            missingQty = cost.amount - _playerData.GetCurrency(CostAndReward.GetVirtualCurrencyCode(cost.type));
           }
 
           missileNewCost.Add(new CostAndReward(){amount = cost.amount - missingQty, type = cost.type, id = cost.id});
@@ -735,7 +734,7 @@ namespace BrareLix.Controller {
       List<MissileDefinition> lstMissiles = new List<MissileDefinition>();
 
       foreach (MissileDefinition missile in _entityDefinitionController.GetAllDictionnaryMissileDefinitions().Values) {
-        if (missile.UnlockCondition.Type == ConditionType.MissileFactoryAtLevelOrMore && missile.UnlockCondition.Amount == pMissileFactoryLevel) {
+        if (missile.UnlockCondition.type == ConditionType.MissileFactoryAtLevelOrMore && missile.UnlockCondition.amount == pMissileFactoryLevel) {
           lstMissiles.Add(missile);
         }
       }
