@@ -1,10 +1,8 @@
-using BrareLix.Core;
 using BrareLix.Model;
 
-// Names and numbers shared by the screens.
+// Names shared by the screens.
 public static class GameConstants
 {
-    public const long NbOfTicksInOneSecond = TimeProvider.TICKS_IN_SECOND;
     public const string CUT_ACTION_ID = EntityAction.ACTION_NAME_CUT;
     public const string BUNDLE_SCREENS = "screens";
     public const string BUNDLE_HUD = "hud";

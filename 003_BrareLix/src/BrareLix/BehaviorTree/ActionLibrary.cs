@@ -1,6 +1,6 @@
 /*
  * Base of the classes whose [Action] methods a behaviour tree calls: each library reads and writes
- * the agent's Context and may act on the agent's GameObject. The attributes describe an action's
+ * the agent's Context and may act on the agent's GameObject. The attributes name an action's
  * Context inputs (Expects) and outputs (Outputs) by key and type.
  */
 using System;
@@ -30,26 +30,12 @@ namespace BrareLix.BehaviorTree
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public class ExpectsAttribute : Attribute
     {
-        public string key;
-        public Type type;
-
-        public ExpectsAttribute(string pKey, Type pType)
-        {
-            key = pKey;
-            type = pType;
-        }
+        public ExpectsAttribute(string pKey, Type pType) { }
     }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public class OutputsAttribute : Attribute
     {
-        public string key;
-        public Type type;
-
-        public OutputsAttribute(string pKey, Type pType)
-        {
-            key = pKey;
-            type = pType;
-        }
+        public OutputsAttribute(string pKey, Type pType) { }
     }
 }
