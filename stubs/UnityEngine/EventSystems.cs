@@ -64,7 +64,11 @@ namespace UnityEngine.EventSystems
         {
             if (target == null || !target.activeInHierarchy) return false;
             var handlers = target.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
-            foreach (T h in handlers) functor(h, eventData);
+            foreach (T h in handlers)
+            {
+                try { functor(h, eventData); }
+                catch (System.Exception e) { Debug.LogException(e); }
+            }
             return handlers.Count > 0;
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): MonoBehaviour messages, coroutines and Invoke, and
-// EngineLoop, the entry point the host calls once a frame (Tick) in place of the Unity player.
+// EngineLoop, the entry point the host calls once a frame (Tick) in place of the Unity player. As in
+// Unity, an exception thrown by a message or a coroutine is logged and the frame goes on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -38,7 +39,7 @@ namespace UnityEngine
                 _methods[method] = m;
             }
             if (m == null) return;
-            object r = m.Invoke(this, null);
+            object r = Call(m, null);
             if (r is IEnumerator e) StartCoroutine(e);
         }
         /// <summary>Calls the one-parameter method <paramref name="method"/> if this behaviour has one.</summary>
@@ -48,7 +49,13 @@ namespace UnityEngine
             for (Type t = GetType(); t != null && m == null; t = t.BaseType)
                 m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsInstanceOfType(arg));
-            if (m != null) m.Invoke(this, new[] { arg });
+            if (m != null) Call(m, new[] { arg });
+        }
+        /// <summary>Like Unity, an exception thrown by a message is logged and the frame goes on.</summary>
+        object Call(MethodInfo m, object[] args)
+        {
+            try { return m.Invoke(this, args); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
         }
         internal void Awaken()
         {
@@ -115,7 +122,10 @@ namespace UnityEngine
             {
                 if (c.Owner.destroyed || !c.Owner.gameObject.activeInHierarchy || c.Stack.Count == 0) { c.Done = true; return; }
                 IEnumerator top = c.Stack.Peek();
-                if (!top.MoveNext()) { c.Stack.Pop(); continue; }
+                bool more;
+                try { more = top.MoveNext(); }
+                catch (Exception e) { Debug.LogException(e); c.Done = true; return; }
+                if (!more) { c.Stack.Pop(); continue; }
                 object y = top.Current;
                 if (y is IEnumerator nested) { c.Stack.Push(nested); continue; }
                 if (y is WaitForSeconds w) c.WaitUntil = Time.time + w.Seconds;

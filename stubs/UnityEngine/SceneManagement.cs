@@ -60,7 +60,8 @@ namespace UnityEngine.SceneManagement
                     Object.Destroy(go);
                 _active = scene;
             }
-            if (sceneLoaded != null) sceneLoaded(scene, mode);
+            try { if (sceneLoaded != null) sceneLoaded(scene, mode); }
+            catch (Exception e) { Debug.LogException(e); }
         }
     }
 }
