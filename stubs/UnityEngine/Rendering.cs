@@ -36,10 +36,11 @@ namespace UnityEngine
         public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
     }
 
+    /// <summary>A landscape 1920x1080 screen (the UI's reference resolution) unless the host sets another.</summary>
     public static class Screen
     {
-        public static int width { get; private set; } = 1280;
-        public static int height { get; private set; } = 720;
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
         public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
     }
 
