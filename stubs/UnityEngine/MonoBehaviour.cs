@@ -39,7 +39,10 @@ namespace UnityEngine
                 _methods[method] = m;
             }
             if (m == null) return;
-            object r = Call(m, null);
+            object r;
+            // As in Unity, an exception in a message is logged and the frame goes on.
+            try { r = m.Invoke(this, null); }
+            catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); return; }
             if (r is IEnumerator e) StartCoroutine(e);
         }
         /// <summary>Calls the one-parameter method <paramref name="method"/> if this behaviour has one.</summary>
@@ -49,13 +52,9 @@ namespace UnityEngine
             for (Type t = GetType(); t != null && m == null; t = t.BaseType)
                 m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsInstanceOfType(arg));
-            if (m != null) Call(m, new[] { arg });
-        }
-        /// <summary>Like Unity, an exception thrown by a message is logged and the frame goes on.</summary>
-        object Call(MethodInfo m, object[] args)
-        {
-            try { return m.Invoke(this, args); }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
+            if (m == null) return;
+            try { m.Invoke(this, new[] { arg }); }
+            catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
         }
         internal void Awaken()
         {
@@ -124,7 +123,7 @@ namespace UnityEngine
                 IEnumerator top = c.Stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); c.Done = true; return; }
+                catch (Exception ex) { Debug.LogException(ex); c.Done = true; return; }
                 if (!more) { c.Stack.Pop(); continue; }
                 object y = top.Current;
                 if (y is IEnumerator nested) { c.Stack.Push(nested); continue; }
