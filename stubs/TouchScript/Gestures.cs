@@ -10,9 +10,7 @@ namespace TouchScript
 {
     public class TouchPoint
     {
-        public int Id { get; set; }
         public Vector2 Position { get; set; }
-        public Vector2 PreviousPosition { get; set; }
         public Transform Target { get; set; }
         public TouchLayer Layer { get; set; }
     }
@@ -81,7 +79,6 @@ namespace TouchScript.Gestures
     public class TransformGesture : Gesture
     {
         public event EventHandler<EventArgs> TransformStarted, Transformed, TransformCompleted;
-        public Vector3 DeltaPosition { get; private set; }
         public float DeltaScale { get; private set; } = 1f;
 
         /// <summary>Host input: a touch goes down at <paramref name="screenPosition"/>.</summary>
@@ -89,7 +86,7 @@ namespace TouchScript.Gestures
         {
             if (!Listening) return;
             ScreenPosition = PreviousScreenPosition = screenPosition;
-            DeltaPosition = Vector3.zero; DeltaScale = 1f;
+            DeltaScale = 1f;
             State = GestureState.Began;
             Raise(TransformStarted);
         }
@@ -98,7 +95,6 @@ namespace TouchScript.Gestures
         {
             if (!Listening || (State != GestureState.Began && State != GestureState.Changed)) return;
             MoveTo(screenPosition);
-            DeltaPosition = ScreenPosition - PreviousScreenPosition;
             DeltaScale = deltaScale;
             State = GestureState.Changed;
             Raise(Transformed);
@@ -107,7 +103,7 @@ namespace TouchScript.Gestures
         public void End()
         {
             if (State != GestureState.Began && State != GestureState.Changed) return;
-            DeltaPosition = Vector3.zero; DeltaScale = 1f;
+            DeltaScale = 1f;
             State = GestureState.Ended;
             Raise(TransformCompleted);
             State = GestureState.Possible;

@@ -11,20 +11,13 @@ namespace UnityEngine
     {
         internal string Name;
         public bool IsName(string name) { return Name == name || (Name != null && Name.EndsWith("." + name)); }
-        public float normalizedTime { get { return 0f; } }
     }
-
-    public class RuntimeAnimatorController : Object { }
 
     public class Animator : Behaviour
     {
         [NonSerialized] readonly Dictionary<string, object> _parameters = new Dictionary<string, object>();
         [NonSerialized] string _state;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public float speed { get; set; } = 1f;
-
         public void SetTrigger(string name) { _parameters[name] = true; }
-        public void ResetTrigger(string name) { _parameters.Remove(name); }
         public void SetBool(string name, bool value) { _parameters[name] = value; }
         public bool GetBool(string name) { return Get<bool>(name); }
         public void SetFloat(string name, float value) { _parameters[name] = value; }
@@ -48,16 +41,10 @@ namespace UnityEngine
         public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
     }
 
-    public class AnimationClip : Object { }
-
-    /// <summary>Legacy animation: Play records the clip's name and reports it as playing.</summary>
+    /// <summary>Legacy animation: nothing plays.</summary>
     public class Animation : Behaviour
     {
-        [NonSerialized] string _playing;
-        public bool Play(string animation) { _playing = animation; return true; }
-        public bool IsPlaying(string name) { return _playing == name; }
-        public bool isPlaying { get { return _playing != null; } }
-        public void Stop() { _playing = null; }
+        public bool Play(string animation) { return true; }
     }
 
     [Serializable]

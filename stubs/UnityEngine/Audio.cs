@@ -24,7 +24,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool loop { get; set; }
-        public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public AudioRolloffMode rolloffMode { get; set; }
         public float minDistance { get; set; } = 1f;

@@ -147,6 +147,5 @@ namespace UnityEngine
             if (i < 0 && Names.Count < 32) { Names.Add(layerName); i = Names.Count - 1; }
             return i;
         }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < Names.Count ? Names[layer] : ""; }
     }
 }

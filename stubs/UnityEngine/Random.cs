@@ -5,11 +5,9 @@ namespace UnityEngine
 {
     public static class Random
     {
-        static System.Random _random = new System.Random();
-        public static void InitState(int seed) { _random = new System.Random(seed); }
-        public static float value { get { return (float)_random.NextDouble(); } }
+        static readonly System.Random _random = new System.Random();
         /// <summary>Between min and max, both included.</summary>
-        public static float Range(float min, float max) { return min + (max - min) * value; }
+        public static float Range(float min, float max) { return min + (max - min) * (float)_random.NextDouble(); }
         /// <summary>From min included to max excluded (min when max &lt;= min).</summary>
         public static int Range(int min, int max) { return max <= min ? min : _random.Next(min, max); }
         public static Vector2 insideUnitCircle

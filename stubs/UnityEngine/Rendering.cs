@@ -22,7 +22,6 @@ namespace UnityEngine
         public static Color magenta { get { return new Color(1, 0, 1); } }
         public static Color cyan { get { return new Color(0, 1, 1); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f); } }
-        public static Color clear { get { return new Color(0, 0, 0, 0); } }
         public static Color Lerp(Color a, Color b, float t)
         {
             t = Mathf.Clamp01(t);
@@ -50,7 +49,6 @@ namespace UnityEngine
         {
             get { return GameObject.All.Where(g => g.activeInHierarchy && g.tag == "MainCamera").Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled); }
         }
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
         public float aspect { get { return (float)Screen.width / Screen.height; } }
         float UnitsPerPixel { get { return 2f * orthographicSize / Screen.height; } }
