@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's rendering side (Color, Camera, Screen, renderers, meshes,
 // materials, textures, sprites, Gizmos, RectTransformUtility). Nothing is drawn: objects keep their
-// values. The camera is orthographic: screen points map to world points through its position and
-// orthographicSize. A missing sprite, texture or audio clip is a blank placeholder.
+// values. The camera is orthographic: screen points map to world points through its position,
+// rotation about Z and orthographicSize. Sprites, textures and audio clips are blank (see Assets.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,13 +55,13 @@ namespace UnityEngine
 
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
-            Vector3 c = transform.position;
-            return new Vector3(c.x + (p.x - Screen.width / 2f) * UnitsPerPixel, c.y + (p.y - Screen.height / 2f) * UnitsPerPixel, c.z + p.z);
+            var offset = new Vector3((p.x - Screen.width / 2f) * UnitsPerPixel, (p.y - Screen.height / 2f) * UnitsPerPixel, p.z);
+            return transform.position + transform.rotation * offset;
         }
         public Vector3 WorldToScreenPoint(Vector3 w)
         {
-            Vector3 c = transform.position;
-            return new Vector3((w.x - c.x) / UnitsPerPixel + Screen.width / 2f, (w.y - c.y) / UnitsPerPixel + Screen.height / 2f, w.z - c.z);
+            Vector3 d = Quaternion.Inverse(transform.rotation) * (w - transform.position);
+            return new Vector3(d.x / UnitsPerPixel + Screen.width / 2f, d.y / UnitsPerPixel + Screen.height / 2f, d.z);
         }
         public Vector3 WorldToViewportPoint(Vector3 w) { return ScreenToViewportPoint(WorldToScreenPoint(w)); }
         public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
