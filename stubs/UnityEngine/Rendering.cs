@@ -81,7 +81,6 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; internal set; }
-        public Rect rect { get { return new Rect(0, 0, texture.width, texture.height); } }
     }
 
     public class Material : Object
