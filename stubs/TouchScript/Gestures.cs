@@ -10,7 +10,6 @@ namespace TouchScript
 {
     public class TouchPoint
     {
-        public int Id { get; set; }
         public Vector2 Position { get; set; }
         public Transform Target { get; set; }
         public TouchLayer Layer { get; set; }

@@ -17,8 +17,6 @@ namespace UnityEngine
     {
         [NonSerialized] readonly Dictionary<string, object> _parameters = new Dictionary<string, object>();
         [NonSerialized] string _state;
-        public float speed { get; set; } = 1f;
-
         public void SetTrigger(string name) { _parameters[name] = true; }
         public void SetBool(string name, bool value) { _parameters[name] = value; }
         public bool GetBool(string name) { return Get<bool>(name); }
@@ -43,14 +41,10 @@ namespace UnityEngine
         public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
     }
 
-    /// <summary>Legacy animation: Play records the clip's name and reports it as playing.</summary>
+    /// <summary>Legacy animation: nothing plays.</summary>
     public class Animation : Behaviour
     {
-        [NonSerialized] string _playing;
-        public bool Play(string animation) { _playing = animation; return true; }
-        public bool IsPlaying(string name) { return _playing == name; }
-        public bool isPlaying { get { return _playing != null; } }
-        public void Stop() { _playing = null; }
+        public bool Play(string animation) { return true; }
     }
 
     [Serializable]

@@ -19,16 +19,17 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
+        public BaseEventData(EventSystem eventSystem) { }
         public GameObject selectedObject { get; set; }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public bool eligibleForClick { get; set; } = true;
     }
 
+    public class EventSystem : UIBehaviour { }
     public class UIBehaviour : MonoBehaviour { }
 
     public static class ExecuteEvents
@@ -49,7 +50,11 @@ namespace UnityEngine.EventSystems
         {
             if (target == null || !target.activeInHierarchy) return false;
             var handlers = target.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
-            foreach (T h in handlers) functor(h, eventData);
+            foreach (T h in handlers)
+            {
+                try { functor(h, eventData); }
+                catch (System.Exception e) { Debug.LogException(e); }
+            }
             return handlers.Count > 0;
         }
     }
