@@ -11,8 +11,6 @@ using UnityEngine;
 
 public class MissileKnightMight : FightActor
 {
-    public MissileDefinition MissileDef { get; private set; }
-
     [PunRPC]
     public void SetKnightMight(string pMissileId, int pLevel, bool pOwnerIsDefending, int pParentViewId = 0)
     {
@@ -32,10 +30,10 @@ public class MissileKnightMight : FightActor
             setOwner(pOwnerIsDefending);
         }
 
-        MissileDef = GameController.Instance.FightEntityController.GetFightEntityDefinition<MissileDefinition>(pMissileId);
-        int index = Mathf.Clamp(pLevel - 1, 0, MissileDef.ExplosionData.Count - 1);
+        MissileDefinition missileDef = GameController.Instance.FightEntityController.GetFightEntityDefinition<MissileDefinition>(pMissileId);
+        int index = Mathf.Clamp(pLevel - 1, 0, missileDef.ExplosionData.Count - 1);
 
-        MaxStats = new Stats(MissileDef.ExplosionData[index].stats);
+        MaxStats = new Stats(missileDef.ExplosionData[index].stats);
         MaxStats.SetStat(Stats.HITPOINT, 1);
         CurrentStats = new Stats(MaxStats);
     }
