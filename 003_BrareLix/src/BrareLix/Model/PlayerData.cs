@@ -568,12 +568,6 @@ namespace BrareLix.Model
 			return re;
 		}
 		
-		// Number of buildings of this definition on all the maps
-		public int GetAmountOnTheMap(string pGameDefinitionID)
-		{
-			return GetCityEntities(pGameDefinitionID).Count;
-		}
-
 		public void AddCityEntity(PlayerEntity pEntity, MapType pTargetedMap)
 		{
 			++nextID;
