@@ -33,7 +33,7 @@ namespace BrareLix.Tests
             var context = new Context();
             var actions = new UtilityActions { context = context };
             context.Set("FIGHT_TYPE", "Attack");
-            actions.SetFieldValue(new ComparisonData { FieldName = "waves", isFloat = true, Value = 3 });
+            actions.SetFieldValue(new ComparisonData { FieldName = "waves", isFloat = true, Value = 3, pOperator = "+" });
             Assert.Equal(Status.Failure, tree.Tick(null, context));
 
             actions.SetFieldValue(new ComparisonData { FieldName = "waves", isFloat = true, Value = 2, pOperator = "+" });
