@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's event system (UnityEngine.EventSystems): the pointer and drag
-// handler interfaces, event data and ExecuteEvents. Nothing raycasts: the host delivers an event to
-// a GameObject with ExecuteEvents.Execute (e.g. pointerClickHandler, which clicks a Button).
-using System.Linq;
+// handler interfaces, event data and ExecuteEvents' handler functions. Nothing raycasts and no
+// pointer event is ever delivered.
 
 namespace UnityEngine.EventSystems
 {
@@ -44,18 +43,5 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag((PointerEventData)d);
         public static EventFunction<IDropHandler> dropHandler { get; } = (h, d) => h.OnDrop((PointerEventData)d);
         public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } = (h, d) => h.OnUpdateSelected(d);
-
-        /// <summary>Runs <paramref name="functor"/> on every active handler of <paramref name="target"/>; true if there was one.</summary>
-        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
-        {
-            if (target == null || !target.activeInHierarchy) return false;
-            var handlers = target.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
-            foreach (T h in handlers)
-            {
-                try { functor(h, eventData); }
-                catch (System.Exception e) { Debug.LogException(e); }
-            }
-            return handlers.Count > 0;
-        }
     }
 }
