@@ -1,6 +1,6 @@
 // The start: plays the Unity player's part and no more. It builds the first scene's objects
-// (Initializator with its loading bar, connection panel and tips), ticks frames until the game is
-// ready and the Map scene is loaded, then hands each line typed on standard input to the in-game
+// (Initializator with its loading bar, connection panel and tips, the network-call flusher; again when the game reloads scene 0)
+// and the dialog windows the build holds as prefabs, ticks frames until the game is ready and the Map scene is loaded, then hands each line typed on standard input to the in-game
 // developer console, ticking frames between lines. End of input ends the program.
 using System;
 using BrareLix.Controller;
@@ -28,6 +28,35 @@ public static class Program
     /// <summary>Builds the first scene and ticks frames (at most pMaxFrames) until the game is ready and the Map scene loaded.</summary>
     public static bool Start(int pMaxFrames)
     {
+        BuildDialogWindows();
+        // As Unity does, loading scene 0 again (the game's reload) builds the first scene's objects again.
+        SceneManager.sceneLoaded += (pScene, pMode) => { if (pScene.buildIndex == 0) BuildFirstScene(); };
+        BuildFirstScene();
+        return TickUntilReady(pMaxFrames);
+    }
+
+    /// <summary>Ticks frames (at most pMaxFrames) until the game is ready and the Map scene loaded.</summary>
+    public static bool TickUntilReady(int pMaxFrames)
+    {
+        for (int frame = 0; frame < pMaxFrames; ++frame)
+        {
+            if (Singleton<GameController>.IsInitialized && SceneManager.GetActiveScene().name == "Map")
+                return true;
+            EngineLoop.Tick();
+            // First start: the player picks the default sign-in on the connection panel.
+            if (_connectionPanel != null && _connectionPanel.gameObject.activeSelf)
+            {
+                Console.WriteLine("Connection panel: choosing the default sign-in");
+                _connectionPanel.DefaultConnect.onClick.Invoke();
+            }
+        }
+        return false;
+    }
+
+    private static ConnectionPanelScript _connectionPanel;
+
+    private static void BuildFirstScene()
+    {
         GameObject scene = new GameObject("Initializator");
         scene.SetActive(false);
         Initializator initializator = scene.AddComponent<Initializator>();
@@ -43,26 +72,42 @@ public static class Program
         connectionPanel.FacebookConnect.onClick.AddListener(() => initializator.OnPlateformConnectSelected("facebook"));
         connectionPanel.DefaultConnect.onClick.AddListener(() => initializator.OnPlateformConnectSelected("default"));
         initializator.ConnectionPanel = connectionPanel;
+        _connectionPanel = connectionPanel;
+
+        // Flushes the queued server calls once the game is ready (kept across scenes).
+        new GameObject("PersistantScript").AddComponent<PersistantScript>();
 
         GameObject tips = Child(scene, "Tips");
         tips.AddComponent<Text>();
         initializator.TipsText = tips.AddComponent<TipsAndTricks>();
 
         scene.SetActive(true);
+    }
 
-        for (int frame = 0; frame < pMaxFrames; ++frame)
-        {
-            if (Singleton<GameController>.IsInitialized && SceneManager.GetActiveScene().name == "Map")
-                return true;
-            EngineLoop.Tick();
-            // First start: the player picks the default sign-in on the connection panel.
-            if (connectionPanel != null && connectionPanel.gameObject.activeSelf)
-            {
-                Console.WriteLine("Connection panel: choosing the default sign-in");
-                connectionPanel.DefaultConnect.onClick.Invoke();
-            }
-        }
-        return false;
+    /// <summary>The dialog windows that ScreenManager loads from Resources while no screen layers exist (the
+    /// build's prefabs, not shipped as files): kept under an inactive holder, as assets are, and cloned on use.</summary>
+    private static void BuildDialogWindows()
+    {
+        GameObject assets = new GameObject("Resources");
+        assets.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(assets);
+
+        GameObject simple = Child(assets, "SimpleWindow");
+        WarningMessage warning = simple.AddComponent<WarningMessage>();
+        warning.Title = Child(simple, "Title").AddComponent<Text>();
+        warning.Message = Child(simple, "Message").AddComponent<Text>();
+        warning.OkButton = Child(simple, "OkButton").AddComponent<Button>();
+        simple.AddComponent<BaseScreenScript>();
+        Resources.BuiltIn["SimpleWindow"] = simple;
+
+        GameObject yesNo = Child(assets, "YesOrNoWindow");
+        YesOrNoDialog dialog = yesNo.AddComponent<YesOrNoDialog>();
+        dialog.Title = Child(yesNo, "Title").AddComponent<Text>();
+        dialog.Message = Child(yesNo, "Message").AddComponent<Text>();
+        dialog.YesButton = Child(yesNo, "YesButton").AddComponent<Button>();
+        dialog.NoButton = Child(yesNo, "NoButton").AddComponent<Button>();
+        yesNo.AddComponent<BaseScreenScript>();
+        Resources.BuiltIn["YesOrNoWindow"] = yesNo;
     }
 
     public static void Tick(int pFrames)

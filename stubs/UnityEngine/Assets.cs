@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): assets read from folders. Resources.Load reads the
-// folder Resources.Root (by default "Resources" beside the program); an AssetBundle is a folder of
+// folder Resources.Root (by default "Resources" beside the program), after the objects the host put
+// in Resources.BuiltIn (the build's prefabs, which are not shipped as files); an AssetBundle is a folder of
 // files; WWW reads file:// URLs (a relative one, file://dir/..., against the program's folder) and
 // local paths. An asset is found by its name without extension: a TextAsset is the file's text, a
 // ScriptableObject is filled from the file's JSON, an AudioMixer's file lists its group names one a
@@ -55,7 +56,9 @@ namespace UnityEngine
     public static class Resources
     {
         public static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
-        public static T Load<T>(string path) where T : Object { return AssetFiles.Load(Root, path, typeof(T)) as T; }
+        /// <summary>Assets of the player's build that have no file here (prefabs): objects the host keeps under their path.</summary>
+        public static readonly System.Collections.Generic.Dictionary<string, Object> BuiltIn = new System.Collections.Generic.Dictionary<string, Object>();
+        public static T Load<T>(string path) where T : Object { Object o; return BuiltIn.TryGetValue(path, out o) ? o as T : AssetFiles.Load(Root, path, typeof(T)) as T; }
         public static Object Load(string path) { return Load<Object>(path); }
     }
 
