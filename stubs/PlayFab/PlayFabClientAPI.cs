@@ -1,6 +1,7 @@
 // Stand-in for the PlayFab client SDK's PlayFabClientAPI: each call the game makes is answered at
 // once by the in-process server (PlayFabServer) from its account store, through the same success
-// or error callback. Calls other than logins and title data need a signed-in account.
+// or error callback; a call made from within a callback gets its callback on the next frame. Calls
+// other than logins and title data need a signed-in account.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,10 +24,30 @@ namespace PlayFab
             }
             catch (PlayFabException e)
             {
-                if (pError != null) pError(new PlayFabError { Error = e.Code, ErrorMessage = e.Message });
+                if (pError != null) Deliver(() => pError(new PlayFabError { Error = e.Code, ErrorMessage = e.Message }));
                 return;
             }
-            if (pOk != null) pOk(result);
+            if (pOk != null) Deliver(() => pOk(result));
+        }
+
+        static int _answering;
+
+        /// <summary>Runs an answer's callback. As with the SDK, whose answers come on a later frame, a call made
+        /// from within a callback is answered on the next frame, after the code that made it has returned.</summary>
+        static void Deliver(Action pCallback)
+        {
+            if (_answering > 0)
+            {
+                UnityEngine.EngineLoop.Later(0f, () =>
+                {
+                    try { Deliver(pCallback); }
+                    catch (Exception e) { UnityEngine.Debug.LogException(e); }
+                });
+                return;
+            }
+            _answering++;
+            try { pCallback(); }
+            finally { _answering--; }
         }
 
         static void Login(string pLink, string pId, bool? pCreate, GetPlayerCombinedInfoRequestParams pInfo,

@@ -67,13 +67,11 @@ namespace BrareLix.Tests
             PlayFabClientAPI.SubtractUserVirtualCurrency(new SubtractUserVirtualCurrencyRequest { VirtualCurrency = "HC", Amount = 20 }, null, null);
             GameController before = _game.Game;
 
-            Type("resettotuto", 200);
-            Assert.Equal(0, ServerStatistics()["Xp"]);
-            // The stand-in answers the sync at once, before the command subscribes its reload to it: the next sync reloads.
-            _game.Game.NetworkController.Sync();
+            Type("resettotuto", 0);
 
             Assert.True(TickUntilRestarted());
             Assert.NotSame(before, _game.Game);
+            Assert.Equal(0, ServerStatistics()["Xp"]);
             Assert.Equal(0, ServerStatistics().GetValueOrDefault("total_win"));
             Assert.Equal(50, _game.Game.PlayerData.VirtualCurrency["HC"].Current);
         }
