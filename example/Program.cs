@@ -75,7 +75,7 @@ public static class Program
         _connectionPanel = connectionPanel;
 
         // Flushes the queued server calls once the game is ready (kept across scenes).
-        new GameObject("PersistantScript").AddComponent<PersistantScript>();
+        new GameObject("Persistant").AddComponent<PersistantScript>();
 
         GameObject tips = Child(scene, "Tips");
         tips.AddComponent<Text>();

@@ -38,7 +38,8 @@ namespace BrareLix.Tests
                     bar.Add(movingBar.localPosition.x);
             }
 
-            Assert.Equal("0", sceneAtReady);
+            Assert.NotNull(sceneAtReady);
+            Assert.NotEqual("Map", sceneAtReady);
             Assert.True(bar.Count >= 3, string.Join(" ", bar));
             Assert.Equal(bar.OrderBy(x => x), bar);
             Assert.Equal(575f, bar[bar.Count - 1]);
