@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using BrareLix.Controller;
 using BrareLix.Model;
+using Newtonsoft.Json.Linq;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
@@ -73,7 +75,8 @@ namespace BrareLix.Tests
             Assert.NotSame(before, _game.Game);
             Assert.Equal(0, ServerStatistics()["Xp"]);
             Assert.Equal(0, ServerStatistics().GetValueOrDefault("total_win"));
-            Assert.Equal(50, _game.Game.PlayerData.VirtualCurrency["HC"].Current);
+            int startHardCurrency = (int)JObject.Parse(File.ReadAllText(PlayFabServer.DataPath))["NewPlayer"]["VirtualCurrency"]["HC"];
+            Assert.Equal(startHardCurrency, _game.Game.PlayerData.VirtualCurrency["HC"].Current);
         }
 
         [Fact]
