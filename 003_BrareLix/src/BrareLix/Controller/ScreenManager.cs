@@ -130,11 +130,9 @@ namespace BrareLix.Controller {
         /// <summary>
         /// Goto a screen on the screens layer (the single-layer form of Goto).
         /// </summary>
-        /// <returns>The object of the screen shown, null when none is</returns>
-        public GameObject GotoScreen(string pScreenName, bool pRegisterCurrentToHistory = false)
+        public void GotoScreen(string pScreenName, bool pRegisterCurrentToHistory = false)
         {
-            BaseScreenScript screen = Goto(LayerName.SCREENS, pScreenName, pRegisterCurrentToHistory);
-            return screen != null ? screen.gameObject : null;
+            Goto(LayerName.SCREENS, pScreenName, pRegisterCurrentToHistory);
         }
 
         /// <summary>
