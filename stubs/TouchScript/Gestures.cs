@@ -45,11 +45,9 @@ namespace TouchScript.Gestures
 {
     public abstract class Gesture : MonoBehaviour
     {
-        public enum GestureState { Possible, Began, Changed, Ended, Cancelled, Failed, Recognized = Ended }
-        public GestureState State { get; protected set; }
         /// <summary>Where the last touch fed to the gesture was: NaN, as no touch ever is.</summary>
-        public Vector2 ScreenPosition { get; protected set; } = new Vector2(float.NaN, float.NaN);
-        public Vector2 PreviousScreenPosition { get; protected set; } = new Vector2(float.NaN, float.NaN);
+        public Vector2 ScreenPosition { get; } = new Vector2(float.NaN, float.NaN);
+        public Vector2 PreviousScreenPosition { get; } = new Vector2(float.NaN, float.NaN);
     }
 
     public class TapGesture : Gesture
@@ -61,7 +59,7 @@ namespace TouchScript.Gestures
     public class TransformGesture : Gesture
     {
         public event EventHandler<EventArgs> TransformStarted, Transformed, TransformCompleted;
-        public float DeltaScale { get; protected set; } = 1f;
+        public float DeltaScale { get; } = 1f;
     }
 
     /// <summary>A transform gesture read in screen space (the camera's two-finger pan and zoom).</summary>
