@@ -175,40 +175,21 @@ public static class PhotonNetwork
     }
 }
 
+/// <summary>The offline server needs no app id and authenticates nobody: the settings given are not used.</summary>
 public class NetworkingPeer
 {
-    public NetworkingPeer(string pPlayerName, ExitGames.Client.Photon.ConnectionProtocol pProtocol)
-    {
-        PlayerName = pPlayerName;
-        Protocol = pProtocol;
-    }
+    public NetworkingPeer(string pPlayerName, ExitGames.Client.Photon.ConnectionProtocol pProtocol) { }
 
-    public string PlayerName { get; private set; }
-    public ExitGames.Client.Photon.ConnectionProtocol Protocol { get; private set; }
-    public string AppId { get; private set; }
-    public string GameVersion { get; private set; }
-
-    public void SetApp(string pAppId, string pGameVersion)
-    {
-        AppId = pAppId;
-        GameVersion = pGameVersion;
-    }
+    public void SetApp(string pAppId, string pGameVersion) { }
 }
 
 public class AuthenticationValues
 {
-    public AuthenticationValues(string pUserId) { UserId = pUserId; }
+    public AuthenticationValues(string pUserId) { }
 
-    public string UserId { get; private set; }
     public CustomAuthenticationType AuthType { get; set; }
-    /// <summary>The parameters sent to the authentication service, as a URL query ("key=value&amp;...").</summary>
-    public string AuthGetParameters { get; private set; }
 
-    public void AddAuthParameter(string pKey, string pValue)
-    {
-        string pair = Uri.EscapeDataString(pKey) + "=" + Uri.EscapeDataString(pValue ?? "");
-        AuthGetParameters = string.IsNullOrEmpty(AuthGetParameters) ? pair : AuthGetParameters + "&" + pair;
-    }
+    public void AddAuthParameter(string pKey, string pValue) { }
 }
 
 /// <summary>The "PhotonServerSettings" asset loaded from Resources.</summary>
