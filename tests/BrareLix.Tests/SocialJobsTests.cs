@@ -47,16 +47,29 @@ namespace BrareLix.Tests
             network.InitConnexion(pData);
             if (pOnLogin != null) network.OnGameLoginSucceed += pOnLogin;
             network.LogInWith("default", true);
-            Program.Tick(5);
             return network;
         }
 
-        static T Answer<T>(Action<Action<T>> pCall)
+        /// <summary>Ticks frames (the queued server calls go out on their delay) until pDone holds.</summary>
+        static void Until(Func<bool> pDone)
         {
-            T answer = default(T);
+            for (int i = 0; i < 900 && !pDone(); ++i)
+                Program.Tick(1);
+        }
+
+        static T Answer<T>(Action<Action<T>> pCall) where T : class
+        {
+            T answer = null;
             pCall(a => answer = a);
-            Program.Tick(5);
+            Until(() => answer != null);
             return answer;
+        }
+
+        static T Script<T>(Action<NetworkController.NetworkRunScriptDelegate> pCall) where T : new()
+        {
+            var result = new T();
+            JsonUtility.FromJsonOverwrite(Answer<object>(done => pCall(r => done(r))).ToString(), result);
+            return result;
         }
 
         [Fact]
@@ -123,6 +136,73 @@ namespace BrareLix.Tests
                 shop.GetAllPlacableCatalogItems().Select(i => i.ItemId).OrderBy(i => i));
             Assert.Equal(100u, shop.GetCatalogItem("bunker").VirtualCurrencyPrices["BF"]);
             Assert.Equal(new[] { "hc_pack_1" }, shop.GetItemsWithClass("IAP").Select(i => i.ItemId));
+        }
+
+        static string Unique(string pBase) { return pBase + Guid.NewGuid().ToString("N").Substring(0, 6); }
+
+        /// <summary>The friends the server lists for this player, fetched as the game fetches them.</summary>
+        static List<string> ServerFriends(NetworkController pNetwork)
+        {
+            pNetwork.LoadFriends("default");
+            return ((GetFriendsListResult)pNetwork.FriendResult).Friends.Select(f => f.FriendPlayFabId).ToList();
+        }
+
+        static List<string> FriendRequesters(GameController pGame)
+        {
+            bool updated = false;
+            Action done = () => updated = true;
+            pGame.NotificationController.OnPushNotificationsUpdated += done;
+            pGame.NotificationController.RefreshPushNotifications();
+            Until(() => updated);
+            pGame.NotificationController.OnPushNotificationsUpdated -= done;
+            return pGame.NotificationController.GetPushNotificationRequests(NotificationType.friendship).Select(r => r.args.PlayFabID).ToList();
+        }
+
+        [Fact]
+        public void APlayerFoundByNameAndAskedBecomesAFriendOnHisAcceptAndIsRemoved()
+        {
+            GameController game = _game.Game;
+            NetworkController network = game.NetworkController;
+            string name = Unique("Rival") + "#1";
+            string device = Unique("device-");
+            string rival = AsOtherDevice(device, () => SetName(name));
+
+            UserAccountInfo found = Answer<UserAccountInfo>(done => network.GetAccountInfoByDisplayName(name, done, e => { }));
+            StatsFriends stats = Script<StatsFriends>(done => network.FindFriendStats(done, found.PlayFabId));
+            Assert.Equal(rival, stats.playerStatistics.Single().PlayFabId);
+            Assert.Equal(name, stats.playerStatistics[0].TitleDisplayName);
+
+            Assert.False(Script<FriendRequestResult>(done => network.SendAddFriendRequest(done, rival, "hello")).isNowFriend);
+            Assert.DoesNotContain(rival, ServerFriends(network));
+            AsOtherDevice(device, () => CloudScript("addFriend", new CmdResultAddFriend { FriendPlayFabId = network.PlayFabId }));
+
+            game.MainSocialController.LoadGameFriendList();
+            Assert.Contains(rival, BaseSocialController.Friends.Keys);
+            network.SendRemoveFriend(null, rival);
+            BaseSocialController.Friends.Remove(rival);
+            Until(() => !ServerFriends(network).Contains(rival));
+            Assert.DoesNotContain(rival, ServerFriends(network));
+        }
+
+        [Fact]
+        public void FriendRequestsReceivedAreAcceptedOrRefused()
+        {
+            GameController game = _game.Game;
+            NetworkController network = game.NetworkController;
+            var asking = new CmdResultAddFriend { FriendPlayFabId = network.PlayFabId };
+            string accepted = AsOtherDevice(Unique("device-"), () => CloudScript("addFriend", asking));
+            string refused = AsOtherDevice(Unique("device-"), () => CloudScript("addFriend", asking));
+            Assert.Superset(new HashSet<string> { accepted, refused }, new HashSet<string>(FriendRequesters(game)));
+
+            Assert.True(Script<FriendRequestResult>(done => network.SendAddFriendRequest(done, accepted, "hello")).isNowFriend);
+            network.SendRemoveFriendRequest(null, refused);
+
+            Assert.Empty(FriendRequesters(game).Intersect(new[] { accepted, refused }));
+            List<string> friends = ServerFriends(network);
+            Assert.Contains(accepted, friends);
+            Assert.DoesNotContain(refused, friends);
+            network.SendRemoveFriend(null, accepted);
+            Until(() => !ServerFriends(network).Contains(accepted));
         }
     }
 }
