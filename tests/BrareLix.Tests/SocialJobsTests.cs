@@ -204,5 +204,51 @@ namespace BrareLix.Tests
             network.SendRemoveFriend(null, accepted);
             Until(() => !ServerFriends(network).Contains(accepted));
         }
+
+        static void SetRank(int pRank)
+        {
+            PlayFabClientAPI.UpdatePlayerStatistics(new UpdatePlayerStatisticsRequest { Statistics = new List<StatisticUpdate> { new StatisticUpdate { StatisticName = "Rank", Value = pRank } } }, r => { }, null);
+        }
+
+        [Fact]
+        public void TheLeaderboardListsThePlayersByRank()
+        {
+            NetworkController network = _game.Game.NetworkController;
+            string first = Unique("Top") + "#1", second = Unique("Top") + "#1";
+            AsOtherDevice(Unique("device-"), () => { SetName(second); SetRank(int.MaxValue - 1); });
+            AsOtherDevice(Unique("device-"), () => { SetName(first); SetRank(int.MaxValue); });
+            int raised = 0;
+            Action done = () => raised++;
+            network.OnGetLeaderBoardSuccess += done;
+
+            network.GetLeaderBoard("Rank", 2, 0);
+            Assert.Equal(new[] { first, second }, _game.Game.PlayerData.LeaderBoardList.Select(e => e.DisplayName));
+            network.GetLeaderBoard();
+            network.OnGetLeaderBoardSuccess -= done;
+            Assert.Equal(2, raised);
+            Assert.Contains(Answer<UserAccountInfo>(network.GetAccountInfo).TitleInfo.DisplayName, _game.Game.PlayerData.LeaderBoardList.Select(e => e.DisplayName));
+        }
+
+        [Fact]
+        public void ATakenDisplayNameNameHashNIsRetriedWithTheNextNumber()
+        {
+            NetworkController network = _game.Game.NetworkController;
+            string mine = Answer<UserAccountInfo>(network.GetAccountInfo).TitleInfo.DisplayName;
+            string name = Unique("Ace");
+            AsOtherDevice(Unique("device-"), () => SetName(name + "#1"));
+            AsOtherDevice(Unique("device-"), () => SetName(name));
+            try
+            {
+                network.AddingPlayerNameToData(name + "#1");
+                Assert.Equal(name + "#2", network._namedRequest);
+                Assert.Equal(name + "#2", Answer<UserAccountInfo>(network.GetAccountInfo).TitleInfo.DisplayName);
+                network.AddingPlayerNameToData(name);
+                Assert.Equal(name + "#2", Answer<UserAccountInfo>(network.GetAccountInfo).TitleInfo.DisplayName);
+            }
+            finally
+            {
+                network.AddingPlayerNameToData(mine);
+            }
+        }
     }
 }
