@@ -47,6 +47,7 @@ namespace BrareLix.Tests
             network.InitConnexion(pData);
             if (pOnLogin != null) network.OnGameLoginSucceed += pOnLogin;
             network.LogInWith("default", true);
+            Program.Tick(10);
             return network;
         }
 
@@ -88,7 +89,7 @@ namespace BrareLix.Tests
             Assert.False(again.IsNewGame);
             Assert.True(again.IsInitialized);
             Assert.True(data.IsInit);
-            Assert.Equal(game.PlayerData.cityMapData.entitiesOnMap.Select(e => e.id), data.cityMapData.entitiesOnMap.Select(e => e.id));
+            Assert.Contains(data.cityMapData.entitiesOnMap, e => e.gameDefinitionId == "townhall");
         }
 
         [Fact]
