@@ -73,6 +73,31 @@ namespace BrareLix.Tests
             return result;
         }
 
+        static string Unique(string pBase) { return pBase + Guid.NewGuid().ToString("N").Substring(0, 6); }
+
+        /// <summary>The friends the server lists for this player, fetched as the game fetches them.</summary>
+        static List<string> ServerFriends(NetworkController pNetwork)
+        {
+            pNetwork.LoadFriends("default");
+            return ((GetFriendsListResult)pNetwork.FriendResult).Friends.Select(f => f.FriendPlayFabId).ToList();
+        }
+
+        static List<string> FriendRequesters(GameController pGame)
+        {
+            bool updated = false;
+            Action done = () => updated = true;
+            pGame.NotificationController.OnPushNotificationsUpdated += done;
+            pGame.NotificationController.RefreshPushNotifications();
+            Until(() => updated);
+            pGame.NotificationController.OnPushNotificationsUpdated -= done;
+            return pGame.NotificationController.GetPushNotificationRequests(NotificationType.friendship).Select(r => r.args.PlayFabID).ToList();
+        }
+
+        static void SetRank(int pRank)
+        {
+            PlayFabClientAPI.UpdatePlayerStatistics(new UpdatePlayerStatisticsRequest { Statistics = new List<StatisticUpdate> { new StatisticUpdate { StatisticName = "Rank", Value = pRank } } }, r => { }, null);
+        }
+
         [Fact]
         public void DefaultSignInCreatesTheAccountStartsTheNewGameAndTheNextStartFindsIt()
         {
@@ -139,26 +164,6 @@ namespace BrareLix.Tests
             Assert.Equal(new[] { "hc_pack_1" }, shop.GetItemsWithClass("IAP").Select(i => i.ItemId));
         }
 
-        static string Unique(string pBase) { return pBase + Guid.NewGuid().ToString("N").Substring(0, 6); }
-
-        /// <summary>The friends the server lists for this player, fetched as the game fetches them.</summary>
-        static List<string> ServerFriends(NetworkController pNetwork)
-        {
-            pNetwork.LoadFriends("default");
-            return ((GetFriendsListResult)pNetwork.FriendResult).Friends.Select(f => f.FriendPlayFabId).ToList();
-        }
-
-        static List<string> FriendRequesters(GameController pGame)
-        {
-            bool updated = false;
-            Action done = () => updated = true;
-            pGame.NotificationController.OnPushNotificationsUpdated += done;
-            pGame.NotificationController.RefreshPushNotifications();
-            Until(() => updated);
-            pGame.NotificationController.OnPushNotificationsUpdated -= done;
-            return pGame.NotificationController.GetPushNotificationRequests(NotificationType.friendship).Select(r => r.args.PlayFabID).ToList();
-        }
-
         [Fact]
         public void APlayerFoundByNameAndAskedBecomesAFriendOnHisAcceptAndIsRemoved()
         {
@@ -204,11 +209,6 @@ namespace BrareLix.Tests
             Assert.DoesNotContain(refused, friends);
             network.SendRemoveFriend(null, accepted);
             Until(() => !ServerFriends(network).Contains(accepted));
-        }
-
-        static void SetRank(int pRank)
-        {
-            PlayFabClientAPI.UpdatePlayerStatistics(new UpdatePlayerStatisticsRequest { Statistics = new List<StatisticUpdate> { new StatisticUpdate { StatisticName = "Rank", Value = pRank } } }, r => { }, null);
         }
 
         [Fact]
