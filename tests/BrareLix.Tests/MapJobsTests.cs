@@ -73,6 +73,90 @@ namespace BrareLix.Tests
             Assert.Null(Game.MapController.CurrentBusyEntity);
             Assert.Equal("lvl_02", (string)ServerEntity("cityMap", townhall.id)["currentNode"]);
             Assert.Equal(hc - 5, ServerCurrency("HC"));
+
+            townhall.currentNode = "lvl_01";
+            Game.NetworkController.ChangeStateEntity(new CmdParamDoActionOnEntity { mapType = (int)MapType.City, id = townhall.id, timestamp = townhall.timestamp, newStateNodeID = "lvl_01" });
+            SendQueuedCalls();
+        }
+
+        [Fact]
+        public void HarvestingAPumpCreditsItsFinishedCyclesAndRestartsProduction()
+        {
+            PlayerEntity pump = Player.GetCityEntity("fizz_pump", MapType.City);
+            pump.timestamp = TimeProvider.GetServersNow().AddSeconds(-330).Ticks; // five cycles of 60 s are done
+            int bf = ServerCurrency("BF");
+
+            Assert.Equal(ActionResult.ok, Game.MapController.RecoltEntity(pump));
+            SendQueuedCalls();
+            Assert.Equal(bf + 25, ServerCurrency("BF"));
+            Assert.Equal(pump.timestamp, (long)ServerEntity("cityMap", pump.id)["timestamp"]);
+            Assert.True(pump.timestamp > TimeProvider.GetServersNow().AddSeconds(-10).Ticks);
+        }
+
+        [Fact]
+        public void MovingABuildingStoresItsNewCellOnTheServer()
+        {
+            PlayerEntity lab = Player.GetCityEntity("research_center", MapType.City);
+            int2 from = lab.coordonates;
+
+            Game.MapController.UpdateCoordinateOfEntity(lab, new int2 { i = 22, j = 4 });
+            SendQueuedCalls();
+            JToken cell = ServerEntity("cityMap", lab.id)["coordonates"];
+            Assert.Equal(22, (int)cell["i"]);
+            Assert.Equal(4, (int)cell["j"]);
+
+            Game.MapController.UpdateCoordinateOfEntity(lab, from);
+            SendQueuedCalls();
+        }
+
+        [Fact]
+        public void ResearchingAMissileBusiesTheGeoLabAndRushingItRaisesTheMissileLevel()
+        {
+            PlayerMissile missile = Game.FightEntityController.GetPlayerMissile(Player, "lee");
+            int level = Player.MissileData.GetFightEntityUpgradeLvl("lee");
+            int cost = Game.FightEntityController.GetFightEntityUpgradeDataForCurrentLevel(Player, missile.Definition).UpgradeCosts[0].amount;
+            int rb = ServerCurrency("RB");
+            PlayerEntity lab = Player.GetCityEntity("geo_lab", MapType.City);
+
+            Assert.Equal(ActionResult.ok, Game.MapController.UpgradeEntity(missile, TimeProvider.GetServersNow().Ticks));
+            SendQueuedCalls();
+            Assert.Equal("lee", Player.MissileData.Upgrading);
+            Assert.Equal("busy_01", (string)ServerEntity("cityMap", lab.id)["currentNode"]);
+            Assert.Equal(rb - cost, ServerCurrency("RB"));
+            Assert.Equal(ActionResult.entity_already_upgrading, Game.MapController.UpgradeEntity(Game.FightEntityController.GetPlayerMissile(Player, "firefighter"), TimeProvider.GetServersNow().Ticks));
+
+            var rush = new List<CostAndReward> { new CostAndReward { type = CostAndRewardType.HardCurrency, amount = 2 } };
+            Assert.Equal(ActionResult.ok, Game.MapController.FinishUpgrade(missile, TimeProvider.GetServersNow().Ticks, rush));
+            SendQueuedCalls();
+            Assert.Equal(level + 1, Player.MissileData.GetFightEntityUpgradeLvl("lee"));
+            Assert.Null(Game.MapController.CurrentUpgradingMissile);
+            Assert.Equal("lvl_01", (string)ServerEntity("cityMap", lab.id)["currentNode"]);
+            JObject saved = JObject.Parse(ServerData(false)["missile_data"]);
+            Assert.Equal(level + 1, (int)saved["Infos"].First(i => (string)i["Id"] == "lee")["Lvl"]);
+            Assert.Equal("", (string)saved["Upgrading"]);
+        }
+
+        [Fact]
+        public void EquippingMissilesAndPowersFillsTheirSlotsAndIsSaved()
+        {
+            FightEntityController fighters = Game.FightEntityController;
+            Player.MissileData.Attacks.Clear();
+            Player.PowerData.Attacks.Clear();
+
+            Assert.True(fighters.AddFightEntityToData(Player, FightEntityType.Missile, "lee", true));
+            Assert.False(fighters.AddFightEntityToData(Player, FightEntityType.Missile, "firefighter", true)); // one attack slot without attack whales
+            Assert.True(fighters.AddFightEntityToData(Player, FightEntityType.Power, "power_shield", true));
+            Assert.False(fighters.AddFightEntityToData(Player, FightEntityType.Power, "power_shield", true));
+            Assert.True(fighters.AddFightEntityToData(Player, FightEntityType.Power, "power_speed", true));
+            Assert.True(fighters.RemoveFightEntityFromDataAt(Player, FightEntityType.Power, 0, true));
+            SendQueuedCalls();
+
+            Assert.Equal(new[] { "lee" }, JObject.Parse(ServerData(false)["missile_data"])["Attacks"].Select(a => (string)a));
+            Assert.Equal(new[] { "power_speed" }, JObject.Parse(ServerData(false)["power_data"])["Attacks"].Select(a => (string)a));
+
+            fighters.RemoveFightEntityFromDataAt(Player, FightEntityType.Missile, 0, true);
+            fighters.RemoveFightEntityFromDataAt(Player, FightEntityType.Power, 0, true);
+            SendQueuedCalls();
         }
     }
 }
