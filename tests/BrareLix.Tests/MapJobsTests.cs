@@ -137,6 +137,45 @@ namespace BrareLix.Tests
         }
 
         [Fact]
+        public void RemovingABuildingRefundsItsCatalogPriceAndDropsItFromTheServerMap()
+        {
+            PlayerEntity bunker = Player.GetCityEntity("bunker", MapType.Defense);
+            int bf = ServerCurrency("BF");
+
+            Game.MapController.RemoveEntity(bunker, Game.EntityDefinitionController.GetGameDefinition("bunker"), true);
+            SendQueuedCalls();
+            Assert.DoesNotContain(bunker, Player.GetAllCityEntities(MapType.Defense));
+            Assert.Null(ServerEntity("defMap", bunker.id));
+            Assert.Equal(bf + 100, ServerCurrency("BF"));
+        }
+
+        [Fact]
+        public void PlacingIsRefusedOverABuildingOverTheMapEdgeAndInAForbiddenZone()
+        {
+            // The Map scene's view holds the maps' geometry; it is not started: its building views need prefabs that are not shipped.
+            MapView view = new UnityEngine.GameObject("MapView").AddComponent<MapView>();
+            view.enabled = false;
+            var zone = new MapBoundaries.ZoneDefinition { startPosition = new UnityEngine.Vector2(30, 0), Width = 4, Height = 4, Type = MapBoundaries.ZoneDefinition.ZoneType.Forbidden };
+            view.BuildingMap = view.DefenseMap = new MapBoundaries(UnityEngine.Vector3.zero, new UnityEngine.Vector3(40, 0, 0), new UnityEngine.Vector3(0, 40, 0), 40, 40)
+                { SpecialZones = new List<MapBoundaries.ZoneDefinition> { zone } };
+            try
+            {
+                EntityDefinitionModel theatre = Game.EntityDefinitionController.GetGameDefinition("theatre");
+                int count = Player.GetAllCityEntities().Count;
+                Assert.False(Game.MapController.TryCreateNewEntityAt(theatre, MapType.City, 11, 11)); // over the townhall
+                Assert.False(Game.MapController.TryCreateNewEntityAt(theatre, MapType.City, 39, 20));
+                Assert.False(Game.MapController.TryCreateNewEntityAt(theatre, MapType.City, 32, 3));
+                Assert.Equal(count, Player.GetAllCityEntities().Count);
+                Assert.True(Game.MapController.AreCoordonateAvailable(new int2 { i = 32, j = 8 }, theatre.sizeOnMap, MapType.City, null));
+                Assert.True(Game.MapController.AreCoordonateAvailable(new int2 { i = 10, j = 10 }, 4, MapType.City, Player.GetCityEntity("townhall")));
+            }
+            finally
+            {
+                MapView.Free();
+            }
+        }
+
+        [Fact]
         public void EquippingMissilesAndPowersFillsTheirSlotsAndIsSaved()
         {
             FightEntityController fighters = Game.FightEntityController;
