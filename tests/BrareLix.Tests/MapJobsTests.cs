@@ -139,7 +139,7 @@ namespace BrareLix.Tests
         [Fact]
         public void RemovingABuildingRefundsItsCatalogPriceAndDropsItFromTheServerMap()
         {
-            PlayerEntity bunker = Player.GetCityEntity("bunker", MapType.Defense);
+            PlayerEntity bunker = Player.GetCityEntity(6, MapType.Defense); // the new player's second bunker
             int bf = ServerCurrency("BF");
 
             Game.MapController.RemoveEntity(bunker, Game.EntityDefinitionController.GetGameDefinition("bunker"), true);
