@@ -94,6 +94,40 @@ namespace BrareLix.Tests
         }
 
         [Fact]
+        public void HarvestingIsRefusedWhileTheStorageIsFull()
+        {
+            PlayerEntity pump = Player.GetCityEntity("fizz_pump", MapType.City);
+            pump.timestamp = TimeProvider.GetServersNow().AddSeconds(-130).Ticks;
+            long started = pump.timestamp;
+            CurrencyCurrentMax bf = Player.VirtualCurrency["BF"];
+            Player.VirtualCurrency["BF"] = new CurrencyCurrentMax { Current = bf.Max, Max = bf.Max };
+            try
+            {
+                Assert.Equal(ActionResult.cannot_store_resources, Game.MapController.RecoltEntity(pump));
+                Assert.Equal(started, pump.timestamp);
+            }
+            finally
+            {
+                Player.VirtualCurrency["BF"] = bf;
+            }
+        }
+
+        [Fact]
+        public void ABuildingUpgradeIsRefusedBelowItsTownhallLevelWhenUnpaidAndFinishedWhenNoneRuns()
+        {
+            PlayerEntity pump = Player.GetCityEntity("fizz_pump", MapType.City);
+            PlayerEntity townhall = Player.GetCityEntity("townhall", MapType.City);
+            long now = TimeProvider.GetServersNow().Ticks;
+            var tooDear = new List<CostAndReward> { new CostAndReward { type = CostAndRewardType.HardCurrency, amount = 1000000 } };
+
+            Assert.Equal(ActionResult.unfulfilled_condition, Game.MapController.UpgradeEntity(pump, now));
+            Assert.Equal("lvl_01", pump.currentNode);
+            Assert.Equal(ActionResult.cannot_pay_for_action, Game.MapController.UpgradeEntity(townhall, now, tooDear));
+            Assert.Null(Game.MapController.CurrentBusyEntity);
+            Assert.Throws<BrareLix.Error.BoomizGameLogicException>(() => Game.MapController.FinishUpgrade(townhall, now));
+        }
+
+        [Fact]
         public void MovingABuildingStoresItsNewCellOnTheServer()
         {
             PlayerEntity lab = Player.GetCityEntity("research_center", MapType.City);
