@@ -210,6 +210,35 @@ namespace BrareLix.Tests
         }
 
         [Fact]
+        public void PayToPlaceWithHardCurrencyPaysNothingAndSaysSoWhenTheMapHasNoRoom()
+        {
+            // The Map scene's camera and a view holding a defense map too small for the building (not started, as above).
+            var camera = new UnityEngine.GameObject("Main Camera") { tag = "MainCamera" };
+            camera.AddComponent<UnityEngine.Camera>();
+            MapView view = new UnityEngine.GameObject("MapView").AddComponent<MapView>();
+            view.enabled = false;
+            view.DefenseMap = new MapBoundaries(UnityEngine.Vector3.zero, new UnityEngine.Vector3(2, 0, 0), new UnityEngine.Vector3(0, 2, 0), 2, 2);
+            int hc = ServerCurrency("HC"), count = Player.GetAllCityEntities().Count;
+            try
+            {
+                var launcher = new ShopItem { catalogItem = Game.ShopController.GetCatalogItem("missile_launcher"), currencyToUse = "HC" };
+                Assert.False(Game.ShopController.StartPlaceAndBuyItem(launcher));
+                SendQueuedCalls();
+                Assert.Equal(hc, ServerCurrency("HC"));
+                Assert.Equal(count, Player.GetAllCityEntities().Count);
+                WarningMessage dialog = UnityEngine.Object.FindObjectOfType<WarningMessage>();
+                Assert.Equal("No room", dialog.Title.text);
+                dialog.OkButton.onClick.Invoke();
+                Program.Tick(1);
+            }
+            finally
+            {
+                MapView.Free();
+                UnityEngine.Object.Destroy(camera);
+            }
+        }
+
+        [Fact]
         public void EquippingMissilesAndPowersFillsTheirSlotsAndIsSaved()
         {
             FightEntityController fighters = Game.FightEntityController;
