@@ -184,6 +184,35 @@ namespace BrareLix.Tests
         }
 
         [Fact]
+        public void APlacedBuildingIsStoredOnTheServerAndValidatingItStartsItsConstruction()
+        {
+            // TryCreateNewEntityAt's steps before it selects the building on the map view, which needs the Map scene's prefabs.
+            var theatre = new PlayerEntity { gameDefinitionId = "theatre", timestamp = long.MaxValue, coordonates = new int2 { i = 24, j = 24 } };
+            theatre.currentNode = Game.EntityDefinitionController.GetGameDefinition("theatre").Entry.Id;
+            Player.AddCityEntity(theatre, MapType.City);
+            Game.NetworkController.AddEntityBuilding(theatre, MapType.City);
+            Game.MapController.PendingEntity = theatre;
+            SendQueuedCalls();
+            Assert.Equal(long.MaxValue, (long)ServerEntity("cityMap", theatre.id)["timestamp"]);
+
+            long now = TimeProvider.GetServersNow().Ticks;
+            Game.MapController.ValidateEntityPurchase(now);
+            SendQueuedCalls();
+            Assert.Null(Game.MapController.PendingEntity);
+            Assert.Same(theatre, Game.MapController.CurrentBusyEntity);
+            Assert.Equal(now, (long)ServerEntity("cityMap", theatre.id)["timestamp"]);
+            Assert.Equal("construction", (string)ServerEntity("cityMap", theatre.id)["currentNode"]);
+
+            var rush = new List<CostAndReward> { new CostAndReward { type = CostAndRewardType.HardCurrency, amount = 1 } };
+            Assert.Equal(ActionResult.ok, Game.MapController.FinishUpgrade(theatre, now, rush));
+            SendQueuedCalls();
+            Assert.Equal("lvl_01", (string)ServerEntity("cityMap", theatre.id)["currentNode"]);
+
+            Game.MapController.RemoveEntity(theatre, Game.EntityDefinitionController.GetGameDefinition("theatre"), false);
+            SendQueuedCalls();
+        }
+
+        [Fact]
         public void PlacingIsRefusedOverABuildingOverTheMapEdgeAndInAForbiddenZone()
         {
             // The Map scene's view holds the maps' geometry; it is not started: its building views need prefabs that are not shipped.
