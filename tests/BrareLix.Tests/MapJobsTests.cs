@@ -58,7 +58,9 @@ namespace BrareLix.Tests
             PlayerEntity townhall = Player.GetCityEntity("townhall", MapType.City);
             int bf = ServerCurrency("BF"), hc = ServerCurrency("HC");
             var scheduled = new List<string>();
+            var cancelled = new List<string>();
             Game.NotificationController.OnNotificationCreated += (id, message, delay) => scheduled.Add(id);
+            Game.NotificationController.OnNotificationCancelled += cancelled.Add;
 
             Assert.Equal(ActionResult.ok, Game.MapController.UpgradeEntity(townhall, TimeProvider.GetServersNow().Ticks));
             SendQueuedCalls();
@@ -73,6 +75,7 @@ namespace BrareLix.Tests
             Assert.Null(Game.MapController.CurrentBusyEntity);
             Assert.Equal("lvl_02", (string)ServerEntity("cityMap", townhall.id)["currentNode"]);
             Assert.Equal(hc - 5, ServerCurrency("HC"));
+            Assert.Contains(townhall.id.ToString(), cancelled);
 
             townhall.currentNode = "lvl_01";
             Game.NetworkController.ChangeStateEntity(new CmdParamDoActionOnEntity { mapType = (int)MapType.City, id = townhall.id, timestamp = townhall.timestamp, newStateNodeID = "lvl_01" });
