@@ -174,6 +174,23 @@ namespace BrareLix.Tests
         }
 
         [Fact]
+        public void ResearchingAPowerBusiesTheResearchCenterAndFinishingItRaisesThePowerLevel()
+        {
+            PlayerPower power = Game.FightEntityController.GetPlayerPower(Player, "power_shield");
+            int level = Player.PowerData.GetFightEntityUpgradeLvl("power_shield");
+            PlayerEntity center = Player.GetCityEntity("research_center", MapType.City);
+
+            Assert.Equal(ActionResult.ok, Game.MapController.UpgradeEntity(power, TimeProvider.GetServersNow().Ticks));
+            Assert.Same(power, Game.MapController.CurrentUpgradingPower);
+            Assert.Equal("busy_01", center.currentNode);
+            Assert.Equal(ActionResult.ok, Game.MapController.FinishUpgrade(power, TimeProvider.GetServersNow().Ticks));
+            SendQueuedCalls();
+            Assert.Equal(level + 1, Player.PowerData.GetFightEntityUpgradeLvl("power_shield"));
+            Assert.Equal("lvl_01", (string)ServerEntity("cityMap", center.id)["currentNode"]);
+            Assert.Equal(level + 1, (int)JObject.Parse(ServerData(false)["power_data"])["Infos"].First(i => (string)i["Id"] == "power_shield")["Lvl"]);
+        }
+
+        [Fact]
         public void RemovingABuildingRefundsItsCatalogPriceAndDropsItFromTheServerMap()
         {
             PlayerEntity bunker = Player.GetCityEntity(6, MapType.Defense); // the new player's second bunker
