@@ -193,14 +193,15 @@ namespace BrareLix.Tests
         [Fact]
         public void RemovingABuildingRefundsItsCatalogPriceAndDropsItFromTheServerMap()
         {
-            PlayerEntity bunker = Player.GetCityEntity(6, MapType.Defense); // the new player's second bunker
-            int bf = ServerCurrency("BF");
+            PlayerEntity launcher = Player.GetCityEntity("missile_launcher", MapType.Defense);
+            int bf = ServerCurrency("BF"), hc = ServerCurrency("HC");
 
-            Game.MapController.RemoveEntity(bunker, Game.EntityDefinitionController.GetGameDefinition("bunker"), true);
+            Game.MapController.RemoveEntity(launcher, Game.EntityDefinitionController.GetGameDefinition("missile_launcher"), true);
             SendQueuedCalls();
-            Assert.DoesNotContain(bunker, Player.GetAllCityEntities(MapType.Defense));
-            Assert.Null(ServerEntity("defMap", bunker.id));
-            Assert.Equal(bf + 100, ServerCurrency("BF"));
+            Assert.DoesNotContain(launcher, Player.GetAllCityEntities(MapType.Defense));
+            Assert.Null(ServerEntity("defMap", launcher.id));
+            Assert.Equal(bf + 150, ServerCurrency("BF"));
+            Assert.Equal(hc + 10, ServerCurrency("HC"));
         }
 
         [Fact]
