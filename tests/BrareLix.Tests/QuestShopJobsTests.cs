@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BrareLix.Controller;
 using TimeProvider = BrareLix.Core.TimeProvider;
 using BrareLix.Model;
@@ -65,6 +66,75 @@ namespace BrareLix.Tests
             Assert.DoesNotContain(quest, _game.PlayerData.MissionsInProgress.PlayerMissions);
             Assert.Equal(hc + 10, ServerCurrency("HC"));
             Assert.DoesNotContain("quest_send_Q", ServerUserData("MissionStatus"));
+        }
+
+        [Fact]
+        public void AchievementTiersAreValidatedOneAtATimeEachWithItsReward()
+        {
+            QuestsController quests = _game.QuestController;
+            MissionInProgress achievement = StartMission("ach_win_A");
+            int hc = _game.PlayerData.VirtualCurrency["HC"].Current;
+
+            Assert.True(quests.UserAction("WinFight", 5, "Attack"));
+            quests.ValidateMission(achievement, Vector3.zero);
+            Assert.Equal(new[] { MissionProgressStatus.Validated, MissionProgressStatus.Completed, MissionProgressStatus.Unavailable },
+                achievement.objectives.Select(o => o.Status));
+            quests.ValidateMission(achievement, Vector3.zero);
+            Assert.Equal(new[] { MissionProgressStatus.Validated, MissionProgressStatus.Validated, MissionProgressStatus.InProgress },
+                achievement.objectives.Select(o => o.Status));
+
+            Assert.Equal(hc + 10 + 20, _game.PlayerData.VirtualCurrency["HC"].Current);
+            Assert.Contains(achievement, quests.GetPlayerAchievement());
+        }
+
+        [Fact]
+        public void AQuestIsDrawnAgainOnlyOnANewDayAndCancelledOnceADay()
+        {
+            QuestsController quests = _game.QuestController;
+            long today = TimeProvider.GetServerDay();
+            quests.GetPlayerMissionsInProgress().ForEach(m => _game.PlayerData.MissionsInProgress.Remove(m));
+            MissionInProgress quest = StartMission("quest_win_Q");
+            quests.UserAction("WinFight", 1, "Defense");
+
+            _game.PlayerData.DayCreatQuest = today - 1;
+            quests.ValidateMission(quest, Vector3.zero);
+            MissionInProgress drawn = Assert.Single(quests.GetPlayerMissionsInProgress());
+            Assert.Equal(today, _game.PlayerData.DayCreatQuest);
+
+            _game.PlayerData.DayCancelQuest = today - 1;
+            quests.CancelMission(drawn);
+            MissionInProgress replacement = Assert.Single(quests.GetPlayerMissionsInProgress());
+            Assert.NotEqual(drawn.Id, replacement.Id);
+            quests.CancelMission(replacement);
+            Assert.Same(replacement, Assert.Single(quests.GetPlayerMissionsInProgress()));
+
+            Program.Tick(1000);
+            Assert.Equal(today + "," + today, ServerUserData("MissionUpdate"));
+        }
+
+        [Fact]
+        public void ATimedBonusAppliesUntilItsDurationHasPassedInServerTime()
+        {
+            PlayerBonuses bonuses = _game.PlayerData.Bonuses;
+            bonuses.TimedBonuses.Clear();
+            try
+            {
+                _game.PlayerData.CreditRewards(new List<CostAndReward> { CostAndReward.Parse("50BH") });
+                Assert.Equal(5, bonuses.CalculateHCWithBonus(10));
+                Program.Tick(1000);
+                Assert.Contains("BonusHCReduced", ServerUserData("Bonuses"));
+
+                TimeProvider.SetServerTime(DateTime.UtcNow.AddSeconds(3601));
+                Assert.Equal(10, bonuses.CalculateHCWithBonus(10));
+                Assert.Empty(bonuses.TimedBonuses);
+                Program.Tick(1000);
+                Assert.DoesNotContain("BonusHCReduced", ServerUserData("Bonuses"));
+            }
+            finally
+            {
+                TimeProvider.SetServerTime(DateTime.UtcNow);
+                bonuses.TimedBonuses.Clear();
+            }
         }
     }
 }
