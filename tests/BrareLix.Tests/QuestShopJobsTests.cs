@@ -136,5 +136,62 @@ namespace BrareLix.Tests
                 bonuses.TimedBonuses.Clear();
             }
         }
+
+        private static GameObject Child(GameObject pParent, string pName)
+        {
+            GameObject child = new GameObject(pName);
+            child.transform.SetParent(pParent.transform, false);
+            return child;
+        }
+
+        [Fact]
+        public void AWatchedAdCreditsItsRewardAndClosesTheTheatreUntilTheNextDay()
+        {
+            // A theatre on the city map, as placing one from the shop leaves it once built.
+            var theatre = new PlayerEntity { gameDefinitionId = "theatre", currentNode = "lvl_01", timestamp = TimeProvider.GetServersNow().Ticks };
+            _game.PlayerData.AddCityEntity(theatre, MapType.City);
+            _game.NetworkController.AddEntityBuilding(theatre, MapType.City);
+
+            GameObject screen = new GameObject("Theater");
+            screen.SetActive(false);
+            TheaterMenuScript theater = screen.AddComponent<TheaterMenuScript>();
+            theater.Panel = Child(screen, "Panel");
+            theater.PanelNoMoreAd = Child(screen, "NoMoreAd");
+            theater.PanelError = Child(screen, "Error");
+            theater.PanelLoading = Child(screen, "Loading");
+            GameObject rewardsPanel = Child(screen, "Rewards");
+            rewardsPanel.AddComponent<Animator>();
+            theater.PanelRewards = rewardsPanel.AddComponent<RewardScreenScript>();
+            try
+            {
+                screen.SetActive(true);
+                Program.Tick(1);
+                Assert.True(theater.Panel.activeSelf);
+                List<CostAndReward> rewards = null;
+                _game.AdController.OnVideoFinished += r => rewards = r;
+                int hc = ServerCurrency("HC");
+
+                UnityEngine.Random.InitState(8);
+                theater.StartVideo();
+                Program.Tick(1000);
+
+                CostAndReward reward = Assert.Single(rewards);
+                Assert.Equal(CostAndRewardType.HardCurrency, reward.type);
+                Assert.Equal(hc + reward.amount, ServerCurrency("HC"));
+                Assert.True(rewardsPanel.activeSelf);
+                Assert.Equal("watched_01", theatre.currentNode);
+                Assert.Equal(TimeProvider.GetServersNow().Date.AddDays(1).Ticks, _game.AdController.GetDateOfReset(theatre.timestamp));
+
+                screen.SetActive(false);
+                screen.SetActive(true);
+                Assert.True(theater.PanelNoMoreAd.activeSelf);
+                Assert.False(theater.Panel.activeSelf);
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(screen);
+                _game.MapController.RemoveEntity(theatre, _game.EntityDefinitionController.GetGameDefinition("theatre"), false);
+            }
+        }
     }
 }
