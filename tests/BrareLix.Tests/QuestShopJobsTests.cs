@@ -49,6 +49,7 @@ namespace BrareLix.Tests
             QuestsController quests = _game.QuestController;
             Assert.Equal(TimeProvider.GetServerDay(), _game.PlayerData.DayCreatQuest);
             Assert.NotEmpty(quests.GetPlayerMissionsInProgress());
+            Assert.Equal(2, quests.GetPlayerAchievement().Count);
 
             MissionInProgress quest = StartMission("quest_send_Q");
             int hc = ServerCurrency("HC");
