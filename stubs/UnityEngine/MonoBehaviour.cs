@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): MonoBehaviour messages, coroutines and Invoke, and
-// EngineLoop, the entry point the host calls once a frame (Tick) in place of the Unity player.
+// EngineLoop, the entry point the host calls once a frame (Tick) in place of the Unity player. As in
+// Unity, an exception thrown by a message or a coroutine is logged and the frame goes on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -51,7 +52,9 @@ namespace UnityEngine
             for (Type t = GetType(); t != null && m == null; t = t.BaseType)
                 m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsInstanceOfType(arg));
-            if (m != null) m.Invoke(this, new[] { arg });
+            if (m == null) return;
+            try { m.Invoke(this, new[] { arg }); }
+            catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
         }
         internal void Awaken()
         {

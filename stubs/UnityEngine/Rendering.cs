@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's rendering side (Color, Camera, Screen, renderers, meshes,
 // materials, textures, sprites, Gizmos, RectTransformUtility). Nothing is drawn: objects keep their
-// values. The camera is orthographic: screen points map to world points through its position and
-// orthographicSize. A missing sprite, texture or audio clip is a blank placeholder.
+// values. The camera is orthographic: screen points map to world points through its position,
+// rotation about Z and orthographicSize. Sprites, textures and audio clips are blank (see Assets.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +22,6 @@ namespace UnityEngine
         public static Color magenta { get { return new Color(1, 0, 1); } }
         public static Color cyan { get { return new Color(0, 1, 1); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f); } }
-        public static Color clear { get { return new Color(0, 0, 0, 0); } }
         public static Color Lerp(Color a, Color b, float t)
         {
             t = Mathf.Clamp01(t);
@@ -36,10 +35,11 @@ namespace UnityEngine
         public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
     }
 
+    /// <summary>A landscape 1920x1080 screen (the UI's reference resolution) unless the host sets another.</summary>
     public static class Screen
     {
-        public static int width { get; private set; } = 1280;
-        public static int height { get; private set; } = 720;
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
         public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
     }
 
@@ -49,20 +49,19 @@ namespace UnityEngine
         {
             get { return GameObject.All.Where(g => g.activeInHierarchy && g.tag == "MainCamera").Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled); }
         }
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
         public float aspect { get { return (float)Screen.width / Screen.height; } }
         float UnitsPerPixel { get { return 2f * orthographicSize / Screen.height; } }
 
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
-            Vector3 c = transform.position;
-            return new Vector3(c.x + (p.x - Screen.width / 2f) * UnitsPerPixel, c.y + (p.y - Screen.height / 2f) * UnitsPerPixel, c.z + p.z);
+            var offset = new Vector3((p.x - Screen.width / 2f) * UnitsPerPixel, (p.y - Screen.height / 2f) * UnitsPerPixel, p.z);
+            return transform.position + transform.rotation * offset;
         }
         public Vector3 WorldToScreenPoint(Vector3 w)
         {
-            Vector3 c = transform.position;
-            return new Vector3((w.x - c.x) / UnitsPerPixel + Screen.width / 2f, (w.y - c.y) / UnitsPerPixel + Screen.height / 2f, w.z - c.z);
+            Vector3 d = Quaternion.Inverse(transform.rotation) * (w - transform.position);
+            return new Vector3(d.x / UnitsPerPixel + Screen.width / 2f, d.y / UnitsPerPixel + Screen.height / 2f, d.z);
         }
         public Vector3 WorldToViewportPoint(Vector3 w) { return ScreenToViewportPoint(WorldToScreenPoint(w)); }
         public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
@@ -82,7 +81,6 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; internal set; }
-        public Rect rect { get { return new Rect(0, 0, texture.width, texture.height); } }
     }
 
     public class Material : Object
