@@ -170,15 +170,30 @@ namespace BrareLix.Tests
                 Assert.True(theater.Panel.activeSelf);
                 List<CostAndReward> rewards = null;
                 _game.AdController.OnVideoFinished += r => rewards = r;
-                int hc = ServerCurrency("HC");
+                // Room in the full storages, as spending leaves it.
+                var spent = new List<CostAndReward> { CostAndReward.Parse("100BF"), CostAndReward.Parse("50RB") };
+                _game.PlayerData.PayCosts(spent);
+                _game.NetworkController.PayCosts(spent);
+                var before = new Dictionary<CostAndRewardType, CurrencyCurrentMax>(_game.PlayerData.VirtualCurrency.Count);
+                foreach (var kv in _game.PlayerData.VirtualCurrency)
+                    before[CostAndReward.GetCodeVirtualCurToEnum(kv.Key)] = kv.Value;
 
-                UnityEngine.Random.InitState(8);
                 theater.StartVideo();
                 Program.Tick(1000);
 
-                CostAndReward reward = Assert.Single(rewards);
-                Assert.Equal(CostAndRewardType.HardCurrency, reward.type);
-                Assert.Equal(hc + reward.amount, ServerCurrency("HC"));
+                Assert.NotEmpty(rewards);
+                foreach (CostAndReward reward in rewards)
+                {
+                    if (reward.type == CostAndRewardType.Bonus)
+                    {
+                        Assert.NotNull(_game.PlayerData.Bonuses.GetTimedBonusWithId(reward.id));
+                        continue;
+                    }
+                    string code = CostAndReward.GetVirtualCurrencyCode(reward);
+                    CurrencyCurrentMax was = before[reward.type];
+                    Assert.Equal(Math.Min(was.Max, was.Current + reward.amount), _game.PlayerData.VirtualCurrency[code].Current);
+                    Assert.Equal(_game.PlayerData.VirtualCurrency[code].Current, ServerCurrency(code));
+                }
                 Assert.True(rewardsPanel.activeSelf);
                 Assert.Equal("watched_01", theatre.currentNode);
                 Assert.Equal(TimeProvider.GetServersNow().Date.AddDays(1).Ticks, _game.AdController.GetDateOfReset(theatre.timestamp));
@@ -192,6 +207,8 @@ namespace BrareLix.Tests
             {
                 UnityEngine.Object.Destroy(screen);
                 _game.MapController.RemoveEntity(theatre, _game.EntityDefinitionController.GetGameDefinition("theatre"), false);
+                _game.PlayerData.Bonuses.TimedBonuses.Clear();
+                _game.NetworkController.UpdateBonuses();
             }
         }
     }
