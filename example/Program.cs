@@ -81,9 +81,6 @@ public static class Program
         tips.AddComponent<Text>();
         initializator.TipsText = tips.AddComponent<TipsAndTricks>();
 
-        // Sends the queued server calls while the game runs.
-        new GameObject("Persistant").AddComponent<PersistantScript>();
-
         scene.SetActive(true);
     }
 

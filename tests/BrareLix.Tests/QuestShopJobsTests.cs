@@ -114,6 +114,34 @@ namespace BrareLix.Tests
         }
 
         [Fact]
+        public void AShopPurchaseIsRefusedByTheBillingAndGrantsNothing()
+        {
+            ShopController shop = _game.ShopController;
+            CatalogItem pack = Assert.Single(shop.GetItemsWithClass("IAP"));
+            Assert.NotNull(shop.GetInAppPurchaseProduct(pack.ItemId));
+            int hc = ServerCurrency("HC");
+            bool granted = false;
+            shop.OnIAPDone += (pId, pPrice, pCurrency) => granted = true;
+
+            shop.StartIAPurchase(pack.ItemId);
+            shop.StartIAPurchase(pack.ItemId);
+            // Each attempt reached the store and its refusal is told to the player.
+            WarningMessage[] refusals = UnityEngine.Object.FindObjectsOfType<WarningMessage>();
+            Assert.Equal(2, refusals.Length);
+            foreach (WarningMessage refusal in refusals)
+            {
+                Assert.Equal("Purchase failed", refusal.Title.text);
+                refusal.OkButton.onClick.Invoke();
+            }
+            Program.Tick(1000);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<WarningMessage>());
+
+            Assert.False(granted);
+            Assert.Equal(hc, ServerCurrency("HC"));
+            Assert.Equal(hc, _game.PlayerData.VirtualCurrency["HC"].Current);
+        }
+
+        [Fact]
         public void ATimedBonusAppliesUntilItsDurationHasPassedInServerTime()
         {
             PlayerBonuses bonuses = _game.PlayerData.Bonuses;
