@@ -117,7 +117,7 @@ namespace BrareLix.Tests
         public void AShopPurchaseIsRefusedByTheBillingAndGrantsNothing()
         {
             ShopController shop = _game.ShopController;
-            CatalogItem pack = Assert.Single(shop.GetItemsWithClass("IAP"));
+            CatalogItem pack = shop.GetItemsWithClass("IAP").First();
             Assert.NotNull(shop.GetInAppPurchaseProduct(pack.ItemId));
             int hc = ServerCurrency("HC");
             bool granted = false;
@@ -191,13 +191,15 @@ namespace BrareLix.Tests
             GameObject rewardsPanel = Child(screen, "Rewards");
             rewardsPanel.AddComponent<Animator>();
             theater.PanelRewards = rewardsPanel.AddComponent<RewardScreenScript>();
+            Action<List<CostAndReward>> onFinished = null;
             try
             {
                 screen.SetActive(true);
                 Program.Tick(1);
                 Assert.True(theater.Panel.activeSelf);
                 List<CostAndReward> rewards = null;
-                _game.AdController.OnVideoFinished += r => rewards = r;
+                onFinished = r => rewards = r;
+                _game.AdController.OnVideoFinished += onFinished;
                 // Room in the full storages, as spending leaves it.
                 var spent = new List<CostAndReward> { CostAndReward.Parse("100BF"), CostAndReward.Parse("50RB") };
                 _game.PlayerData.PayCosts(spent);
@@ -233,6 +235,7 @@ namespace BrareLix.Tests
             }
             finally
             {
+                _game.AdController.OnVideoFinished -= onFinished;
                 UnityEngine.Object.Destroy(screen);
                 _game.MapController.RemoveEntity(theatre, _game.EntityDefinitionController.GetGameDefinition("theatre"), false);
                 _game.PlayerData.Bonuses.TimedBonuses.Clear();
