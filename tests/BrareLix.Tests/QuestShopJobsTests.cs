@@ -52,6 +52,7 @@ namespace BrareLix.Tests
             Assert.Equal(2, quests.GetPlayerAchievement().Count);
 
             MissionInProgress quest = StartMission("quest_send_Q");
+            Program.Tick(1000);
             int hc = ServerCurrency("HC");
 
             Assert.False(quests.UserAction("Send", 5, "other_missile"));
@@ -119,7 +120,8 @@ namespace BrareLix.Tests
             ShopController shop = _game.ShopController;
             CatalogItem pack = shop.GetItemsWithClass("IAP").First();
             Assert.NotNull(shop.GetInAppPurchaseProduct(pack.ItemId));
-            int hc = ServerCurrency("HC");
+            Program.Tick(1000);
+            int hc = ServerCurrency("HC"), localHc = _game.PlayerData.VirtualCurrency["HC"].Current;
             bool granted = false;
             shop.OnIAPDone += (pId, pPrice, pCurrency) => granted = true;
 
@@ -137,8 +139,8 @@ namespace BrareLix.Tests
             Assert.Null(UnityEngine.Object.FindObjectOfType<WarningMessage>());
 
             Assert.False(granted);
+            Assert.Equal(localHc, _game.PlayerData.VirtualCurrency["HC"].Current);
             Assert.Equal(hc, ServerCurrency("HC"));
-            Assert.Equal(hc, _game.PlayerData.VirtualCurrency["HC"].Current);
         }
 
         [Fact]
@@ -204,9 +206,9 @@ namespace BrareLix.Tests
                 var spent = new List<CostAndReward> { CostAndReward.Parse("100BF"), CostAndReward.Parse("50RB") };
                 _game.PlayerData.PayCosts(spent);
                 _game.NetworkController.PayCosts(spent);
-                var before = new Dictionary<CostAndRewardType, CurrencyCurrentMax>(_game.PlayerData.VirtualCurrency.Count);
-                foreach (var kv in _game.PlayerData.VirtualCurrency)
-                    before[CostAndReward.GetCodeVirtualCurToEnum(kv.Key)] = kv.Value;
+                Program.Tick(1000);
+                var before = new Dictionary<string, CurrencyCurrentMax>(_game.PlayerData.VirtualCurrency);
+                var serverBefore = before.Keys.ToDictionary(c => c, ServerCurrency);
 
                 theater.StartVideo();
                 Program.Tick(1000);
@@ -220,9 +222,10 @@ namespace BrareLix.Tests
                         continue;
                     }
                     string code = CostAndReward.GetVirtualCurrencyCode(reward);
-                    CurrencyCurrentMax was = before[reward.type];
-                    Assert.Equal(Math.Min(was.Max, was.Current + reward.amount), _game.PlayerData.VirtualCurrency[code].Current);
-                    Assert.Equal(_game.PlayerData.VirtualCurrency[code].Current, ServerCurrency(code));
+                    CurrencyCurrentMax was = before[code];
+                    int credited = Math.Min(was.Max, was.Current + reward.amount) - was.Current;
+                    Assert.Equal(was.Current + credited, _game.PlayerData.VirtualCurrency[code].Current);
+                    Assert.Equal(serverBefore[code] + credited, ServerCurrency(code));
                 }
                 Assert.True(rewardsPanel.activeSelf);
                 Assert.Equal("watched_01", theatre.currentNode);
