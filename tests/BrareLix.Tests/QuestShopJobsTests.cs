@@ -7,6 +7,7 @@ using BrareLix.Model;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace BrareLix.Tests
@@ -30,6 +31,13 @@ namespace BrareLix.Tests
             string value = null;
             PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => value = r.Data.ContainsKey(pKey) ? r.Data[pKey].Value : null, e => { });
             return value;
+        }
+
+        private static GameObject Child(GameObject pParent, string pName)
+        {
+            GameObject child = new GameObject(pName);
+            child.transform.SetParent(pParent.transform, false);
+            return child;
         }
 
         /// <summary>The player's mission pMissionId, started afresh (first objective in progress).</summary>
@@ -119,25 +127,42 @@ namespace BrareLix.Tests
         {
             ShopController shop = _game.ShopController;
             CatalogItem pack = shop.GetItemsWithClass("IAP").First();
-            Assert.NotNull(shop.GetInAppPurchaseProduct(pack.ItemId));
+            // The gold screen with the slot its tag names.
+            GameObject screen = new GameObject("BuyGold");
+            screen.SetActive(false);
+            BuyGoldScript buyGold = screen.AddComponent<BuyGoldScript>();
+            GameObject slot = Child(screen, pack.Tags[0]);
+            Button button = slot.AddComponent<Button>();
+            Text quantity = Child(slot, "Quantity").AddComponent<Text>();
+            buyGold.slots = new List<GameObject> { slot };
             Program.Tick(1000);
             int hc = ServerCurrency("HC"), localHc = _game.PlayerData.VirtualCurrency["HC"].Current;
             bool granted = false;
             shop.OnIAPDone += (pId, pPrice, pCurrency) => granted = true;
-
-            shop.StartIAPurchase(pack.ItemId);
-            shop.StartIAPurchase(pack.ItemId);
-            // Each attempt reached the store and its refusal is told to the player.
-            WarningMessage[] refusals = UnityEngine.Object.FindObjectsOfType<WarningMessage>();
-            Assert.Equal(2, refusals.Length);
-            foreach (WarningMessage refusal in refusals)
+            try
             {
-                Assert.Equal("Purchase failed", refusal.Title.text);
-                refusal.OkButton.onClick.Invoke();
-            }
-            Program.Tick(1000);
-            Assert.Null(UnityEngine.Object.FindObjectOfType<WarningMessage>());
+                screen.SetActive(true);
+                Program.Tick(1);
+                Assert.Equal(pack.Bundle.BundledVirtualCurrencies["HC"].ToString(), quantity.text);
+                Assert.True(button.interactable);
 
+                button.onClick.Invoke();
+                button.onClick.Invoke();
+                // Each attempt reached the store and its refusal is told to the player.
+                WarningMessage[] refusals = UnityEngine.Object.FindObjectsOfType<WarningMessage>();
+                Assert.Equal(2, refusals.Length);
+                foreach (WarningMessage refusal in refusals)
+                {
+                    Assert.Equal("Purchase failed", refusal.Title.text);
+                    refusal.OkButton.onClick.Invoke();
+                }
+                Program.Tick(1000);
+                Assert.Null(UnityEngine.Object.FindObjectOfType<WarningMessage>());
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(screen);
+            }
             Assert.False(granted);
             Assert.Equal(localHc, _game.PlayerData.VirtualCurrency["HC"].Current);
             Assert.Equal(hc, ServerCurrency("HC"));
@@ -166,13 +191,6 @@ namespace BrareLix.Tests
                 TimeProvider.SetServerTime(DateTime.UtcNow);
                 bonuses.TimedBonuses.Clear();
             }
-        }
-
-        private static GameObject Child(GameObject pParent, string pName)
-        {
-            GameObject child = new GameObject(pName);
-            child.transform.SetParent(pParent.transform, false);
-            return child;
         }
 
         [Fact]
