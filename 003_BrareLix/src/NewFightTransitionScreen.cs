@@ -158,7 +158,7 @@ public class NewFightTransitionScreen : MonoBehaviour
 
         FSMContext context = new FSMContext();
         context.Set("GraphName", _destinationGraphName);
-        context.Set<bool>("Verbose", verbose);
+        context.Set("Verbose", verbose ? 1f : 0f);
 
         graphRunner.Init(ref context);
 
