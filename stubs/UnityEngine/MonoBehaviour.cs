@@ -27,17 +27,9 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, started;
-        readonly Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
-
         internal void Message(string method)
         {
-            MethodInfo m;
-            if (!_methods.TryGetValue(method, out m))
-            {
-                for (Type t = GetType(); t != null && m == null; t = t.BaseType)
-                    m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                _methods[method] = m;
-            }
+            MethodInfo m = FindMessage(GetType(), method);
             if (m == null) return;
             object r;
             // As in Unity, an exception in a message is logged and the frame goes on.

@@ -47,6 +47,22 @@ namespace UnityEngine
             GameObject go = o is Component c ? c.gameObject : o as GameObject;
             if (go != null) go.transform.root.gameObject.keptOnLoad = true;
         }
+        static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> _messages = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
+
+        /// <summary>The parameterless method, private or inherited, that a message of this name calls on the type; null if none.</summary>
+        internal static MethodInfo FindMessage(Type type, string method)
+        {
+            var key = new KeyValuePair<Type, string>(type, method);
+            MethodInfo m;
+            if (!_messages.TryGetValue(key, out m))
+            {
+                for (Type t = type; t != null && m == null; t = t.BaseType)
+                    m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                _messages[key] = m;
+            }
+            return m;
+        }
+
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
         public static T[] FindObjectsOfType<T>() where T : Object
         {
@@ -68,9 +84,7 @@ namespace UnityEngine
         }
         internal void Message(string method)
         {
-            MethodInfo m = null;
-            for (Type t = GetType(); t != null && m == null; t = t.BaseType)
-                m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+            MethodInfo m = FindMessage(GetType(), method);
             if (m != null) m.Invoke(this, null);
         }
     }
