@@ -116,7 +116,7 @@ public static class Program
             EngineLoop.Tick();
     }
 
-    private static GameObject Child(GameObject pParent, string pName)
+    public static GameObject Child(GameObject pParent, string pName)
     {
         GameObject child = new GameObject(pName);
         child.transform.SetParent(pParent.transform, false);

@@ -40,13 +40,6 @@ namespace BrareLix.Tests
             return stats;
         }
 
-        static string ServerUserData(string pKey)
-        {
-            string value = null;
-            PlayFabClientAPI.GetUserData(new GetUserDataRequest { Keys = new List<string> { pKey } }, r => value = r.Data.ContainsKey(pKey) ? r.Data[pKey].Value : null, null);
-            return value;
-        }
-
         [Fact]
         public void ReloadStartsTheGameAgainOnTheSameAccount()
         {
@@ -130,11 +123,11 @@ namespace BrareLix.Tests
             PlayerTimedBonusModel bonus = Assert.Single(_game.Game.PlayerData.Bonuses.TimedBonuses);
             Assert.Equal(CostAndReward.BONUS_TIME_REDUCED, bonus.ID);
             Assert.Equal(50, bonus.Value);
-            Assert.Contains(CostAndReward.BONUS_TIME_REDUCED, ServerUserData("Bonuses"));
+            Assert.Contains(CostAndReward.BONUS_TIME_REDUCED, GameFixture.ServerUserData("Bonuses"));
 
             Type("bonus empty", 1000);
             Assert.Empty(_game.Game.PlayerData.Bonuses.TimedBonuses);
-            Assert.DoesNotContain(CostAndReward.BONUS_TIME_REDUCED, ServerUserData("Bonuses"));
+            Assert.DoesNotContain(CostAndReward.BONUS_TIME_REDUCED, GameFixture.ServerUserData("Bonuses"));
         }
 
         [Fact]

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BrareLix.Controller;
+using PlayFab;
+using PlayFab.ClientModels;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -27,6 +29,22 @@ namespace BrareLix.Tests
         }
 
         public GameController Game { get { return Singleton<GameController>.Instance; } }
+
+        /// <summary>The signed-in player's amount of a virtual currency on the server.</summary>
+        public static int ServerCurrency(string pCode)
+        {
+            int amount = -1;
+            PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), r => amount = r.VirtualCurrency[pCode], null);
+            return amount;
+        }
+
+        /// <summary>A key of the signed-in player's user data on the server; null when it has none.</summary>
+        public static string ServerUserData(string pKey)
+        {
+            string value = null;
+            PlayFabClientAPI.GetUserData(new GetUserDataRequest { Keys = new List<string> { pKey } }, r => value = r.Data.ContainsKey(pKey) ? r.Data[pKey].Value : null, null);
+            return value;
+        }
     }
 
     public class GameLast : ITestCollectionOrderer

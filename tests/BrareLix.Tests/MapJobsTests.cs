@@ -45,18 +45,11 @@ namespace BrareLix.Tests
             return JObject.Parse(ServerData(true)[pMap])["entitiesOnMap"].FirstOrDefault(e => (int)e["id"] == pId) as JObject;
         }
 
-        private static int ServerCurrency(string pCode)
-        {
-            int amount = -1;
-            PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), r => amount = r.VirtualCurrency[pCode], null);
-            return amount;
-        }
-
         [Fact]
         public void UpgradingTheTownhallPaysStartsTheUpgradeAndRushingItFinishesIt()
         {
             PlayerEntity townhall = Player.GetCityEntity("townhall", MapType.City);
-            int bf = ServerCurrency("BF"), hc = ServerCurrency("HC");
+            int bf = GameFixture.ServerCurrency("BF"), hc = GameFixture.ServerCurrency("HC");
             var scheduled = new List<string>();
             var cancelled = new List<string>();
             Game.NotificationController.OnNotificationCreated += (id, message, delay) => scheduled.Add(id);
@@ -66,7 +59,7 @@ namespace BrareLix.Tests
             SendQueuedCalls();
             Assert.Same(townhall, Game.MapController.CurrentBusyEntity);
             Assert.Equal("upgrading_02", (string)ServerEntity("cityMap", townhall.id)["currentNode"]);
-            Assert.Equal(bf - 200, ServerCurrency("BF"));
+            Assert.Equal(bf - 200, GameFixture.ServerCurrency("BF"));
             Assert.Contains(townhall.id.ToString(), scheduled);
 
             var rush = new List<CostAndReward> { new CostAndReward { type = CostAndRewardType.HardCurrency, amount = 5 } };
@@ -74,7 +67,7 @@ namespace BrareLix.Tests
             SendQueuedCalls();
             Assert.Null(Game.MapController.CurrentBusyEntity);
             Assert.Equal("lvl_02", (string)ServerEntity("cityMap", townhall.id)["currentNode"]);
-            Assert.Equal(hc - 5, ServerCurrency("HC"));
+            Assert.Equal(hc - 5, GameFixture.ServerCurrency("HC"));
             Assert.Contains(townhall.id.ToString(), cancelled);
 
             townhall.currentNode = "lvl_01";
@@ -87,11 +80,11 @@ namespace BrareLix.Tests
         {
             PlayerEntity pump = Player.GetCityEntity("fizz_pump", MapType.City);
             pump.timestamp = TimeProvider.GetServersNow().AddSeconds(-330).Ticks; // five cycles of 60 s are done
-            int bf = ServerCurrency("BF");
+            int bf = GameFixture.ServerCurrency("BF");
 
             Assert.Equal(ActionResult.ok, Game.MapController.RecoltEntity(pump));
             SendQueuedCalls();
-            Assert.Equal(bf + 25, ServerCurrency("BF"));
+            Assert.Equal(bf + 25, GameFixture.ServerCurrency("BF"));
             Assert.Equal(pump.timestamp, (long)ServerEntity("cityMap", pump.id)["timestamp"]);
             Assert.True(pump.timestamp > TimeProvider.GetServersNow().AddSeconds(-10).Ticks);
         }
@@ -152,14 +145,14 @@ namespace BrareLix.Tests
             PlayerMissile missile = Game.FightEntityController.GetPlayerMissile(Player, "lee");
             int level = Player.MissileData.GetFightEntityUpgradeLvl("lee");
             int cost = Game.FightEntityController.GetFightEntityUpgradeDataForCurrentLevel(Player, missile.Definition).UpgradeCosts[0].amount;
-            int rb = ServerCurrency("RB");
+            int rb = GameFixture.ServerCurrency("RB");
             PlayerEntity lab = Player.GetCityEntity("geo_lab", MapType.City);
 
             Assert.Equal(ActionResult.ok, Game.MapController.UpgradeEntity(missile, TimeProvider.GetServersNow().Ticks));
             SendQueuedCalls();
             Assert.Equal("lee", Player.MissileData.Upgrading);
             Assert.Equal("busy_01", (string)ServerEntity("cityMap", lab.id)["currentNode"]);
-            Assert.Equal(rb - cost, ServerCurrency("RB"));
+            Assert.Equal(rb - cost, GameFixture.ServerCurrency("RB"));
             Assert.Equal(ActionResult.entity_already_upgrading, Game.MapController.UpgradeEntity(Game.FightEntityController.GetPlayerMissile(Player, "firefighter"), TimeProvider.GetServersNow().Ticks));
 
             var rush = new List<CostAndReward> { new CostAndReward { type = CostAndRewardType.HardCurrency, amount = 2 } };
@@ -194,14 +187,14 @@ namespace BrareLix.Tests
         public void RemovingABuildingRefundsItsCatalogPriceAndDropsItFromTheServerMap()
         {
             PlayerEntity launcher = Player.GetCityEntity("missile_launcher", MapType.Defense);
-            int bf = ServerCurrency("BF"), hc = ServerCurrency("HC");
+            int bf = GameFixture.ServerCurrency("BF"), hc = GameFixture.ServerCurrency("HC");
 
             Game.MapController.RemoveEntity(launcher, Game.EntityDefinitionController.GetGameDefinition("missile_launcher"), true);
             SendQueuedCalls();
             Assert.DoesNotContain(launcher, Player.GetAllCityEntities(MapType.Defense));
             Assert.Null(ServerEntity("defMap", launcher.id));
-            Assert.Equal(bf + 150, ServerCurrency("BF"));
-            Assert.Equal(hc + 10, ServerCurrency("HC"));
+            Assert.Equal(bf + 150, GameFixture.ServerCurrency("BF"));
+            Assert.Equal(hc + 10, GameFixture.ServerCurrency("HC"));
         }
 
         [Fact]
@@ -268,13 +261,13 @@ namespace BrareLix.Tests
             MapView view = new UnityEngine.GameObject("MapView").AddComponent<MapView>();
             view.enabled = false;
             view.DefenseMap = new MapBoundaries(UnityEngine.Vector3.zero, new UnityEngine.Vector3(2, 0, 0), new UnityEngine.Vector3(0, 2, 0), 2, 2);
-            int hc = ServerCurrency("HC"), count = Player.GetAllCityEntities().Count;
+            int hc = GameFixture.ServerCurrency("HC"), count = Player.GetAllCityEntities().Count;
             try
             {
                 var launcher = new ShopItem { catalogItem = Game.ShopController.GetCatalogItem("missile_launcher"), currencyToUse = "HC" };
                 Assert.False(Game.ShopController.StartPlaceAndBuyItem(launcher));
                 SendQueuedCalls();
-                Assert.Equal(hc, ServerCurrency("HC"));
+                Assert.Equal(hc, GameFixture.ServerCurrency("HC"));
                 Assert.Equal(count, Player.GetAllCityEntities().Count);
                 WarningMessage dialog = UnityEngine.Object.FindObjectOfType<WarningMessage>();
                 Assert.Equal("No room", dialog.Title.text);

@@ -19,27 +19,6 @@ namespace BrareLix.Tests
         private readonly GameController _game;
         public QuestShopJobsTests(GameFixture pGame) { _game = pGame.Game; }
 
-        private static int ServerCurrency(string pCode)
-        {
-            int amount = -1;
-            PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), r => amount = r.VirtualCurrency[pCode], e => { });
-            return amount;
-        }
-
-        private static string ServerUserData(string pKey)
-        {
-            string value = null;
-            PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => value = r.Data.ContainsKey(pKey) ? r.Data[pKey].Value : null, e => { });
-            return value;
-        }
-
-        private static GameObject Child(GameObject pParent, string pName)
-        {
-            GameObject child = new GameObject(pName);
-            child.transform.SetParent(pParent.transform, false);
-            return child;
-        }
-
         /// <summary>The player's mission pMissionId, started afresh (first objective in progress).</summary>
         private MissionInProgress StartMission(string pMissionId)
         {
@@ -61,7 +40,7 @@ namespace BrareLix.Tests
 
             MissionInProgress quest = StartMission("quest_send_Q");
             Program.Tick(1000);
-            int hc = ServerCurrency("HC");
+            int hc = GameFixture.ServerCurrency("HC");
 
             Assert.False(quests.UserAction("Send", 5, "other_missile"));
             Assert.True(quests.UserAction("Send", 3, "firefighter"));
@@ -74,8 +53,8 @@ namespace BrareLix.Tests
             Program.Tick(1000);
 
             Assert.DoesNotContain(quest, _game.PlayerData.MissionsInProgress.PlayerMissions);
-            Assert.Equal(hc + 10, ServerCurrency("HC"));
-            Assert.DoesNotContain("quest_send_Q", ServerUserData("MissionStatus"));
+            Assert.Equal(hc + 10, GameFixture.ServerCurrency("HC"));
+            Assert.DoesNotContain("quest_send_Q", GameFixture.ServerUserData("MissionStatus"));
         }
 
         [Fact]
@@ -119,7 +98,7 @@ namespace BrareLix.Tests
             Assert.Same(replacement, Assert.Single(quests.GetPlayerMissionsInProgress()));
 
             Program.Tick(1000);
-            Assert.Equal(today + "," + today, ServerUserData("MissionUpdate"));
+            Assert.Equal(today + "," + today, GameFixture.ServerUserData("MissionUpdate"));
         }
 
         [Fact]
@@ -131,12 +110,12 @@ namespace BrareLix.Tests
             GameObject screen = new GameObject("BuyGold");
             screen.SetActive(false);
             BuyGoldScript buyGold = screen.AddComponent<BuyGoldScript>();
-            GameObject slot = Child(screen, pack.Tags[0]);
+            GameObject slot = Program.Child(screen, pack.Tags[0]);
             Button button = slot.AddComponent<Button>();
-            Text quantity = Child(slot, "Quantity").AddComponent<Text>();
+            Text quantity = Program.Child(slot, "Quantity").AddComponent<Text>();
             buyGold.slots = new List<GameObject> { slot };
             Program.Tick(1000);
-            int hc = ServerCurrency("HC"), localHc = _game.PlayerData.VirtualCurrency["HC"].Current;
+            int hc = GameFixture.ServerCurrency("HC"), localHc = _game.PlayerData.VirtualCurrency["HC"].Current;
             bool granted = false;
             shop.OnIAPDone += (pId, pPrice, pCurrency) => granted = true;
             try
@@ -165,7 +144,7 @@ namespace BrareLix.Tests
             }
             Assert.False(granted);
             Assert.Equal(localHc, _game.PlayerData.VirtualCurrency["HC"].Current);
-            Assert.Equal(hc, ServerCurrency("HC"));
+            Assert.Equal(hc, GameFixture.ServerCurrency("HC"));
         }
 
         [Fact]
@@ -178,13 +157,13 @@ namespace BrareLix.Tests
                 _game.PlayerData.CreditRewards(new List<CostAndReward> { CostAndReward.Parse("50BH") });
                 Assert.Equal(5, bonuses.CalculateHCWithBonus(10));
                 Program.Tick(1000);
-                Assert.Contains("BonusHCReduced", ServerUserData("Bonuses"));
+                Assert.Contains("BonusHCReduced", GameFixture.ServerUserData("Bonuses"));
 
                 TimeProvider.SetServerTime(DateTime.UtcNow.AddSeconds(3601));
                 Assert.Equal(10, bonuses.CalculateHCWithBonus(10));
                 Assert.Empty(bonuses.TimedBonuses);
                 Program.Tick(1000);
-                Assert.DoesNotContain("BonusHCReduced", ServerUserData("Bonuses"));
+                Assert.DoesNotContain("BonusHCReduced", GameFixture.ServerUserData("Bonuses"));
             }
             finally
             {
@@ -204,11 +183,11 @@ namespace BrareLix.Tests
             GameObject screen = new GameObject("Theater");
             screen.SetActive(false);
             TheaterMenuScript theater = screen.AddComponent<TheaterMenuScript>();
-            theater.Panel = Child(screen, "Panel");
-            theater.PanelNoMoreAd = Child(screen, "NoMoreAd");
-            theater.PanelError = Child(screen, "Error");
-            theater.PanelLoading = Child(screen, "Loading");
-            GameObject rewardsPanel = Child(screen, "Rewards");
+            theater.Panel = Program.Child(screen, "Panel");
+            theater.PanelNoMoreAd = Program.Child(screen, "NoMoreAd");
+            theater.PanelError = Program.Child(screen, "Error");
+            theater.PanelLoading = Program.Child(screen, "Loading");
+            GameObject rewardsPanel = Program.Child(screen, "Rewards");
             rewardsPanel.AddComponent<Animator>();
             theater.PanelRewards = rewardsPanel.AddComponent<RewardScreenScript>();
             Action<List<CostAndReward>> onFinished = null;
@@ -226,7 +205,7 @@ namespace BrareLix.Tests
                 _game.NetworkController.PayCosts(spent);
                 Program.Tick(1000);
                 var before = new Dictionary<string, CurrencyCurrentMax>(_game.PlayerData.VirtualCurrency);
-                var serverBefore = before.Keys.ToDictionary(c => c, ServerCurrency);
+                var serverBefore = before.Keys.ToDictionary(c => c, GameFixture.ServerCurrency);
 
                 theater.StartVideo();
                 Program.Tick(1000);
@@ -243,7 +222,7 @@ namespace BrareLix.Tests
                     CurrencyCurrentMax was = before[code];
                     int credited = Math.Min(was.Max, was.Current + reward.amount) - was.Current;
                     Assert.Equal(was.Current + credited, _game.PlayerData.VirtualCurrency[code].Current);
-                    Assert.Equal(serverBefore[code] + credited, ServerCurrency(code));
+                    Assert.Equal(serverBefore[code] + credited, GameFixture.ServerCurrency(code));
                 }
                 Assert.True(rewardsPanel.activeSelf);
                 Assert.Equal("watched_01", theatre.currentNode);
