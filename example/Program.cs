@@ -1,7 +1,9 @@
 // The start: plays the Unity player's part and no more. It builds the first scene's objects
-// (Initializator with its loading bar, connection panel and tips, the network-call flusher; again when the game reloads scene 0)
-// and the dialog windows the build holds as prefabs, ticks frames until the game is ready and the Map scene is loaded, then hands each line typed on standard input to the in-game
-// developer console, ticking frames between lines. End of input ends the program.
+// (Initializator with its loading bar, connection panel and tips, and the network-call flusher;
+// again when the game reloads scene 0) and the dialog windows the build holds as prefabs, ticks
+// frames until the game is ready and the Map scene is loaded, then hands each line typed on
+// standard input to the in-game developer console, ticking frames between lines. End of input ends
+// the program.
 using System;
 using BrareLix.Controller;
 using UnityEngine;
