@@ -2,8 +2,8 @@
 // (Initializator with its loading bar, connection panel and tips, and the network-call flusher;
 // again when the game reloads scene 0) and the dialog windows the build holds as prefabs, ticks
 // frames until the game is ready and the Map scene is loaded, then hands each line typed on
-// standard input to the in-game developer console, ticking frames between lines. End of input ends
-// the program.
+// standard input to the in-game developer console, ticking frames between lines. At end of input the
+// player leaves the game (focus lost and pause), and the program ends.
 using System;
 using BrareLix.Controller;
 using UnityEngine;
@@ -24,6 +24,10 @@ public static class Program
             console.ExecuteCommand(line);
             Tick(30);
         }
+        // The player leaves the game: focus lost and pause, as the Unity player sends them; a frame for the calls to go out.
+        EngineLoop.Focus(false);
+        EngineLoop.Pause(true);
+        Tick(1);
         return ready ? 0 : 1;
     }
 

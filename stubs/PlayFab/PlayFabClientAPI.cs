@@ -1,7 +1,7 @@
-// Stand-in for the PlayFab client SDK's PlayFabClientAPI: each call the game makes is answered at
-// once by the in-process server (PlayFabServer) from its account store, through the same success
-// or error callback; a call made from within a callback gets its callback on the next frame. Calls
-// other than logins and title data need a signed-in account.
+// Stand-in for the PlayFab client SDK's PlayFabClientAPI: each call the game makes is carried out at
+// once by the in-process server (PlayFabServer) on its account store, and its answer comes through
+// the same success or error callback on the next frame (EngineLoop.Tick), never during the call.
+// Calls other than logins and title data need a signed-in account.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,24 +30,15 @@ namespace PlayFab
             if (pOk != null) Deliver(() => pOk(result));
         }
 
-        static int _answering;
-
-        /// <summary>Runs an answer's callback. As with the SDK, whose answers come on a later frame, a call made
-        /// from within a callback is answered on the next frame, after the code that made it has returned.</summary>
+        /// <summary>Runs an answer's callback on the next frame: as with the SDK, whose answers come on a later
+        /// frame, never during the call.</summary>
         static void Deliver(Action pCallback)
         {
-            if (_answering > 0)
+            UnityEngine.EngineLoop.NextFrame(() =>
             {
-                UnityEngine.EngineLoop.Later(0f, () =>
-                {
-                    try { Deliver(pCallback); }
-                    catch (Exception e) { UnityEngine.Debug.LogException(e); }
-                });
-                return;
-            }
-            _answering++;
-            try { pCallback(); }
-            finally { _answering--; }
+                try { pCallback(); }
+                catch (Exception e) { UnityEngine.Debug.LogException(e); }
+            });
         }
 
         static void Login(string pLink, string pId, bool? pCreate, GetPlayerCombinedInfoRequestParams pInfo,

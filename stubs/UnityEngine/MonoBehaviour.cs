@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): MonoBehaviour messages, coroutines and Invoke, and
-// EngineLoop, the entry point the host calls once a frame (Tick) in place of the Unity player. As in
-// Unity, an exception thrown by a message or a coroutine is logged and the frame goes on.
+// EngineLoop, the entry point the host calls once a frame (Tick) and when the app loses or regains the
+// focus or is paused or resumed (Focus, Pause), in place of the Unity player. As in Unity, an exception thrown by a message or a coroutine is logged and the frame goes on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -86,12 +86,25 @@ namespace UnityEngine
         internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<float, Action>> _later = new List<KeyValuePair<float, Action>>();
 
-        internal static void Later(float delay, Action a) { _later.Add(new KeyValuePair<float, Action>(Time.time + delay, a)); }
+        static readonly List<Action> _nextFrame = new List<Action>();
 
-        /// <summary>Runs one frame of <paramref name="deltaTime"/> seconds: Start, 2D triggers, Update, coroutines, Invoke, LateUpdate.</summary>
+        internal static void Later(float delay, Action a) { _later.Add(new KeyValuePair<float, Action>(Time.time + delay, a)); }
+        /// <summary>Runs <paramref name="a"/> at the start of the next frame.</summary>
+        internal static void NextFrame(Action a) { _nextFrame.Add(a); }
+
+        /// <summary>The app loses (false) or regains (true) the focus: OnApplicationFocus to the live behaviours.</summary>
+        public static void Focus(bool hasFocus) { Send("OnApplicationFocus", hasFocus); }
+        /// <summary>The app is paused (true) or resumed (false): OnApplicationPause to the live behaviours.</summary>
+        public static void Pause(bool paused) { Send("OnApplicationPause", paused); }
+        static void Send(string message, bool arg) { foreach (MonoBehaviour b in Behaviours.ToList()) if (Runs(b)) b.Message(message, arg); }
+
+        /// <summary>Runs one frame of <paramref name="deltaTime"/> seconds: what waits for it, Start, 2D triggers, Update, coroutines, Invoke, LateUpdate.</summary>
         public static void Tick(float deltaTime = 1f / 30f)
         {
             Time.Advance(deltaTime);
+            List<Action> due = new List<Action>(_nextFrame);
+            _nextFrame.Clear();
+            foreach (Action a in due) a();
             Behaviours.RemoveAll(b => b.destroyed);
             foreach (MonoBehaviour b in Behaviours.ToList())
                 if (!b.started && Runs(b)) { b.started = true; b.Message("Start"); }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BrareLix.Controller;
+using BrareLix.Model;
 using BrareLix.Lang;
 using Newtonsoft.Json.Linq;
 using PlayFab;
@@ -48,6 +49,47 @@ namespace BrareLix.Tests
             Assert.True(game.FightEntityController.AllMissileDefinitions.ContainsKey("firefighter"));
             Assert.Equal(2, game.DataController.GetLevelFrom(150));
             Assert.Null(UnityEngine.Object.FindObjectOfType<Initializator>());
+        }
+
+        /// <summary>The player leaves the game and comes back, as the Unity player tells the behaviours (PersistantScript).</summary>
+        [Fact]
+        public void LeavingTheGameSendsTheQueuedChangesAndComingBackSyncsTheTimeOrAfterTheTimeoutReloads()
+        {
+            GameController game = _game.Game;
+            GodMenuScript console = new GameObject("GodMenu").AddComponent<GodMenuScript>();
+            console.ExecuteCommand("bonus time");
+            Program.Tick(1);
+            Assert.DoesNotContain(CostAndReward.BONUS_TIME_REDUCED, GameFixture.ServerUserData("Bonuses") ?? "");
+
+            EngineLoop.Focus(false);
+            EngineLoop.Pause(true);
+            Assert.Contains(CostAndReward.BONUS_TIME_REDUCED, GameFixture.ServerUserData("Bonuses"));
+            Assert.True(BrareLix.Core.TimeProvider.IsSynchingTime);
+
+            EngineLoop.Pause(false);
+            EngineLoop.Focus(true);
+            Program.Tick(5);
+            Assert.False(BrareLix.Core.TimeProvider.IsSynchingTime);
+            Assert.Same(game, _game.Game);
+
+            float timeout = GameController.CustomConfig.TimeOutOnLostFocus;
+            try
+            {
+                console.ExecuteCommand("bonus empty");
+                GameController.CustomConfig.TimeOutOnLostFocus = 0f;
+                EngineLoop.Focus(false);
+                EngineLoop.Pause(true);
+                Assert.DoesNotContain(CostAndReward.BONUS_TIME_REDUCED, GameFixture.ServerUserData("Bonuses"));
+                EngineLoop.Pause(false);
+                EngineLoop.Focus(true);
+                Assert.False(Singleton<GameController>.IsInitialized);
+            }
+            finally
+            {
+                GameController.CustomConfig.TimeOutOnLostFocus = timeout;
+            }
+            Assert.True(Program.TickUntilReady(3000));
+            Assert.NotSame(game, _game.Game);
         }
 
         [Fact]

@@ -37,6 +37,7 @@ namespace BrareLix.Tests
         {
             var stats = new Dictionary<string, int>();
             PlayFabClientAPI.GetPlayerStatistics(new GetPlayerStatisticsRequest(), r => r.Statistics.ForEach(s => stats[s.StatisticName] = s.Value), null);
+            Program.Tick(1);
             return stats;
         }
 
@@ -156,6 +157,7 @@ namespace BrareLix.Tests
             PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = "tcons-friend", CreateAccount = true }, r => friend = r.PlayFabId, null);
             PlayFabClientAPI.ExecuteCloudScript(new ExecuteCloudScriptRequest { FunctionName = "addFriend", FunctionParameter = new { FriendPlayFabId = me } }, null, null);
             PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = SystemInfo.deviceUniqueIdentifier }, null, null);
+            Program.Tick(1);
             try
             {
                 Type("refreshPushNotifs");

@@ -35,6 +35,7 @@ namespace BrareLix.Tests
         {
             int amount = -1;
             PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), r => amount = r.VirtualCurrency[pCode], null);
+            Program.Tick(1);
             return amount;
         }
 
@@ -43,6 +44,7 @@ namespace BrareLix.Tests
         {
             string value = null;
             PlayFabClientAPI.GetUserData(new GetUserDataRequest { Keys = new List<string> { pKey } }, r => value = r.Data.ContainsKey(pKey) ? r.Data[pKey].Value : null, null);
+            Program.Tick(1);
             return value;
         }
     }

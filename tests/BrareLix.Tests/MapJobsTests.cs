@@ -22,12 +22,13 @@ namespace BrareLix.Tests
         private GameController Game { get { return _game.Game; } }
         private PlayerData Player { get { return Game.PlayerData; } }
 
-        /// <summary>Sends the queued and merged server calls, as PersistantScript does when the game loses focus.</summary>
+        /// <summary>Sends the queued and merged server calls one after another, each on its answer, as PersistantScript does.</summary>
         private void SendQueuedCalls()
         {
             NetworkCalls calls = Game.NetworkController.NetworkCalls;
             calls.PutWaitiginDataToCallstack();
-            while (calls.Consume()) { }
+            for (int frame = 0; frame < 300 && (calls.Consume() || calls.IsBusy); ++frame)
+                Program.Tick(1);
         }
 
         private static Dictionary<string, string> ServerData(bool pReadOnly)
@@ -36,6 +37,7 @@ namespace BrareLix.Tests
             Action<GetUserDataResult> read = r => { foreach (var kv in r.Data) data[kv.Key] = kv.Value.Value; };
             if (pReadOnly) PlayFabClientAPI.GetUserReadOnlyData(new GetUserDataRequest(), read, null);
             else PlayFabClientAPI.GetUserData(new GetUserDataRequest(), read, null);
+            Program.Tick(1);
             return data;
         }
 

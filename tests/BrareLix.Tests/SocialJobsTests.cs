@@ -27,6 +27,7 @@ namespace BrareLix.Tests
             PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = pDevice, CreateAccount = true }, r => id = r.PlayFabId, null);
             pAct();
             PlayFabClientAPI.LoginWithCustomID(new LoginWithCustomIDRequest { CustomId = SystemInfo.deviceUniqueIdentifier }, r => { }, null);
+            Program.Tick(1);
             return id;
         }
 
@@ -79,6 +80,7 @@ namespace BrareLix.Tests
         static List<string> ServerFriends(NetworkController pNetwork)
         {
             pNetwork.LoadFriends("default");
+            Until(() => pNetwork.FriendResult != null);
             return ((GetFriendsListResult)pNetwork.FriendResult).Friends.Select(f => f.FriendPlayFabId).ToList();
         }
 
@@ -183,6 +185,7 @@ namespace BrareLix.Tests
             AsOtherDevice(device, () => CloudScript("addFriend", new CmdResultAddFriend { FriendPlayFabId = network.PlayFabId }));
 
             game.MainSocialController.LoadGameFriendList();
+            Until(() => BaseSocialController.Friends.ContainsKey(rival));
             Assert.Contains(rival, BaseSocialController.Friends.Keys);
             network.SendRemoveFriend(null, rival);
             BaseSocialController.Friends.Remove(rival);
@@ -220,11 +223,14 @@ namespace BrareLix.Tests
             AsOtherDevice(Unique("device-"), () => { SetName(first); SetRank(int.MaxValue); });
             int raised = 0;
             Action done = () => raised++;
-            network.OnGetLeaderBoardSuccess += done;
 
+            // As LeaderBoardView does: the call first, then the subscription to its answer.
             network.GetLeaderBoard("Rank", 2, 0);
+            network.OnGetLeaderBoardSuccess += done;
+            Until(() => raised == 1);
             Assert.Equal(new[] { first, second }, _game.Game.PlayerData.LeaderBoardList.Select(e => e.DisplayName));
             network.GetLeaderBoard();
+            Until(() => raised == 2);
             network.OnGetLeaderBoardSuccess -= done;
             Assert.Equal(2, raised);
             Assert.Contains(Answer<UserAccountInfo>(network.GetAccountInfo).TitleInfo.DisplayName, _game.Game.PlayerData.LeaderBoardList.Select(e => e.DisplayName));
@@ -240,15 +246,15 @@ namespace BrareLix.Tests
             AsOtherDevice(Unique("device-"), () => SetName(name));
             try
             {
-                network.AddingPlayerNameToData(name + "#1");
+                network.AddingPlayerNameToData(name + "#1"); Program.Tick(5);
                 Assert.Equal(name + "#2", network._namedRequest);
                 Assert.Equal(name + "#2", Answer<UserAccountInfo>(network.GetAccountInfo).TitleInfo.DisplayName);
-                network.AddingPlayerNameToData(name);
+                network.AddingPlayerNameToData(name); Program.Tick(5);
                 Assert.Equal(name + "#2", Answer<UserAccountInfo>(network.GetAccountInfo).TitleInfo.DisplayName);
             }
             finally
             {
-                network.AddingPlayerNameToData(mine);
+                network.AddingPlayerNameToData(mine); Program.Tick(5);
             }
         }
     }
