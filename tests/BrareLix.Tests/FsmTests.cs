@@ -1,37 +1,15 @@
 using System;
+using System.Collections.Generic;
 using BrareLix.FSM;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace BrareLix.Tests
 {
     public class FsmTests
     {
-        const string Graphs = @"{""serializedGraphs"":[{""GraphID"":""GoToFight"",""Nodes"":[
-            {""Id"":""load"",""Value"":{""StateType"":""BrareLix.FSM.SceneLoader"",""Parameters"":[],""RuntimeReferences"":[]},""Edges"":[
-                {""Target"":""retry"",""Value"":{""Condition"":{""_type"":0,""_operator"":1,""_value"":{""intValue"":0}}}},
-                {""Target"":""fight"",""Value"":{""Condition"":{""_type"":0,""_operator"":4,""_value"":{""intValue"":0}}}}]},
-            {""Id"":""retry"",""Value"":{""StateType"":""BrareLix.FSM.WaitForSeconds""},""Edges"":[{""Target"":""load"",""Value"":{""Condition"":{""_type"":0,""_operator"":0,""_value"":{}}}}]},
-            {""Id"":""fight"",""Value"":{""StateType"":""BrareLix.FSM.EmptyState""},""Edges"":[{""Target"":"""",""Value"":{""Condition"":{""_type"":3,""_operator"":0,""_value"":{""stringValue"":""x""}}}}]}]}]}";
-
-        [Fact]
-        public void GraphFromJsonFollowsTheEdgeWhoseConditionAcceptsTheStateOutput()
-        {
-            var descriptor = ScriptableObject.CreateInstance<FSMDescriptor>();
-            JsonUtility.FromJsonOverwrite(Graphs, descriptor);
-            FSMModel graph = descriptor.serializedGraphs[0].GetCurrentGraph();
-
-            FSMNode load = graph.Entry;
-            Assert.Equal("load", load.Id);
-            Assert.Equal("BrareLix.FSM.SceneLoader", load.Value.StateType);
-            Assert.Equal("retry", load.Edges.Find(e => e.Value.IsVerified(-1)).TargetNode.Id);
-            Assert.Equal("fight", load.Edges.Find(e => e.Value.IsVerified(2)).TargetNode.Id);
-            FSMEgde end = graph.FindNode(n => n.Id == "fight").Edges[0];
-            Assert.False(end.Value.IsVerified(0)); // a string condition never accepts an int output
-            Assert.Null(end.TargetNode);
-            Assert.Same(load, load.FindNodeInChildren(n => n.Id == "load"));
-        }
-
         [Fact]
         public void ContextKeepsEachValueInTheMapOfItsType()
         {
@@ -50,6 +28,52 @@ namespace BrareLix.Tests
             Assert.Throws<MissingMemberException>(() => context.GetFloat("GraphName"));
             context.Unset("Delay");
             Assert.False(context.ContainsKey("Delay"));
+        }
+    }
+
+    /// <summary>The fight-entry graph of the shipped LoadingProcesses, run by the graph runner the fight doors add.</summary>
+    [Collection("game")]
+    public class FightGraphTests
+    {
+        private readonly GameFixture _game;
+        public FightGraphTests(GameFixture pGame) { _game = pGame; }
+
+        [Fact]
+        public void WithoutAFightContextMatchmakingGivesUpAndALocalFightAgainstTheAiLoadsTheFightScene()
+        {
+            Assert.Null(Object.FindObjectOfType<FightContext>());
+            var doors = new GameObject("FightEntryDoors");
+            Object.DontDestroyOnLoad(doors);
+            GraphRunner runner = doors.AddComponent<BoomizGraphRunner>();
+            var visited = new List<string>();
+            runner.OnStateInit += pState => visited.Add(runner.CurrentNode.Id);
+            var context = new FSMContext();
+            context.Set("GraphName", "LocalOrPhotonFight");
+            context.Set("Verbose", 0f);
+            runner.Init(ref context);
+            runner.Run();
+
+            for (int frame = 0; frame < 500 && !runner.Progress.IsDone; ++frame)
+                EngineLoop.Tick(1f);
+
+            FightContext fight = Object.FindObjectOfType<FightContext>();
+            try
+            {
+                Assert.True(runner.Progress.IsDone);
+                Assert.Equal(new[] { "matchmaking", "create_local_context", "load_fight" }, visited);
+                Assert.IsType<LocalFight>(fight);
+                Assert.Same(_game.Game.PlayerData, fight.Player.GetPlayerData());
+                Assert.IsAssignableFrom<BTAIPlayer>(fight.Opponent);
+                Assert.Equal("Fight", SceneManager.GetActiveScene().name);
+            }
+            finally
+            {
+                Object.Destroy(doors);
+                fight?.LoadMapScene(false);
+                for (int frame = 0; frame < 300 && SceneManager.GetActiveScene().name != "Map"; ++frame)
+                    Program.Tick(1);
+            }
+            Assert.Equal("Map", SceneManager.GetActiveScene().name);
         }
     }
 }
