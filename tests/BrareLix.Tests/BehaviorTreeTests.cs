@@ -1,6 +1,8 @@
 using BrareLix.BehaviorTree;
 using UnityEngine;
 using Xunit;
+using Action = BrareLix.BehaviorTree.Action;
+using Object = UnityEngine.Object;
 using Tree = BrareLix.BehaviorTree.BehaviorTree;
 
 namespace BrareLix.Tests
@@ -18,31 +20,61 @@ namespace BrareLix.Tests
             return condition;
         }
 
+        static Action UtilityAction(Tree pTree, string pMethod, string pArgument)
+        {
+            Action action = pTree.CreateNode<Action>();
+            action.libraryName = typeof(UtilityActions).FullName;
+            action.methodName = pMethod;
+            action.arguments.Add(pArgument);
+            return action;
+        }
+
         [Fact]
-        public void SequenceOfConditionsTicksOverWhatActionsWroteInTheContext()
+        public void AgentTicksActionNodesThatCallTheLibraryWithTheirStoredArgumentsBeforeTheConditionsReadTheContext()
         {
             Tree tree = ScriptableObject.CreateInstance<Tree>();
             tree.SetRoot(tree.CreateNode<Root>());
             Sequence sequence = tree.CreateNode<Sequence>();
             Inverter notDefending = tree.CreateNode<Inverter>();
             notDefending.Child = FieldCondition(tree, "FIGHT_TYPE", ComparisonOperator.Equals, "Defense", 0);
+            sequence.Children.Add(UtilityAction(tree, "Wait", SerializeUtil.SerializeObject<float>(1f)));
+            sequence.Children.Add(UtilityAction(tree, "SetFieldValue", SerializeUtil.SerializeObject<ComparisonData>(
+                new ComparisonData { FieldName = "waves", isFloat = true, Value = 2, pOperator = "+" })));
             sequence.Children.Add(FieldCondition(tree, "waves", ComparisonOperator.GreaterThan, "4", 1));
             sequence.Children.Add(notDefending);
             tree.rootNode.Child = sequence;
+            var asset = ScriptableObject.CreateInstance<BTAsset>();
+            asset.behaviorTree = tree;
+            BehaviorTreeAgent agent = new GameObject("AI").AddComponent<BehaviorTreeAgent>();
+            agent.btAsset = asset;
+            agent.context.Set("FIGHT_TYPE", "Attack");
+            agent.Init();
+            agent.Run();
 
-            var context = new Context();
-            var actions = new UtilityActions { context = context };
-            context.Set("FIGHT_TYPE", "Attack");
-            actions.SetFieldValue(new ComparisonData { FieldName = "waves", isFloat = true, Value = 3, pOperator = "+" });
-            Assert.Equal(Status.Failure, tree.Tick(null, context));
+            EngineLoop.Tick(1f); // Wait starts
+            Assert.Equal(Status.Running, tree.rootNode.lastStatus);
+            Assert.False(agent.context.ContainsKey("waves"));
 
-            actions.SetFieldValue(new ComparisonData { FieldName = "waves", isFloat = true, Value = 2, pOperator = "+" });
-            Assert.Equal(Status.Success, tree.Tick(null, context));
-            Assert.Equal(5f, context.GetFloat("waves"));
+            EngineLoop.Tick(1f); // a second later: waves = 2, not above 4
+            Assert.Equal(Status.Failure, tree.rootNode.lastStatus);
+            Assert.Equal(2f, agent.context.GetFloat("waves"));
 
-            context.Set("FIGHT_TYPE", "Defense");
-            Assert.Equal(Status.Failure, tree.Tick(null, context));
-            Assert.Equal(Status.Failure, sequence.lastStatus);
+            EngineLoop.Tick(1f);
+            EngineLoop.Tick(1f);
+            EngineLoop.Tick(1f);
+            EngineLoop.Tick(1f);
+            Assert.Equal(Status.Success, tree.rootNode.lastStatus);
+            Assert.Equal(6f, agent.context.GetFloat("waves"));
+            ActionLibrary library = Assert.Single(tree.ActionLibraries.Values);
+            Assert.Same(agent.context, library.context);
+            Assert.Same(agent.gameObject, library.agent);
+
+            agent.context.Set("FIGHT_TYPE", "Defense");
+            EngineLoop.Tick(1f);
+            EngineLoop.Tick(1f);
+            Assert.Equal(Status.Failure, tree.rootNode.lastStatus);
+            Assert.Equal(8f, agent.context.GetFloat("waves"));
+            Object.Destroy(agent.gameObject);
         }
 
         [Fact]

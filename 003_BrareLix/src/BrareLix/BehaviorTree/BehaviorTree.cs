@@ -2,9 +2,10 @@
  * Defines the tree asset and its composite and decorator nodes. Tick(agent, context) counts the
  * pass and ticks the root, and nodes tick their children back through Tick(node, agent, context),
  * which records each child's status and the current tick number. At run time the Context passed
- * down is the only state shared across nodes, while Selector and Sequence also keep their own
- * resume index between ticks. Nodes made with CreateNode or passed to SetRoot point back to this
- * tree, and destroying the tree destroys every node held in its nodes list.
+ * down and the action libraries the Action nodes share (ActionLibraries) are the only state shared
+ * across nodes, while Selector and Sequence also keep their own resume index between ticks. Nodes
+ * made with CreateNode or passed to SetRoot point back to this tree, and destroying the tree
+ * destroys every node held in its nodes list.
  */
 using System;
 using System.Collections.Generic;
