@@ -1,7 +1,6 @@
 using BrareLix.BehaviorTree;
 using UnityEngine;
 using Xunit;
-using Action = BrareLix.BehaviorTree.Action;
 using Object = UnityEngine.Object;
 using Tree = BrareLix.BehaviorTree.BehaviorTree;
 
