@@ -1,6 +1,6 @@
 // Stand-in for Photon PUN classic (PhotonNetwork, NetworkingPeer, AuthenticationValues, ServerSettings,
 // PhotonTargets): an offline server. The local player is alone in its room and is the master client;
-// RPCs to All/AllViaServer/MasterClient run at once on the target PhotonView's [PunRPC] methods, RPCs to
+// RPCs to All/AllViaServer run at once on the target PhotonView's [PunRPC] methods, RPCs to
 // Others reach nobody. Connect/lobby/room calls answer through PUN's callback messages on the next frame.
 // The PUN enums and interfaces the project copied (ConnectionState, LobbyType, ...) stay in 003_BrareLix/src.
 using System;
@@ -9,7 +9,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
-public enum PhotonTargets { All, Others, MasterClient, AllViaServer }
+public enum PhotonTargets { All, Others, AllViaServer }
 
 public static class PhotonNetwork
 {

@@ -9,7 +9,7 @@ namespace PlayFab.ClientModels
 {
     public enum UserDataPermission { Private, Public }
 
-    public enum CloudScriptRevisionOption { Live, Latest, Specific }
+    public enum CloudScriptRevisionOption { Latest, Specific }
 
     // Account and login
     public class UserTitleInfo

@@ -27,7 +27,6 @@ namespace UnityEngine
         T Get<T>(string name) { object v; return _parameters.TryGetValue(name, out v) && v is T t ? t : default(T); }
 
         public void Play(string stateName) { _state = stateName; }
-        public void Play(string stateName, int layer) { _state = stateName; }
         public void Play(string stateName, int layer, float normalizedTime) { _state = stateName; }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { Name = _state }; }
     }
@@ -51,7 +50,6 @@ namespace UnityEngine
     public struct Keyframe
     {
         public float time, value;
-        public Keyframe(float time, float value) { this.time = time; this.value = value; }
     }
 
     /// <summary>A curve through its keys, linear between them (Unity's are smooth).</summary>
@@ -59,8 +57,6 @@ namespace UnityEngine
     public class AnimationCurve
     {
         public Keyframe[] keys = new Keyframe[0];
-        public AnimationCurve() { }
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public float Evaluate(float time)
         {
             if (keys.Length == 0) return 0f;

@@ -102,7 +102,6 @@ namespace UnityEngine
         public bool isDone { get { return true; } }
         public float progress { get { return 1f; } }
         public override bool keepWaiting { get { return false; } }
-        public string text { get { return error == null && File.Exists(_path) ? File.ReadAllText(_path) : ""; } }
         public AssetBundle assetBundle { get { return error == null && Directory.Exists(_path) ? new AssetBundle(_path) : null; } }
         public void Dispose() { }
     }

@@ -6,7 +6,7 @@ using UnityEngine.Audio;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1 }
+    public enum AudioRolloffMode { Linear = 1 }
 
     public class AudioClip : Object
     {

@@ -18,17 +18,14 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
         public GameObject selectedObject { get; set; }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public bool eligibleForClick { get; set; } = true;
     }
 
-    public class EventSystem : UIBehaviour { }
     public class UIBehaviour : MonoBehaviour { }
 
     public static class ExecuteEvents

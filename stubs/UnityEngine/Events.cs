@@ -24,12 +24,4 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction call) { Listeners.Remove(call); }
         public void Invoke() { Run(d => ((UnityAction)d)()); }
     }
-
-    [Serializable]
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0> call) { Listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { Listeners.Remove(call); }
-        public void Invoke(T0 arg0) { Run(d => ((UnityAction<T0>)d)(arg0)); }
-    }
 }

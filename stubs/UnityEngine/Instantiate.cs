@@ -17,13 +17,8 @@ namespace UnityEngine
     public partial class Object
     {
         public static Object Instantiate(Object original) { return Serialised.Clone(original, null, false, null); }
-        public static Object Instantiate(Object original, Transform parent) { return Serialised.Clone(original, parent, false, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Serialised.Clone(original, null, false, Tuple.Create(position, rotation)); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Serialised.Clone(original, parent, false, null); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Serialised.Clone(original, parent, worldPositionStays, null); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Serialised.Clone(original, null, false, Tuple.Create(position, rotation)); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Serialised.Clone(original, parent, true, Tuple.Create(position, rotation)); }
     }
 
     internal static class Serialised

@@ -71,8 +71,6 @@ namespace UnityEngine
             return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
         }
         public void StopCoroutine(Coroutine c) { if (c != null) c.Done = true; }
-        public void StopCoroutine(IEnumerator e) { foreach (Coroutine c in EngineLoop.Coroutines.Where(c => c.Stack.Contains(e))) c.Done = true; }
-        public void StopCoroutine(string method) { }
         public void StopAllCoroutines() { foreach (Coroutine c in EngineLoop.Coroutines.Where(c => c.Owner == this)) c.Done = true; }
 
         public void Invoke(string method, float delay) { EngineLoop.Later(delay, () => { if (!destroyed) Message(method); }); }

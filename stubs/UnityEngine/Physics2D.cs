@@ -91,7 +91,6 @@ namespace UnityEngine
         public Vector2 point { get; internal set; }
         public Vector2 centroid { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public static class Physics2D
@@ -137,9 +136,6 @@ namespace UnityEngine
     public struct LayerMask
     {
         static readonly List<string> Names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
-        public int value { get; set; }
-        public static implicit operator int(LayerMask mask) { return mask.value; }
-        public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
         /// <summary>The project's own layers get numbers from 8 on, in the order first asked for.</summary>
         public static int NameToLayer(string layerName)
         {

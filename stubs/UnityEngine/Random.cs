@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Random): one seeded generator.
+// Stand-in for the Unity engine (UnityEngine.Random): one shared generator, not seeded (another sequence each run).
 using System;
 
 namespace UnityEngine

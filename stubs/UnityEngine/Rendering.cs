@@ -27,7 +27,6 @@ namespace UnityEngine
             t = Mathf.Clamp01(t);
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
-        public static Color operator *(Color c, float d) { return new Color(c.r * d, c.g * d, c.b * d, c.a * d); }
         public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
         public static bool operator !=(Color x, Color y) { return !(x == y); }
         public override bool Equals(object o) { return o is Color c && this == c; }
@@ -115,16 +114,6 @@ namespace UnityEngine
                 return _instance;
             }
             set { sharedMaterial = _instance = value; }
-        }
-        public Bounds bounds
-        {
-            get
-            {
-                MeshFilter f = GetComponent<MeshFilter>();
-                Bounds local = f != null && f.sharedMesh != null ? f.sharedMesh.bounds : new Bounds();
-                Vector3 s = transform.lossyScale;
-                return new Bounds(transform.position + Vector3.Scale(s, local.center), Vector3.Scale(new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)), local.size));
-            }
         }
     }
 
