@@ -78,7 +78,7 @@ namespace BrareLix.Tests
         [Fact]
         public void HarvestingAPumpCreditsItsFinishedCyclesAndRestartsProduction()
         {
-            PlayerEntity pump = Player.GetCityEntity("fizz_pump", MapType.City);
+            PlayerEntity pump = Player.GetCityEntity("prod_fizz_pump", MapType.City);
             pump.timestamp = TimeProvider.GetServersNow().AddSeconds(-330).Ticks; // five cycles of 60 s are done
             int bf = GameFixture.ServerCurrency("BF");
 
@@ -92,7 +92,7 @@ namespace BrareLix.Tests
         [Fact]
         public void HarvestingIsRefusedWhileTheStorageIsFull()
         {
-            PlayerEntity pump = Player.GetCityEntity("fizz_pump", MapType.City);
+            PlayerEntity pump = Player.GetCityEntity("prod_fizz_pump", MapType.City);
             pump.timestamp = TimeProvider.GetServersNow().AddSeconds(-130).Ticks;
             long started = pump.timestamp;
             CurrencyCurrentMax bf = Player.VirtualCurrency["BF"];
@@ -111,7 +111,7 @@ namespace BrareLix.Tests
         [Fact]
         public void ABuildingUpgradeIsRefusedBelowItsTownhallLevelWhenUnpaidAndFinishedWhenNoneRuns()
         {
-            PlayerEntity pump = Player.GetCityEntity("fizz_pump", MapType.City);
+            PlayerEntity pump = Player.GetCityEntity("prod_fizz_pump", MapType.City);
             PlayerEntity townhall = Player.GetCityEntity("townhall", MapType.City);
             long now = TimeProvider.GetServersNow().Ticks;
             var tooDear = new List<CostAndReward> { new CostAndReward { type = CostAndRewardType.HardCurrency, amount = 1000000 } };
