@@ -198,6 +198,33 @@ namespace BrareLix.Tests
         }
 
         [Fact]
+        public void CuttingARockOfTheNewMapPaysItsCostRemovesItFromTheMapAndTheServerAndCountsForTheCutQuest()
+        {
+            Assert.Contains(Player.GetAllCityEntities(MapType.City), e => e.gameDefinitionId.StartsWith("tree"));
+            PlayerEntity rock = Player.GetAllCityEntities(MapType.City).First(e => e.gameDefinitionId.StartsWith("rock"));
+            EntityDefinitionEdge cut = Game.EntityDefinitionController.GetGameDefinition(rock.gameDefinitionId)
+                .FindNodeOrEntry(n => n.Id == rock.currentNode).Edges.First(e => e.Value.actionId == "CUT");
+            MissionInProgress quest = Game.QuestController.CreateMissionInProgressWith(Game.QuestController.AllMissions["quest_cut_Q"]);
+            quest.objectives[0].Status = MissionProgressStatus.InProgress;
+            Player.MissionsInProgress.Add(quest);
+            SendQueuedCalls();
+            Program.Tick(1000);
+            int bf = GameFixture.ServerCurrency("BF");
+
+            // As TreeRockCLickConfirmation's break button does.
+            Assert.True(Game.CheckConditions(cut.Value.conditions) && Player.HasCosts(cut.Value.costs));
+            Assert.Equal(ActionResult.ok, Game.MapController.DoActionOnEntity(rock, "CUT", TimeProvider.GetServersNow().Ticks, null));
+            SendQueuedCalls();
+            Program.Tick(1000);
+
+            Assert.DoesNotContain(rock, Player.GetAllCityEntities(MapType.City));
+            Assert.Null(ServerEntity("cityMap", rock.id));
+            Assert.Equal(bf - cut.Value.costs[0].amount, GameFixture.ServerCurrency("BF"));
+            Assert.Equal(MissionProgressStatus.Completed, quest.objectives[0].Status);
+            Player.MissionsInProgress.Remove(quest);
+        }
+
+        [Fact]
         public void APlacedBuildingIsStoredOnTheServerAndValidatingItStartsItsConstruction()
         {
             // TryCreateNewEntityAt's steps before it selects the building on the map view, which needs the Map scene's prefabs.
