@@ -207,6 +207,7 @@ namespace BrareLix.Tests
             MissionInProgress quest = Game.QuestController.CreateMissionInProgressWith(Game.QuestController.AllMissions["quest_cut_Q"]);
             quest.objectives[0].Status = MissionProgressStatus.InProgress;
             Player.MissionsInProgress.Add(quest);
+            Game.CreditRewardAndUpdateServer(cut.Value.costs); // its cost, whatever the other tests spent
             SendQueuedCalls();
             Program.Tick(1000);
             int bf = GameFixture.ServerCurrency("BF");
