@@ -80,7 +80,7 @@ namespace BrareLix.Tests
         [Fact]
         public void HarvestingAPumpCreditsItsFinishedCyclesAndRestartsProduction()
         {
-            PlayerEntity pump = Player.GetCityEntity("fizz_pump", MapType.City);
+            PlayerEntity pump = Player.GetCityEntity("prod_fizz_pump", MapType.City);
             pump.timestamp = TimeProvider.GetServersNow().AddSeconds(-330).Ticks; // five cycles of 60 s are done
             int bf = GameFixture.ServerCurrency("BF");
 
@@ -94,7 +94,7 @@ namespace BrareLix.Tests
         [Fact]
         public void HarvestingIsRefusedWhileTheStorageIsFull()
         {
-            PlayerEntity pump = Player.GetCityEntity("fizz_pump", MapType.City);
+            PlayerEntity pump = Player.GetCityEntity("prod_fizz_pump", MapType.City);
             pump.timestamp = TimeProvider.GetServersNow().AddSeconds(-130).Ticks;
             long started = pump.timestamp;
             CurrencyCurrentMax bf = Player.VirtualCurrency["BF"];
@@ -113,7 +113,7 @@ namespace BrareLix.Tests
         [Fact]
         public void ABuildingUpgradeIsRefusedBelowItsTownhallLevelWhenUnpaidAndFinishedWhenNoneRuns()
         {
-            PlayerEntity pump = Player.GetCityEntity("fizz_pump", MapType.City);
+            PlayerEntity pump = Player.GetCityEntity("prod_fizz_pump", MapType.City);
             PlayerEntity townhall = Player.GetCityEntity("townhall", MapType.City);
             long now = TimeProvider.GetServersNow().Ticks;
             var tooDear = new List<CostAndReward> { new CostAndReward { type = CostAndRewardType.HardCurrency, amount = 1000000 } };
@@ -197,6 +197,34 @@ namespace BrareLix.Tests
             Assert.Null(ServerEntity("defMap", launcher.id));
             Assert.Equal(bf + 150, GameFixture.ServerCurrency("BF"));
             Assert.Equal(hc + 10, GameFixture.ServerCurrency("HC"));
+        }
+
+        [Fact]
+        public void CuttingARockOfTheNewMapPaysItsCostRemovesItFromTheMapAndTheServerAndCountsForTheCutQuest()
+        {
+            Assert.Contains(Player.GetAllCityEntities(MapType.City), e => e.gameDefinitionId.StartsWith("tree"));
+            PlayerEntity rock = Player.GetAllCityEntities(MapType.City).First(e => e.gameDefinitionId.StartsWith("rock"));
+            EntityDefinitionEdge cut = Game.EntityDefinitionController.GetGameDefinition(rock.gameDefinitionId)
+                .FindNodeOrEntry(n => n.Id == rock.currentNode).Edges.First(e => e.Value.actionId == "CUT");
+            MissionInProgress quest = Game.QuestController.CreateMissionInProgressWith(Game.QuestController.AllMissions["quest_cut_Q"]);
+            quest.objectives[0].Status = MissionProgressStatus.InProgress;
+            Player.MissionsInProgress.Add(quest);
+            Game.CreditRewardAndUpdateServer(cut.Value.costs); // its cost, whatever the other tests spent
+            SendQueuedCalls();
+            Program.Tick(1000);
+            int bf = GameFixture.ServerCurrency("BF");
+
+            // As TreeRockCLickConfirmation's break button does.
+            Assert.True(Game.CheckConditions(cut.Value.conditions) && Player.HasCosts(cut.Value.costs));
+            Assert.Equal(ActionResult.ok, Game.MapController.DoActionOnEntity(rock, "CUT", TimeProvider.GetServersNow().Ticks, null));
+            SendQueuedCalls();
+            Program.Tick(1000);
+
+            Assert.DoesNotContain(rock, Player.GetAllCityEntities(MapType.City));
+            Assert.Null(ServerEntity("cityMap", rock.id));
+            Assert.Equal(bf - cut.Value.costs[0].amount, GameFixture.ServerCurrency("BF"));
+            Assert.Equal(MissionProgressStatus.Completed, quest.objectives[0].Status);
+            Player.MissionsInProgress.Remove(quest);
         }
 
         [Fact]
