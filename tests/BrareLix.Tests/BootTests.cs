@@ -23,6 +23,7 @@ namespace BrareLix.Tests
         [Fact]
         public void TheBootLoadsTheCoreTextsMovesTheBarLoadsTheDefinitionsThenTheMap()
         {
+            Assert.True(_game.Ready);
             GameController.Reload();
             GameController game = _game.Game;
             Assert.True(game.IsCoreLocalizationInitialized);

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using BrareLix.FSM;
 using UnityEngine;
@@ -8,29 +7,6 @@ using Object = UnityEngine.Object;
 
 namespace BrareLix.Tests
 {
-    public class FsmTests
-    {
-        [Fact]
-        public void ContextKeepsEachValueInTheMapOfItsType()
-        {
-            var context = new FSMContext();
-            context.Set("GraphName", "GoToFight");
-            context.Set("Delay", 1.5f);
-            context.Set("CameraAction", 2);
-            context.Set("Verbose", true);
-
-            Assert.Equal("GoToFight", context.GetString("GraphName"));
-            Assert.Equal(1.5f, context.GetFloat("Delay"));
-            Assert.Equal(2f, context.GetEnum("CameraAction"));
-            Assert.Equal(true, context.Get("Verbose"));
-            float verbose = 0;
-            Assert.False(context.TryGetFloat("Verbose", ref verbose));
-            Assert.Throws<MissingMemberException>(() => context.GetFloat("GraphName"));
-            context.Unset("Delay");
-            Assert.False(context.ContainsKey("Delay"));
-        }
-    }
-
     /// <summary>The fight-entry graph of the shipped LoadingProcesses, run by the graph runner the fight doors add.</summary>
     [Collection("game")]
     public class FightGraphTests

@@ -60,20 +60,4 @@ namespace BrareLix.Tests
     /// <summary>Tests through the started game share it (and the engine's static state) and run one after another.</summary>
     [CollectionDefinition("game")]
     public class GameCollection : ICollectionFixture<GameFixture> { }
-
-    [Collection("game")]
-    public class StartTests
-    {
-        private readonly GameFixture _game;
-        public StartTests(GameFixture pGame) { _game = pGame; }
-
-        [Fact]
-        public void TheStartReachesGameReadyWithANewAccountAndTheBundles()
-        {
-            Assert.True(_game.Ready);
-            Assert.True(_game.Game.PlayerData.IsInit);
-            Assert.False(string.IsNullOrEmpty(_game.Game.NetworkController.PlayFabId));
-            Assert.NotNull(_game.Game.AssetBundleController.GetAssetInBundle<TextAsset>("gamedata", "Levels"));
-        }
-    }
 }

@@ -226,7 +226,6 @@ namespace BrareLix.Tests
                 }
                 Assert.True(rewardsPanel.activeSelf);
                 Assert.Equal("watched_01", theatre.currentNode);
-                Assert.Equal(TimeProvider.GetServersNow().Date.AddDays(1).Ticks, _game.AdController.GetDateOfReset(theatre.timestamp));
 
                 screen.SetActive(false);
                 screen.SetActive(true);

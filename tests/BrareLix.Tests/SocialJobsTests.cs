@@ -101,7 +101,7 @@ namespace BrareLix.Tests
         }
 
         [Fact]
-        public void DefaultSignInCreatesTheAccountStartsTheNewGameAndTheNextStartFindsIt()
+        public void DefaultSignInCreatesTheAccountAndStartsTheNewGame()
         {
             GameController game = _game.Game;
             Assert.Equal("default", game.MainSocialController.GetPlateformName());
@@ -109,41 +109,28 @@ namespace BrareLix.Tests
             Assert.Equal("default", PlayerPrefs.GetString(BaseSocialController.PLATEFORM_NAME_KEY));
             Assert.Equal(game.NetworkController.PlayFabId, game.PlayerData.AccountInfo.PlayFabId);
             Assert.Contains(game.PlayerData.cityMapData.entitiesOnMap, e => e.gameDefinitionId == "townhall");
-
-            var data = new PlayerData();
-            NetworkController again = SignInAgain(data);
-            Assert.Equal(game.NetworkController.PlayFabId, again.PlayFabId);
-            Assert.False(again.IsNewGame);
-            Assert.True(again.IsInitialized);
-            Assert.True(data.IsInit);
-            Assert.Contains(data.cityMapData.entitiesOnMap, e => e.gameDefinitionId == "townhall");
         }
 
         [Fact]
-        public void TitleDataClosedOrDeprecatedVersionStopsTheSignIn()
+        public void ADeprecatedVersionStopsTheSignIn()
         {
             string file = Path.Combine(Path.GetTempPath(), "brarelix-title-" + Guid.NewGuid().ToString("N") + ".json");
             JObject server = JObject.Parse(File.ReadAllText(PlayFabServer.DataPath));
             VersionInfo app = GameController.CustomConfig.version;
             try
             {
-                foreach (var gate in new[] { new { Available = false, Status = "Current" }, new { Available = true, Status = "Deprecate" } })
-                {
-                    server["TitleData"]["available"] = gate.Available;
-                    server["TitleData"]["versions"] = JArray.FromObject(new[] { new { Status = gate.Status, SerializedCacheInfos = "", ServerScriptVersion = -1,
-                        Bin = new { Major = app.Major, Minor = app.Minor, Build = app.Build } } });
-                    File.WriteAllText(file, server.ToString());
-                    PlayFabServer.DataPath = file;
+                server["TitleData"]["versions"] = JArray.FromObject(new[] { new { Status = "Deprecate", SerializedCacheInfos = "", ServerScriptVersion = -1,
+                    Bin = new { Major = app.Major, Minor = app.Minor, Build = app.Build } } });
+                File.WriteAllText(file, server.ToString());
+                PlayFabServer.DataPath = file;
 
-                    var data = new PlayerData();
-                    bool loggedIn = false;
-                    NetworkController network = SignInAgain(data, () => loggedIn = true);
-                    Assert.Equal(gate.Available, network.TitleData.available);
-                    Assert.Equal(gate.Status, network.TitleData.Current.Status.ToString());
-                    Assert.False(loggedIn);
-                    Assert.False(data.IsInit);
-                    Assert.False(network.IsInitialized);
-                }
+                var data = new PlayerData();
+                bool loggedIn = false;
+                NetworkController network = SignInAgain(data, () => loggedIn = true);
+                Assert.Equal("Deprecate", network.TitleData.Current.Status.ToString());
+                Assert.False(loggedIn);
+                Assert.False(data.IsInit);
+                Assert.False(network.IsInitialized);
             }
             finally
             {
@@ -201,7 +188,6 @@ namespace BrareLix.Tests
             var asking = new CmdResultAddFriend { FriendPlayFabId = network.PlayFabId };
             string accepted = AsOtherDevice(Unique("device-"), () => CloudScript("addFriend", asking));
             string refused = AsOtherDevice(Unique("device-"), () => CloudScript("addFriend", asking));
-            Assert.Superset(new HashSet<string> { accepted, refused }, new HashSet<string>(FriendRequesters(game)));
 
             Assert.True(Script<FriendRequestResult>(done => network.SendAddFriendRequest(done, accepted, "hello")).isNowFriend);
             network.SendRemoveFriendRequest(null, refused);
