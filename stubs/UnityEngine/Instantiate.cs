@@ -16,9 +16,9 @@ namespace UnityEngine
 {
     public partial class Object
     {
-        public static Object Instantiate(Object original) { return Serialised.Clone(original, null, false, null); }
+        public static Object Instantiate(Object original) { return Serialised.Clone(original, null); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Serialised.Clone(original, null, false, Tuple.Create(position, rotation)); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Serialised.Clone(original, Tuple.Create(position, rotation)); }
     }
 
     internal static class Serialised
@@ -27,7 +27,7 @@ namespace UnityEngine
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Type[] EngineBases = { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject), typeof(GameObject) };
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Tuple<Vector3, Quaternion> placement)
+        internal static Object Clone(Object original, Tuple<Vector3, Quaternion> placement)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original is Component oc ? oc.gameObject : original as GameObject;
@@ -39,7 +39,6 @@ namespace UnityEngine
             foreach (var pair in map.Where(p => p.Key is Component && !(p.Key is Transform)).ToList())
                 CopyFields(pair.Key, pair.Value, map, 0);
             if (placement != null) { clone.transform.localPosition = placement.Item1; clone.transform.localRotation = placement.Item2; }
-            if (parent != null) clone.transform.SetParent(parent, worldPositionStays);
             if (clone.activeInHierarchy) clone.transform.BroadcastActive(true);
             return map[original];
         }

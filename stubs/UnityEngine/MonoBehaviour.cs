@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): MonoBehaviour messages, coroutines and Invoke, and
 // EngineLoop, the entry point the host calls once a frame (Tick) and when the app loses or regains the
-// focus or is paused or resumed (Focus, Pause), in place of the Unity player. As in Unity, an exception thrown by a message or a coroutine is logged and the frame goes on.
+// focus or is paused or resumed (Focus, Pause), in place of the Unity player. As in Unity, an
+// exception thrown by a message or a coroutine is logged and the frame goes on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -83,7 +84,6 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<float, Action>> _later = new List<KeyValuePair<float, Action>>();
-
         static readonly List<Action> _nextFrame = new List<Action>();
 
         internal static void Later(float delay, Action a) { _later.Add(new KeyValuePair<float, Action>(Time.time + delay, a)); }
