@@ -982,7 +982,9 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager>
             TypeArgument = "$First_quest".ToLower(),
         });
 
-        GameController.Instance.PlayerData.MissionsInProgress.Add(GameController.Instance.QuestController.CreateMissionInProgressWith(tuto));
+        MissionInProgress mip = GameController.Instance.QuestController.CreateMissionInProgressWith(tuto);
+        mip.objectives[0].Status = MissionProgressStatus.InProgress;
+        GameController.Instance.PlayerData.MissionsInProgress.Add(mip);
         _current = null;
     }
 

@@ -102,6 +102,37 @@ namespace BrareLix.Tests
         }
 
         [Fact]
+        public void TheTutorialsQuestStepGivesAQuestThatTwoWonFightsComplete()
+        {
+            // What the Map scene holds for the tutorial: its UI root and the tutorial's arrow.
+            GameObject ui = new GameObject("MainUI") { tag = "MainUI" };
+            Resources.BuiltIn["screens/ArrowTutorial"] = new GameObject("ArrowTutorial");
+            string step = _game.PlayerData.tutoStep;
+            _game.PlayerData.MissionsInProgress.PlayerMissions.RemoveAll(m => m.Id == "1_Q");
+            _game.PlayerData.SetData(new Dictionary<string, string> { { "tuto", "tuto_09" } });
+            GameObject tutorial = new GameObject("CreatorTutorialManager");
+            try
+            {
+                tutorial.AddComponent<TutorialManager>();
+                Program.Tick(1);
+                MissionInProgress quest = _game.PlayerData.MissionsInProgress.PlayerMissions.Single(m => m.Id == "1_Q");
+
+                _game.QuestController.UserAction("WinFight", 1, "Attack");
+                Assert.Equal(MissionProgressStatus.InProgress, quest.objectives[0].Status);
+                _game.QuestController.UserAction("WinFight", 1, "Attack");
+                Assert.Equal(MissionProgressStatus.Completed, quest.objectives[0].Status);
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(tutorial);
+                UnityEngine.Object.Destroy(ui);
+                Resources.BuiltIn.Remove("screens/ArrowTutorial");
+                _game.PlayerData.tutoStep = step;
+                _game.PlayerData.MissionsInProgress.PlayerMissions.RemoveAll(m => m.Id == "1_Q");
+            }
+        }
+
+        [Fact]
         public void AShopPurchaseIsRefusedByTheBillingAndGrantsNothing()
         {
             ShopController shop = _game.ShopController;
