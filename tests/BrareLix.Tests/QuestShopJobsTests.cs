@@ -106,7 +106,8 @@ namespace BrareLix.Tests
         {
             // What the Map scene holds for the tutorial: its UI root and the tutorial's arrow.
             GameObject ui = new GameObject("MainUI") { tag = "MainUI" };
-            Resources.BuiltIn["screens/ArrowTutorial"] = new GameObject("ArrowTutorial");
+            GameObject arrow = new GameObject("ArrowTutorial");
+            Resources.BuiltIn["screens/ArrowTutorial"] = arrow;
             string step = _game.PlayerData.tutoStep;
             _game.PlayerData.MissionsInProgress.PlayerMissions.RemoveAll(m => m.Id == "1_Q");
             _game.PlayerData.SetData(new Dictionary<string, string> { { "tuto", "tuto_09" } });
@@ -126,6 +127,7 @@ namespace BrareLix.Tests
             {
                 UnityEngine.Object.Destroy(tutorial);
                 UnityEngine.Object.Destroy(ui);
+                UnityEngine.Object.Destroy(arrow);
                 Resources.BuiltIn.Remove("screens/ArrowTutorial");
                 _game.PlayerData.tutoStep = step;
                 _game.PlayerData.MissionsInProgress.PlayerMissions.RemoveAll(m => m.Id == "1_Q");
