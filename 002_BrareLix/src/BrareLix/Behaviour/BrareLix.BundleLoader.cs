@@ -124,6 +124,9 @@ namespace BrareLix.Behaviour
 						else
 						{
 							Debug.LogErrorFormat("Error while loading URL:'{0}' Message: '{1}'", _loading.url, _loading.error);
+							_loading.Dispose();
+							_loading = null;
+							LoadManifest();
 						}
 					}
 				}
@@ -151,6 +154,13 @@ namespace BrareLix.Behaviour
 					{
 						if (_loading.isDone)
 						{
+							if (!string.IsNullOrEmpty(_loading.error))
+							{
+								Debug.LogErrorFormat("Error while loading URL:'{0}' Message: '{1}'", _loading.url, _loading.error);
+								_loading.Dispose();
+								_loading = null;
+								return;
+							}
 							_loading.assetBundle.name = _pendingLoading[0].fullname;
 							Controller.AssignBundle(_loading.assetBundle);
 							
