@@ -67,8 +67,11 @@ namespace BrareLix.Core
 
         private static void OnManual(CmdArgs pArgs)
         {
-            if (pArgs.GetArgsCount() != 1)
+            if (pArgs.GetArgsCount() != 1 || pArgs.GetArgAt(0) == "")
+            {
                 CustomDebug.LogError("'man' require exactly one parameter: man <cmd_name>");
+                return;
+            }
 
             Cmd lCmd;
             string lCmdName = pArgs.GetArgAt(0);
