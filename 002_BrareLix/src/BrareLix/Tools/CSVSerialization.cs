@@ -132,7 +132,7 @@ namespace BrareLix.Tools
 		public static object DeserializeLineWithReferenceLine(string pLine, string[] pReferenceSplittedLine,
 			char[] pSeparatingCharacters, Dictionary<string, MemberInfo> pReflectionHash, Type pType)
         {
-            var result = pType.GetConstructor(new Type[] { }).Invoke(new object[] { });
+            var result = Activator.CreateInstance(pType);
 			var pointer = result;
 			var linedatasplit = pLine.Split(pSeparatingCharacters);
 
@@ -223,7 +223,7 @@ namespace BrareLix.Tools
 		public static object DeserializeLineWithColumnAttribute(string pLine, char[] pSeparatingCharacters,
 			MemberInfo[] pReflectionArray, Type pType)
 		{
-			var result = pType.GetConstructor(new Type[] { }).Invoke(new object[] { });
+			var result = Activator.CreateInstance(pType);
 			var pointer = result;
 			var linedatasplit = pLine.Split(pSeparatingCharacters);
 
@@ -255,7 +255,7 @@ namespace BrareLix.Tools
 						var propInfo = memberInf as PropertyInfo;
 						if (typeof(IList).IsAssignableFrom(propInfo.PropertyType))
 						{// Here we take care of list of declared array type prop
-							setValueOfField(memberInf, pointer, serializeMultiColumnMember(splitData, propInfo.PropertyType));
+							setValueOfProperty(memberInf, pointer, serializeMultiColumnMember(splitData, propInfo.PropertyType) ?? string.Join("|", splitData));
 						}
 						else
 						{
@@ -268,7 +268,7 @@ namespace BrareLix.Tools
 						var fieldInfo = memberInf as FieldInfo;
 						if (typeof(IList).IsAssignableFrom(fieldInfo.FieldType))
 						{
-							setValueOfField(memberInf, pointer, serializeMultiColumnMember(splitData, fieldInfo.FieldType));
+							setValueOfField(memberInf, pointer, serializeMultiColumnMember(splitData, fieldInfo.FieldType) ?? string.Join("|", splitData));
 						}
 						else
 						{
