@@ -26,6 +26,12 @@ public static class CustomDebug
 
 	private static void Add(string[] entries)
 	{
+		if (entries.Length > ConsoleData.Capacity)
+		{
+			string[] tail = new string[ConsoleData.Capacity];
+			Array.Copy(entries, entries.Length - tail.Length, tail, 0, tail.Length);
+			entries = tail;
+		}
 		if (entries.Length + ConsoleData.Count > ConsoleData.Capacity)
 			ConsoleData.RemoveRange(0, Math.Min(ConsoleData.Count, entries.Length + ConsoleData.Count - ConsoleData.Capacity));
 		ConsoleData.AddRange(entries);
