@@ -61,6 +61,17 @@ public class ArchitectTranslationListener : MonoBehaviour
 
 	}
 
+	void OnDestroy()
+	{
+		if(SingletonMonoBehaviour<MapView>.IsInstantiated)
+		{
+			SingletonMonoBehaviour<MapView>.Instance.OnArchitectModeBegin -= onArchitectBegin;
+			SingletonMonoBehaviour<MapView>.Instance.OnArchitectModeDone -= OnArchitectEnd;
+		}
+
+		BrareLix.Controller.Singleton<BrareLix.Controller.GameController>.Instance.MapController.OnEntityCreated -= OnActivateTappedToValidate;
+	}
+
 	//event tapped to validate the ! in defensive building
 	private void OnTapped(object pSender, System.EventArgs pE)
 	{
