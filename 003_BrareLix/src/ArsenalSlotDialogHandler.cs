@@ -34,6 +34,7 @@ public class ArsenalSlotDialogHandler : MonoBehaviour
 	{
 		if(_slotDialog != null)
 			_slotDialog.gameObject.SetActive(false);
+		_lastClickedSlot = null;
 	}
 
 	void OnDestroy()
