@@ -54,8 +54,13 @@ public class AttackTutorial : BoomizFightingPlayer
             
             MissileDefinition _missileDefinition = BrareLix.Controller.GameController.Instance.FightEntityController.GetFightEntityDefinition<MissileDefinition>("cruzader");
             List<Vector2> missilePath = new List<Vector2>();
-            if (!DefStartPoint() || _target == null)
+            if (!DefStartPoint())
                 return;
+            if (_target == null)
+            {
+                createMissileTimer = 0;
+                return;
+            }
             
 
             missilePath = SetTrajectory(startPoint, null, (Vector2)SingletonMonoBehaviour<FightView>.Instance.DefenseMap.MapCoordToLocalPosition(_target.BuildingEntity.coordonates));
