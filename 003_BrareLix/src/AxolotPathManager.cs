@@ -207,6 +207,10 @@ public class AxolotPathManager : MonoBehaviour
         {
             for (int j = centerJ - halfBefore; j <= centerJ + halfAfter; j++)
             {
+                if (i < 0 || j < 0 || i >= pPaths.GetLength(0) || j >= pPaths.GetLength(1))
+                {
+                    continue;
+                }
                 if (i == centerI - halfBefore || i == centerI + halfAfter || j == centerJ - halfBefore || j == centerJ + halfAfter)
                 {
                     pPaths[i, j]--;
