@@ -621,8 +621,7 @@ public class BTAIPlayer : BoomizFightingPlayer
 
         if (pComp.Comparison == FightActorComparisonOperator.Lowest || pComp.Comparison == FightActorComparisonOperator.Greatest)
         {
-            _fightActors.Add(pTargets[0]);
-            pComp.Value = GetStatsValue(pTargets[0], pComp.Stats);
+            pComp.Value = pComp.Comparison == FightActorComparisonOperator.Lowest ? float.MaxValue : float.MinValue;
         }
 
         for (int i = 0; i < pTargets.Count; i++)
@@ -1043,7 +1042,7 @@ public class BTAIPlayer : BoomizFightingPlayer
                             _maximumThreatSimulationTime = heuristicValuation.CustomMissileSimulatedTime;
                         }
 
-                        float _launchDate = Time.time + _maxSimulationDate - _duration;
+                        float _launchDate = Time.time + _maximumThreatSimulationTime - _duration;
                         if(_launchDate < Time.time || _duration > _maximumThreatSimulationTime)
                         {
                             continue;
@@ -1646,6 +1645,14 @@ public class BTAIPlayer : BoomizFightingPlayer
                 if(!EquipedMissilesLevels.ContainsKey(pComposition[i].id.ToString().ToLower()))
                     EquipedMissilesLevels.Add(pComposition[i].id.ToString().ToLower(), pComposition[i].level);
 
+                int _levelIndex = EquipedMissilesLevels[pComposition[i].id.ToString().ToLower()] - 1;
+                Stats _currStats = _missileDef.BaseStatsPerLevel[_levelIndex];
+                EquipedMissilesSpeed[_missileDef.id] = _currStats.GetStat("speed");
+                EquipedMissilesCooldowns[_missileDef.id] = _currStats.GetStat("cooldown");
+                EquipedMissilesDamage[_missileDef.id] = _currStats.GetStat("damageVsMissile");
+                EquipedMissilesExplosionRadius[_missileDef.id] = _missileDef.ExplosionData[_levelIndex].stats.GetStat("radius");
+                EquipedMissilesExplosionDamage[_missileDef.id] = _missileDef.ExplosionData[_levelIndex].stats.GetStat("damageVsMissile");
+
             }
         }
         bool _isValid = EquipedMissiles.Count == pComposition.Count;
@@ -1963,7 +1970,10 @@ public class BTAIPlayer : BoomizFightingPlayer
         }
         else
         {
-            ComputeTrajectory();
+            if (ComputeTrajectory() == Status.Failure)
+            {
+                return Status.Failure;
+            }
             _customTrajectory = SetTrajectory(sp, null, aimedPosition);
         }
 
