@@ -140,6 +140,10 @@ public class BaseAnimTexture : MonoBehaviour
                         this.IsPlaying = false;
                         x = currentSpriteDef.animationGrid.i - 1;
                         y = 0;
+                        if (AutoDestroy)
+                        {
+                            Destroy(gameObject);
+                        }
                     }
                     else
                         y = currentSpriteDef.animationGrid.j - 1;
@@ -221,7 +225,7 @@ public class BaseAnimTexture : MonoBehaviour
         float spriteHeight = spriteWidth / textureWidth;
         drawMesh(spriteWidth, spriteHeight);
 
-        if (currentSpriteDef.animationGrid.i > 1 && currentSpriteDef.animationGrid.j > 1)
+        if (currentSpriteDef.animationGrid.i > 1 || currentSpriteDef.animationGrid.j > 1)
         {
             if (_renderer == null)
             {
@@ -263,7 +267,10 @@ public class BaseAnimTexture : MonoBehaviour
 
         m_mesh.uv = uv;
 
-		animTexture();
+		if (IsPlaying)
+		{
+			animTexture();
+		}
     }
 
     public void SetSpriteDefinition(SpriteDefinition nextSpriteDef)
