@@ -93,6 +93,7 @@ public class BonusPanelScript : MonoBehaviour, IDisposable
 
 	public void Dispose ()
 	{
+		GameController.Instance.PlayerData.OnAllPlayerDataInitialized -= init;
 		GameController.Instance.PlayerData.Bonuses.OnTimedBonusAdded -= createNewBonusView;	
 	}
 
