@@ -89,7 +89,7 @@ public abstract class BoomizFightingPlayer : StatsHandler
 
         InitFightEntityCooldownProgressList();
 
-        List<string> listPower = ( this.IsDefending ) ? this.playerData.PowerData.Attacks : this.playerData.PowerData.Defenses;
+        List<string> listPower = ( this.IsDefending ) ? this.playerData.PowerData.Defenses : this.playerData.PowerData.Attacks;
 
         foreach( var pId in listPower )
         {
@@ -148,7 +148,8 @@ public abstract class BoomizFightingPlayer : StatsHandler
 
 							return;
 						}
-						this.createPower(pIsTapped:true);
+						if (this.createPower(pIsTapped:true))
+							return;
 					}
 
 					break;
@@ -334,7 +335,7 @@ public abstract class BoomizFightingPlayer : StatsHandler
 		foreach (BuildingView _buildView in this.GetDefenseBuildings())
 		{
 			int offsetNumberCell = usedMapSize / 2;
-			int remainingOffsetCell = usedMapSize - offsetNumberCell;
+			int remainingOffsetCell = usedMapSize - offsetNumberCell - 1;
 
 			int2 buildingCoord = _buildView.BuildingEntity.coordonates;
 			if (buildingCoord.i - offsetNumberCell <= coord.i && coord.i <= buildingCoord.i + remainingOffsetCell &&
