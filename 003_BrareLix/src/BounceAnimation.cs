@@ -179,7 +179,7 @@ public class BounceAnimation : MonoBehaviour
 			foreach (BounceDescription desc in _animations) {
 				// Where are we ?
 				float phase = desc.NbBounces * Mathf.PI;
-				float progress = (t * phase / desc.Duration);
+				float progress = Mathf.Min(t * phase / desc.Duration, phase);
 
 				// Evaluate
 				float bounce = EvaluateBounce(progress, phase);
