@@ -184,6 +184,9 @@ namespace BrareLix.BehaviorTree {
 			// Random.Next excludes its upper bound, so the index runs from 0 to ChildCount - 1.
 			// Nothing is remembered, so a child that returned Running may not be chosen on the
 			// next tick.
+			if (this.ChildCount == 0) {
+				return Status.Failure;
+			}
 			Status result = this.behaviorTree.Tick (this.Children [Node.r.Next (0, this.ChildCount)], agent, context);
             return result;
 		}
@@ -277,12 +280,13 @@ namespace BrareLix.BehaviorTree {
         public int lastRepetition = 0;
         public int repetitions;
         public override Status Tick (GameObject agent, Context context) {
-            // The count is kept in the shared context under one fixed key so it survives between
-            // ticks; the float overload of Set puts it in the map that GetFloat reads.
-            if (!context.ContainsKey("repetitionNumber")) {
-                context.Set( "repetitionNumber", 0f);
+            // The count is kept in the shared context under a key made from this node's GUID so it
+            // survives between ticks; the float overload of Set puts it in the map that GetFloat reads.
+            string repetitionKey = "repetitionNumber" + this.GUID;
+            if (!context.ContainsKey(repetitionKey)) {
+                context.Set( repetitionKey, 0f);
             }
-            float repetitionCount = context.GetFloat("repetitionNumber");
+            float repetitionCount = context.GetFloat(repetitionKey);
 
             // E.g. repetitions = 2: ticks one and two each complete the child and return Running
             // with the count at 1 and then 2; tick three sees 2 is not below 2, clears the key and
@@ -296,13 +300,13 @@ namespace BrareLix.BehaviorTree {
                 // with no child the default Success counts each tick.
                 if (repeatedStatus != Status.Running) {
                     repetitionCount++;
-					context.Set ("repetitionNumber", repetitionCount);
+					context.Set (repetitionKey, repetitionCount);
                 }
                 return Status.Running;
             } else {
                 // Removing the key resets the count, so the next tick starts a fresh cycle from
                 // zero.
-                context.Unset("repetitionNumber");
+                context.Unset(repetitionKey);
                 return Status.Success;
             }
         }
