@@ -160,6 +160,8 @@ namespace BrareLix.BehaviorTree {
                     _trajectoryConfig = Resources.Load<CustomTrajectoryConfig>("CustomTrajectoryConfig");
                 }
                 Trajectory traj = _trajectoryConfig.Trajectories.Find(delegate (Trajectory t) { return t.Name == pCustomTraj; });
+                if (traj == null)
+                    return ActionLibrary.Status.Failure;
                 context.Set<List<Vector2>>(SELECTED_TRAJECTORY, traj.Points);
             }
             return ActionLibrary.Status.Success;;
