@@ -169,7 +169,7 @@ namespace BrareLix.BehaviorTree
 				}
 				else 
 				{
-					condition = false;
+					condition = Comparison == FightActorComparisonOperator.NotExists;
 				}
 				break;
 				
@@ -180,7 +180,7 @@ namespace BrareLix.BehaviorTree
 				}
 				else 
 				{
-					condition = false;
+					condition = Comparison == FightActorComparisonOperator.NotExists;
 				}
 				break;
 
