@@ -341,7 +341,7 @@ namespace BrareLix.BehaviorTree
 			switch(Options[ConditionOption])
 			{
 			case OPT_TIME:
-				if(Single.IsNaN(_floatValue))
+				if(Single.IsNaN(_floatValue) && !string.IsNullOrEmpty(StrValue))
 				{
 					// float.Parse throws FormatException if StrValue is not a number.
 					_floatValue = float.Parse(StrValue);
