@@ -51,7 +51,7 @@ namespace BrareLix.BehaviorTree {
         [Action, Expects("position", typeof(UnityEngine.Vector3))]
         public ActionLibrary.Status MoveToPosition(string animationFloat, float animationFactor) {
 
-            if (IsInit == false) {
+            if (IsInit == false || NavMeshActions.navMeshAgent != this.agent.GetComponent<NavMeshAgent>()) {
                 NavMeshActions.navMeshAgent = this.agent.GetComponent<NavMeshAgent>();
                 NavMeshActions.anim = agent.GetComponent<Animator>();
                 NavMeshActions.IsInit = true;
@@ -66,6 +66,9 @@ namespace BrareLix.BehaviorTree {
             if (navMeshAgent.pathPending) {
                 return ActionLibrary.Status.Running;
             }
+            else if (navMeshAgent.pathStatus == NavMeshPathStatus.PathInvalid) {
+                return ActionLibrary.Status.Failure;
+            }
             else if (distance > navMeshAgent.stoppingDistance) {
                 navMeshAgent.SetDestination(navMeshHit.position);
                 if(!string.IsNullOrEmpty(animationFloat))
@@ -79,9 +82,6 @@ namespace BrareLix.BehaviorTree {
                     anim.SetFloat(animationFloat, 0);
                 }
                 return ActionLibrary.Status.Success;
-            }
-            else if (navMeshAgent.pathStatus == NavMeshPathStatus.PathInvalid) {
-                return ActionLibrary.Status.Failure;
             }
             else return ActionLibrary.Status.Error;
         }
