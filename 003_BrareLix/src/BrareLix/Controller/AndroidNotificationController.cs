@@ -32,7 +32,7 @@ namespace BrareLix.Controller
 		private const int NOTIFICATION_ID = 0;
 		
 		// actual color value "white" in int
-		private const int WHITE_FROM_COLOR32_TO_INT = 16843008;
+		private const int WHITE_FROM_COLOR32_TO_INT = unchecked((int)0xFFFFFFFF);
 
 		#endregion
 
