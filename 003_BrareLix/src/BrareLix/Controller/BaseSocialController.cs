@@ -398,6 +398,7 @@ namespace BrareLix.Controller
 			PlayFab.ClientModels.GetFriendsListResult playfabFriendsResult = (PlayFab.ClientModels.GetFriendsListResult)FriendFetcher.FriendResult;
 			if(playfabFriendsResult == null || playfabFriendsResult.Friends == null)
 			{
+				onPlayfabFriendError();
 				return;
 			}
 			foreach(PlayFab.ClientModels.FriendInfo friend in playfabFriendsResult.Friends)
@@ -458,7 +459,7 @@ namespace BrareLix.Controller
 		{
 			_currentStepsDone = _currentStepsDone | pStepDone;
 			Debug.LogFormat("[BaseSocialController] step completed: {0}.\nAll required steps: {1}", _currentStepsDone.ToString(), _stepToFinishForControllerInitialization.ToString());
-			if (_currentStepsDone == _stepToFinishForControllerInitialization)
+			if ((_currentStepsDone & _stepToFinishForControllerInitialization) == _stepToFinishForControllerInitialization)
 			{
 				IsInitialized = true;
 			}
