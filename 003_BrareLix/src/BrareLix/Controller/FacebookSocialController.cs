@@ -88,7 +88,7 @@ namespace BrareLix.Controller
 		
 		private void AuthCallback(ILoginResult result)
 		{
-			Debug.LogFormat("[FacebookSocialController] authentication returned " + (result != null && !string.IsNullOrEmpty(result.Error) ? result.Error : "SUCCESS") );
+			Debug.LogFormat("[FacebookSocialController] authentication returned {0}", (result != null && !string.IsNullOrEmpty(result.Error) ? result.Error : "SUCCESS") );
 			if(AccessToken.CurrentAccessToken == null || string.IsNullOrEmpty(AccessToken.CurrentAccessToken.TokenString) )
 			{
 				onAuth(false);
