@@ -351,6 +351,7 @@ namespace BrareLix.Controller
                 _mapController.OnBoomizUpgradeFinished -= onBoomyUpgradeFinished;
                 _mapController.OnPowerUpgradeFinished -= onEntityUpgradeFinished;
             }
+            Singleton<GameController>.Instance.OnGameReady -= onGameReady;
             onFightEntityAdded_Internal = null;
             onFightEntityRemoved_Internal = null;
         }
