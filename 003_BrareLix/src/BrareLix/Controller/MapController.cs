@@ -25,6 +25,7 @@ namespace BrareLix.Controller
 		/*************************************/
 
 		private List<CostAndReward> rewardsToCollect = new List<CostAndReward> (3);
+		private bool _isPlayerDataLoaded;
 
 		/*************************************/
 		/********** Public Access ************/
@@ -152,7 +153,7 @@ namespace BrareLix.Controller
 		/// <param name="pSender">P sender.</param>
 		private void initController (InitializationControllerListener pSender)
 		{
-			if (_entityDefController.IsInitialized && _fightEntityDefController.IsInitialized) {
+			if (_isPlayerDataLoaded && _entityDefController.IsInitialized && _fightEntityDefController.IsInitialized) {
 				onPlayerInitialized ();
 			}
 		}
@@ -161,9 +162,11 @@ namespace BrareLix.Controller
 		/// </summary>
 		private void onPlayerInitialized ()
 		{
+			_isPlayerDataLoaded = true;
 			if (_entityDefController.IsInitialized && _fightEntityDefController.IsInitialized) {
 				_playerData.OnAllPlayerDataInitialized -= onPlayerInitialized;
 				_entityDefController.OnInit -= initController;
+				_fightEntityDefController.OnInit -= initController;
 
 				CurrentUpgradingMissile = _gameController.FightEntityController.GetPlayerMissile (_playerData, _playerData.MissileData.Upgrading);
 
@@ -237,7 +240,7 @@ namespace BrareLix.Controller
 		{
 			if(pModel == null)
 			{
-				throw new BoomizGameLogicException(String.Format("[MapController] GameDefinition '{0}' not found! Entity creation abort!", pModel.id));
+				throw new BoomizGameLogicException("[MapController] GameDefinition not found! Entity creation abort!");
 			}
 
 			MapType mapLocation = pIsDefenseBuilding;
@@ -270,7 +273,7 @@ namespace BrareLix.Controller
 				}
 			}
 			
-			newEntity.currentNode = pModel.Entry.Id;
+			newEntity.currentNode = selector.Id;
 			newEntity.timestamp = long.MaxValue;
 
 			if (mapLocation == MapType.Defense) {
@@ -477,7 +480,7 @@ namespace BrareLix.Controller
 			if(pIsPlayerEntity && CurrentBusyEntity != null){
 				return true;
 			}
-			else if(!pIsPlayerEntity && CurrentUpgradingMissile != null && CurrentUpgradingPower != null)
+			else if(!pIsPlayerEntity && (CurrentUpgradingMissile != null || CurrentUpgradingPower != null))
 			{
 				return true;
 			}
@@ -508,7 +511,7 @@ namespace BrareLix.Controller
 					EntityAction action = currentNode.GetTimeAction(false);
 					
 					string notificationId = targetEntity.id.ToString();
-					long delta = nowTimeStamp - pTimeStamp + action.delay * TimeSpan.TicksPerSecond;
+					long delta = pTimeStamp - nowTimeStamp + action.delay * TimeSpan.TicksPerSecond;
 					_gameController.NotificationController.ScheduleLocalNotification(
 						notificationId, 
 						BrareLix.Lang.LocalizationManager.ToLocalized("$notification_upgrade_done"), 
@@ -537,7 +540,7 @@ namespace BrareLix.Controller
 						
 						//Adding push notification
 						string notificationId = targetEntity.id.ToString ();
-						long delta = nowTimeStamp - pTimeStamp + upgrade.UpgradeTimeSec * TimeSpan.TicksPerSecond;
+						long delta = pTimeStamp - nowTimeStamp + upgrade.UpgradeTimeSec * TimeSpan.TicksPerSecond;
 						if (target.Definition.Type == FightEntityType.Missile) {
 							CurrentUpgradingMissile = pUpgradeTarget as PlayerMissile;
 							_gameController.NotificationController.ScheduleLocalNotification (
