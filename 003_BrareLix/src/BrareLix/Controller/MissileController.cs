@@ -218,8 +218,8 @@ namespace BrareLix.Controller {
     /// Walks the stacks in order. Each missile whose build time added to TimeStamp is not later
     /// than server now goes to stock, and TimeStamp moves forward by that build time, so the next
     /// missile's clock starts where the last one ended. Example: TimeStamp T, a build time of 30 s
-    /// and now at T+70 s give two missiles and a new TimeStamp of T+60 s. Emptied stacks stay in
-    /// the list.
+    /// and now at T+70 s give two missiles and a new TimeStamp of T+60 s. Emptied stacks are then
+    /// removed from the list.
     /// </summary>
     public void ManageStoreMissileList () {
 
@@ -250,6 +250,8 @@ namespace BrareLix.Controller {
 
         }
       }
+
+      _playerData.MissileData.Production.Missiles.RemoveAll(m => m.number <= 0);
     }
 
     /// <summary>
@@ -356,7 +358,7 @@ namespace BrareLix.Controller {
 
       // With conversion on, the hard-currency parts are summed into one hard-currency entry. Each
       // other resource is capped at what the player holds, and when the player falls short, a
-      // hard-currency amount from ConvertResource on that resource's cost is added to that entry.
+      // hard-currency amount from ConvertResource on the missing quantity is added to that entry.
       if (pGlobeConversionInProgress) {
 
         List<CostAndReward> missileNewCost = new List<CostAndReward>();
@@ -385,12 +387,12 @@ namespace BrareLix.Controller {
           missileNewCost.Add(new CostAndReward(){amount = cost.amount - missingQty, type = cost.type, id = cost.id});
 
           if (missingQty != 0) {
-            convertToHC.amount += convertResource.ConvertResource(cost.amount, "RB", "Buildings");
+            convertToHC.amount += convertResource.ConvertResource(missingQty, "RB", "Buildings");
           }
 
-          missileNewCost.Add(convertToHC);
-
         }
+
+        missileNewCost.Add(convertToHC);
         
         missileCost = missileNewCost;
       }
@@ -774,6 +776,7 @@ namespace BrareLix.Controller {
 
       OnProductionChanged_Internal = null;
       onMissileCreated_Internal = null;
+      _mapController.OnBoomizUpgradeFinished -= onBoomyUpgradeFinished;
 
       base.Dispose();
 
