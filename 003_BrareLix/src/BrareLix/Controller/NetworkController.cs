@@ -410,9 +410,9 @@ namespace BrareLix.Controller {
                     OnErrorReceived_Internal(string.Format(errorMsg, error.Error.ToString()));
                 }
             } else {
-                var errorMsg = "$server_error_unknown";
+                var errorMsg = "$server_error_unknown".ToLocalized();
 
-                if (errorMsg.ToLocalized() == errorMsg) {
+                if (errorMsg == "$server_error_unknown") {
                     errorMsg = "Something wrong happened";
                 }
                 if (OnErrorReceived_Internal != null) {
