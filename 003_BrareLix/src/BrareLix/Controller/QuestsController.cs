@@ -190,7 +190,7 @@ namespace BrareLix.Controller
 				}
 				else
 				{
-					for (int i = 0; i < missionDef.Objectives.Count; i++)
+					for (int i = 0; i < missionDef.Objectives.Count && i < mip.objectives.Count; i++)
 					{
 						if (mip.objectives[i].Status == MissionProgressStatus.Completed && missionDef.IsAchievement &&
 							OnAchievementsChanged_Internal != null)
