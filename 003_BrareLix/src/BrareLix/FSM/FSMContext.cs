@@ -24,7 +24,7 @@ namespace BrareLix.FSM
 
 		public bool ContainsKey(string key)
 		{
-			return context.ContainsKey(key) || contextFloat.ContainsKey(key) || contextString.ContainsKey(key);
+			return context.ContainsKey(key) || contextFloat.ContainsKey(key) || contextInt.ContainsKey(key) || contextString.ContainsKey(key);
 		}
 
 		public object Get(string key)
@@ -118,6 +118,7 @@ namespace BrareLix.FSM
 		public void Unset(string key)
 		{
 			contextFloat.Remove(key);
+			contextInt.Remove(key);
 			contextString.Remove(key);
 			context.Remove(key);
 		}
