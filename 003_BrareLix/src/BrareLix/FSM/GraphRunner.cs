@@ -241,15 +241,17 @@ namespace BrareLix.FSM
                     // output wins, so order decides between overlapping conditions; output -1
                     // passes over an edge for 0 and takes one for -1.
                     int retVal = _currentState.GetOutputValue();
+                    FSMNode nextNode = null;
                     for (int i = 0; i < _currentNode.Edges.Count; i++)
                     {
                         FSMEgde edgeOutput = _currentNode.Edges[i];
                         if (edgeOutput.Value.Condition.IsVerified(retVal))
                         {
-                            _currentNode = edgeOutput.TargetNode;
+                            nextNode = edgeOutput.TargetNode;
                             break;
                         }
                     }
+                    _currentNode = nextNode;
 
                     if (_currentNode != null)
                     {
@@ -270,8 +272,8 @@ namespace BrareLix.FSM
                     }
                     else
                     {
-                        // An edge with no target ends the graph: the next Update finds no current
-                        // state.
+                        // An edge with no target, or no edge accepting the output, ends the graph:
+                        // the next Update finds no current state.
                         _currentState = null;
                     }
                 }
