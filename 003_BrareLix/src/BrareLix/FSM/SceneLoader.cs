@@ -58,6 +58,7 @@ namespace BrareLix.FSM
 
         public void Stop()
         {
+            SceneManager.sceneLoaded -= SceneManager_sceneLoaded;
             _comp.IsRunning = false;
             _comp.IsDone = false;
             _comp.Completion = 0f;
