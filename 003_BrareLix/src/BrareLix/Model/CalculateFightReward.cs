@@ -15,6 +15,8 @@ namespace BrareLix.Model
 
 		private List<StandardNormalDistribution> _normalDistribution;
 
+		private System.Random _random = new System.Random();
+
 		public CalculateFightReward()
 		{
 		}
@@ -102,7 +104,7 @@ namespace BrareLix.Model
 		{
 			double biasedvalue = 0;
 
-			System.Random rnd = new System.Random((int)(System.DateTime.Now.Ticks) ^ pResourceCode.GetHashCode());
+			System.Random rnd = _random;
 			var randomValue = rnd.NextDouble();
 
 			int currentIndex = 0;
