@@ -33,7 +33,7 @@ namespace BrareLix.Model
 
     public string ToString (string pUseContext) {
 
-      string textDataCat = type.ToString().ToLower() + "_description_" + pUseContext.ToLower();
+      string textDataCat = type.ToString().ToLower() + "_description_" + (pUseContext ?? string.Empty).ToLower();
 
       if (string.IsNullOrEmpty(pUseContext) || !LocalizationManager.HasLocalizationKey(textDataCat)) {
         return ToString();
