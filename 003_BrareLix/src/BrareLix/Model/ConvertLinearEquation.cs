@@ -167,7 +167,7 @@ namespace BrareLix.Model
 			string[] onePreviousLine = pPreviousLine.Split(new char[]{','});
 			string[] oneLine = pCurrentLine.Split(new char[]{','});
 
-			if (!(pPreviousLine == null) || (onePreviousLine.Length == 3 && onePreviousLine[2].Trim() != string.Empty))
+			if (pPreviousLine != null && onePreviousLine.Length == 3 && double.TryParse(onePreviousLine[0], out pParseOutput))
 			{
 				if (double.TryParse (onePreviousLine [0], out pParseOutput)) {
 					_linear.minValue = (float)pParseOutput;
