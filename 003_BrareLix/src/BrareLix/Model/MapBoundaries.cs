@@ -101,7 +101,7 @@ namespace BrareLix.Model
 
 		public int2 LocalPositionToMapCoordinates(Vector3 pLocalPosition)
 		{
-			Vector3 coords = PassageMatrixInverse.MultiplyPoint(pLocalPosition);
+			Vector3 coords = PassageMatrixInverse.MultiplyPoint(pLocalPosition - OriginPosition);
 			var intRoundVec = new int2 {  i = Mathf.RoundToInt(coords.x), j = Mathf.RoundToInt(coords.y) };
 			return intRoundVec;
 		}
