@@ -21,7 +21,7 @@ namespace BrareLix.Model
 			var separatorIndex = pString.IndexOf('@');
 			Id = pString.Substring(0, separatorIndex);
 			var objString = pString.Substring(separatorIndex + 1);
-			var objectiveStringTable = objString.Split(new[] { '|' });
+			var objectiveStringTable = objString.Length == 0 ? new string[0] : objString.Split(new[] { '|' });
 			foreach (var objectiveString in objectiveStringTable)
 			{
 				ObjectiveInProgress objective = new ObjectiveInProgress();
