@@ -33,6 +33,7 @@ namespace BrareLix.Model {
 			ApplicationRule = pMod.ApplicationRule;
 			ApplicationRuleTime = pMod.ApplicationRuleTime;
 			Duration = pMod.Duration;		
+			SpecialEffects = pMod.SpecialEffects != null ? new List<string>(pMod.SpecialEffects) : null;
 
 			Buff = pMod.Buff;
 			Buff2 = pMod.Buff2;
