@@ -472,7 +472,7 @@ namespace BrareLix.Model
 				{"name",PlayerName},
 				{"cityMap",JsonUtility.ToJson(cityMapData)},
 				{"defMap",JsonUtility.ToJson(defenseMapData)},
-				{"tuto",IsInTuto.ToString()}
+				{"tuto",IsInTuto ? tutoStep : "done"}
 			};
 			return re;
 		}
