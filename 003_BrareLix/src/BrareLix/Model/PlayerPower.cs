@@ -45,7 +45,9 @@ namespace BrareLix.Model
                 controller.GetFightEntityDefinition<PowerDefinition>(this.FightEntity.Id);
 
             List<ModifierDefinition> modifiersForActualLevel = powerDefinition.ModifierPerLevel[this.FightEntity.Lvl - 1].modifiers;
-            List<ModifierDefinition> modifierForNextLevel = powerDefinition.ModifierPerLevel[this.FightEntity.Lvl].modifiers;
+            List<ModifierDefinition> modifierForNextLevel = this.FightEntity.Lvl < powerDefinition.ModifierPerLevel.Count
+                ? powerDefinition.ModifierPerLevel[this.FightEntity.Lvl].modifiers
+                : modifiersForActualLevel;
 
             string statNamePrefix = "$stat_";
 
@@ -104,7 +106,9 @@ namespace BrareLix.Model
                                  Stats actualShieldStat =
                                      GameController.Instance.DataController.ShieldDataPerLevel[this.FightEntity.Lvl - 1];
                                  Stats nextShieldStat =
-                                     GameController.Instance.DataController.ShieldDataPerLevel[this.FightEntity.Lvl];
+                                     this.FightEntity.Lvl < GameController.Instance.DataController.ShieldDataPerLevel.Count
+                                         ? GameController.Instance.DataController.ShieldDataPerLevel[this.FightEntity.Lvl]
+                                         : actualShieldStat;
                                  Stats shieldBonus = nextShieldStat - actualShieldStat ;
 
                                 PlayerFightEntity
@@ -125,14 +129,14 @@ namespace BrareLix.Model
                                 break;
                             case "loco" :
                                  MissileDefinition missileDefinition = controller.GetFightEntityDefinition<MissileDefinition>("loco");
-                                 Stats actualLocoStat = missileDefinition.BaseStatsPerLevel[this.FightEntity.Lvl];
+                                 Stats actualLocoStat = missileDefinition.BaseStatsPerLevel[this.FightEntity.Lvl < missileDefinition.BaseStatsPerLevel.Count ? this.FightEntity.Lvl : this.FightEntity.Lvl - 1];
                                  Stats nextLocoStat = missileDefinition.BaseStatsPerLevel[this.FightEntity.Lvl-1];
                                  Stats locoBonus = actualLocoStat - nextLocoStat;
 
                                 PlayerFightEntity
                                          .getUpgrateInfo(upgradeInfos, nextLocoStat, locoBonus, statNamePrefix);
 
-                                 actualLocoStat = missileDefinition.ExplosionData[this.FightEntity.Lvl].stats;
+                                 actualLocoStat = missileDefinition.ExplosionData[this.FightEntity.Lvl < missileDefinition.ExplosionData.Count ? this.FightEntity.Lvl : this.FightEntity.Lvl - 1].stats;
                                  nextLocoStat = missileDefinition.ExplosionData[this.FightEntity.Lvl - 1].stats;
                                  locoBonus = actualLocoStat - nextLocoStat;
 
