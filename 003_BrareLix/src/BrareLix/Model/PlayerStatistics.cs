@@ -35,6 +35,11 @@ namespace BrareLix.Model
             this.XP = 0;
             this.RANK = 0;
             this.BEST_RANK = 0;
+            this.DEFEAT_STREAK = 0;
+            this.SCORE = 0;
+            this.TOTAL_FIGHT = 0;
+            this.TOTAL_WIN = 0;
+            this.WIN_STREAK = 0;
             this._playerMissilesStock = new Dictionary<string, int>();
             foreach (StatisticValue stat in pUserStatistics)
             {
