@@ -80,6 +80,7 @@ namespace BrareLix.Model
         public override string ToString()
         {
             string s = string.Empty;
+            if (this.TargetabledUnitIds == null || this.TargetabledUnitIds.Count == 0) return s;
             foreach (string sTarget in this.TargetabledUnitIds)
             {
                 s = s + sTarget + ",";
