@@ -42,7 +42,7 @@ namespace BrareLix.Tests
         }
 
         [Fact]
-        public void UpgradeGainIsTheDifferenceOfTheStatsBothLevelsHave()
+        public void UpgradeGainIsTheDifferenceOfTheStatsOfBothLevels()
         {
             var level1 = new Stats();
             level1.SetStat(StatType.hitpoint, 100);
@@ -55,7 +55,7 @@ namespace BrareLix.Tests
             Stats gain = level2 - level1;
             Assert.Equal(50, gain.GetStat(StatType.hitpoint));
             Assert.Equal(2, gain.GetStat(Stats.DAMAGE_TO_MISSILE));
-            Assert.False(gain.HasStat(StatType.speed));
+            Assert.Equal(3, gain.GetStat(StatType.speed));
             Assert.Equal(22, (level1 + level2).GetStat(StatType.damage));
             Assert.Equal(300, (level2 * 2f).GetStat("hitpoint"));
             Assert.Equal(15000, (level1 * level2).GetStat(StatType.hitpoint));

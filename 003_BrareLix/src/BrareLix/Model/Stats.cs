@@ -191,7 +191,7 @@ namespace BrareLix.Model
             keys.UnionWith(pRightStats.AllKeys);
             foreach (string key in keys)
             {
-                if (pLeftStats.HasStat(key) && pRightStats.HasStat(key))
+                if (pLeftStats.HasStat(key) || pRightStats.HasStat(key))
                 {
                     ret.AddStat(key, pLeftStats.GetStat(key) + pRightStats.GetStat(key));
                 }
@@ -207,7 +207,7 @@ namespace BrareLix.Model
             keys.UnionWith(pRightStats.AllKeys);
             foreach (string key in keys)
             {
-                if (pLeftStats.HasStat(key) && pRightStats.HasStat(key))
+                if (pLeftStats.HasStat(key) || pRightStats.HasStat(key))
                 {
                     ret.AddStat(key, pLeftStats.GetStat(key) - pRightStats.GetStat(key));
                 }
