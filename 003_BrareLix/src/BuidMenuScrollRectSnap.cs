@@ -1,12 +1,13 @@
 /*
  * Resizes this panel's RectTransform to fit its children. Every frame it sets 420 units per child
- * wide by 550 high; on request it sets 680 wide by 180 per child for achievement lists.
+ * wide by 550 high; once requested it sets 680 wide by 180 per child for achievement lists instead.
  */
 using UnityEngine;
 
 public class BuidMenuScrollRectSnap : MonoBehaviour
 {
   private int _childCount;
+  private bool _achievementLayout;
 
   // Use this for initialization
   void Start()
@@ -23,6 +24,11 @@ public class BuidMenuScrollRectSnap : MonoBehaviour
     {
       return;
     }
+    if (_achievementLayout)
+    {
+      ScrollPanelForAchievement();
+      return;
+    }
     RectTransform rT = GetComponent<RectTransform>();
     rT.sizeDelta = new Vector2(420 * _childCount, 550);
   }
@@ -31,6 +37,7 @@ public class BuidMenuScrollRectSnap : MonoBehaviour
   {
     float cartoucheWidth = 180;
     float cartoucheHeight = 680;
+    _achievementLayout = true;
 
     _childCount = gameObject.transform.childCount; //Because of the cartouche and vertical list support
 
