@@ -71,6 +71,8 @@ public class BuildMenuScript : MonoBehaviour
         EntityDefinitionModel yEntityDefinition = entityDefinitionController.GetGameDefinition(y.ItemId);
         int xLvlMax = xEntityDefinition != null && xEntityDefinition.numMaxPerLevel != null ? xEntityDefinition.numMaxPerLevel.FindIndex(i => i != 0) : int.MaxValue;
         int yLvlMax = yEntityDefinition != null && yEntityDefinition.numMaxPerLevel != null ? yEntityDefinition.numMaxPerLevel.FindIndex(i => i != 0) : int.MaxValue;
+        if (xLvlMax < 0) { xLvlMax = int.MaxValue; }
+        if (yLvlMax < 0) { yLvlMax = int.MaxValue; }
         if (xLvlMax < yLvlMax)
         {
             return -1;
