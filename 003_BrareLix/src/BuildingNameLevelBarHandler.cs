@@ -49,6 +49,11 @@ public class BuildingNameLevelBarHandler : BuildingUIElementHandler
             return;
         }
 
+        if (uiElement != null)
+        {
+            return;
+        }
+
         createUIElement("BuildingNameLvlBar");
     }
 }
