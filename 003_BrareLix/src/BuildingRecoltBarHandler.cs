@@ -116,6 +116,7 @@ public class BuildingRecoltBarHandler : BuildingUIElementHandler
 
         images[images.Length - 1].sprite = GameController.Instance.AssetBundleController.GetAssetInBundle<Sprite>("hud", resourceSpriteName);
 
+        GameController.Instance.PlayerData.OnVirtualCurrencyChanged -= onPlayerVirtualCurrencyChanged;
         GameController.Instance.PlayerData.OnVirtualCurrencyChanged += onPlayerVirtualCurrencyChanged;
         onPlayerVirtualCurrencyChanged();
     }
