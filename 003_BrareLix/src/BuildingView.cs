@@ -226,7 +226,7 @@ public class BuildingView : FightActor
         Text levelText = textsInPrefab.FirstOrDefault(child => child.name.ToLower().Contains("level"));
         if (levelText != null)
         {
-            int level = GameController.Instance.DataController.GetCityEntityLevel(GameController.Instance.PlayerData, pPlayerEntity);
+            int level = GameController.Instance.DataController.GetCityEntityLevel(pOwner.GetPlayerData(), pPlayerEntity);
             levelText.text = level.ToString();
         }
 
