@@ -46,7 +46,10 @@ public class CameraController : SingletonMonoBehaviour<CameraController>
             {
                 //On se rajoute en tant qu'interlocuteur lors du zoom
                 if (TwoFingerMoveGesture != null)
+                {
+                    TwoFingerMoveGesture.Transformed -= onTwoFingerTransformedHandleZoom;
                     TwoFingerMoveGesture.Transformed += onTwoFingerTransformedHandleZoom;
+                }
             }
             else
             {
