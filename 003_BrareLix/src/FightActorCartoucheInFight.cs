@@ -86,7 +86,7 @@ public class FightActorCartoucheInFight : FightActorCartouche
                 lanim.gameObject.SetActive(true);
                 lanim.SetBool("ready", true);
             }
-            else 
+            else if (Cadre != null)
             {
                 Animator lanim = Cadre.GetComponent<Animator>();
                 lanim.SetBool("ready",false);
