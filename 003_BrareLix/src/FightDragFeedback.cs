@@ -195,6 +195,11 @@ public class FightDragFeedback : MonoBehaviour
 		_transformGesture.Transformed -= onTransformedAttack;
 		if (SingletonMonoBehaviour<FightView>.Instance.Context.State != FightState.Running)
 		{
+			if (_startDragPointAttack != null)
+			{
+				Destroy(_startDragPointAttack.gameObject);
+			}
+			clearTrajectoryFeedback();
 			return;
 		}
 
@@ -317,6 +322,8 @@ public class FightDragFeedback : MonoBehaviour
 		_transformGesture.Transformed -= onTransformedDefense;
 		if (SingletonMonoBehaviour<FightView>.Instance.Context.State != FightState.Running)
 		{
+			forceExplosionPointDestruction();
+			clearTrajectoryFeedback();
 			return;
 		}
 
@@ -480,6 +487,17 @@ public class FightDragFeedback : MonoBehaviour
 		}
 	}
 	#endregion Custom trajectory handling
+
+	private void clearTrajectoryFeedback()
+	{
+		foreach (var lInstanciatedTrajectoryDotEntry in _instanciatedTrajectoryDots)
+		{
+			Destroy(lInstanciatedTrajectoryDotEntry.Value);
+		}
+		_instanciatedTrajectoryDots.Clear();
+
+		_noDragZone.SetActive(false);
+	}
 
 	private bool trySetMissileSpeedFactor(BoomizFightingPlayer pBoomizFightingPlayer)
 	{
