@@ -369,7 +369,7 @@ public class FightView : SingletonMonoBehaviour<FightView>
             {
                 if (!key.Contains("power")) continue;
                 var powerUpFactor = missileDefinition.BaseStatsPerLevel[missileOwner.GetFightEntityLevel(pArgs.MissileId) - 1].GetStat("powerAtk");
-                Context.Player.SetCurrentEnergy(key, missileOwner.GetCurrentEnergy(key) + powerUpFactor);
+                missileOwner.SetCurrentEnergy(key, missileOwner.GetCurrentEnergy(key) + powerUpFactor);
             }
         }
     }
