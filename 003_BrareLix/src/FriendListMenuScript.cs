@@ -309,8 +309,15 @@ public class FriendListMenuScript : FriendMenuScript
 
   private void findUserStatsSuccessCallback(object pStats)
   {
+    if (pStats == null)
+      return;
+
     StatsFriends statFriends = new StatsFriends ();
     JsonUtility.FromJsonOverwrite (pStats.ToString (), statFriends);
+
+    if (statFriends.playerStatistics == null || statFriends.playerStatistics.Length == 0)
+      return;
+
     createUserSearchedItem (statFriends.playerStatistics[0]);
 
     enableLoadingText (false, false);
