@@ -137,7 +137,7 @@ public class FriendRequestMenuScript : FriendMenuScript
         true);
     } else {
             _friendRequestSent = pCartouche;
-      _networkController.SendAddFriendRequest(onAddFriendRequestCallback, pCartouche.PlayFabID, string.Format(LocalizationManager.ToLocalized("$friend_request_notification_message"), LocalizationManager.ToLocalized("$PLAYER_NAME")));
+      _networkController.SendAddFriendRequest(pResult => { _friendRequestSent = pCartouche; onAddFriendRequestCallback(pResult); }, pCartouche.PlayFabID, string.Format(LocalizationManager.ToLocalized("$friend_request_notification_message"), LocalizationManager.ToLocalized("$PLAYER_NAME")));
 
       List<Request> requests = BrareLix.Controller.Singleton<GameController>.Instance.NotificationController.GetPushNotificationRequests(NotificationType.friendship);
       Request existing = requests.Find(r => r.args.PlayFabID == pCartouche.PlayFabID);
