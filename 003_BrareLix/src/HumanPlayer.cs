@@ -18,12 +18,12 @@ public class HumanPlayer : BoomizFightingPlayer
 			case PowerTargetingSystem.Area:
 				break;
 			case PowerTargetingSystem.Building:
-				Vector3 worldPosition = Camera.main.ScreenToWorldPoint(FirstPosition);
+				Vector3 worldPosition = FirstPosition;
 				int2 b = SingletonMonoBehaviour<FightView>.Instance.WorldPositionToMapCoordinates(worldPosition, MapType.Defense);
 				powerBuildingClickedOn = SingletonMonoBehaviour<FightView>.Instance.Context.GetBuildingAt(b);
 				break;
 			case PowerTargetingSystem.Boomiz:
-				Vector3 worldPosition2 = Camera.main.ScreenToWorldPoint(FirstPosition);
+				Vector3 worldPosition2 = FirstPosition;
 				boomizClickedOn = SingletonMonoBehaviour<FightView>.Instance.GetMissileAt(worldPosition2);
 				break;
 			default:

@@ -130,7 +130,7 @@ using TouchScript.Gestures;
 				return;
 			}
 
-			FirstPosition = _tapGesture.ScreenPosition;
+			FirstPosition = Camera.main.ScreenToWorldPoint(_tapGesture.ScreenPosition);
 			if (selectedDefinition.Type == FightEntityType.Missile)
 			{
 				MissileDefinition mDef = selectedDefinition as MissileDefinition;

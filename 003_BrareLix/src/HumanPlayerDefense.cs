@@ -55,7 +55,7 @@ public class HumanPlayerDefense : HumanPlayer
             return;
         }
 
-        FirstPosition = _tapGesture.ScreenPosition;
+        FirstPosition = Camera.main.ScreenToWorldPoint(_tapGesture.ScreenPosition);
         if (selectedDefinition.Type == FightEntityType.Missile)
         {
             if (SingletonMonoBehaviour<FightView>.Instance.IsScreenPositionInNoDragZone(_tapGesture.ScreenPosition))
