@@ -68,7 +68,7 @@ public class IAPlayerDefense : BoomizFightingPlayer
 				return;
 			}
 			
-			Vector3 missileLauncherPosition = missileLauncher.transform.localPosition;
+			Vector3 missileLauncherPosition = missileLauncher.transform.position;
 			
 			
 			Vector2 _startPointTrajectory = this.SetStartPoint(missileLauncherPosition.x, missileLauncherPosition.y + 25);
