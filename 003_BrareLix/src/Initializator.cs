@@ -131,6 +131,11 @@ public class Initializator : MonoBehaviour
         networkController.OnTitleDataSuccess -= OnTitleDataSuccess;
         networkController.OnInit -= FetchBundles;
         networkController.OnErrorReceived -= OnError;
+        var socialController = Singleton<GameController>.Instance.MainSocialController;
+        if (socialController != null)
+        {
+            socialController.OnFailed -= onSocialFail;
+        }
     }
 
     private void OnInvalidVersion()
