@@ -48,6 +48,11 @@ public class LeaderBoardView : MonoBehaviour
             leaderBoardCartouche.GetComponent<Image>().enabled = false;
     }
    
+    private void OnDestroy()
+    {
+        GameController.Instance.NetworkController.OnGetLeaderBoardSuccess -= setLeaderBoardPanel;
+    }
+
     private void setLeaderBoardPanel()
     {
         for (int i = 0; i < _playerData.LeaderBoardList.Count; i++)
