@@ -461,9 +461,17 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 			_windowCurrencyActif = -1;
 			active = false;
 		}
+		else
+		{
+			_windowCurrencyActif = pIndexChild;
+		}
 		Transform ressourceTransform = _resourceUI.GetChild(pIndexChild).GetChild(3);
 
-		if(!ressourceTransform.gameObject.activeSelf)
+		if(!active)
+		{
+			ressourceTransform.gameObject.SetActive(false);
+		}
+		else if(!ressourceTransform.gameObject.activeSelf)
 		{
 			switch( pIndexChild )
 			{
@@ -629,7 +637,7 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 			_bonusesUI.gameObject.SetActive((pFlag & UIMask.Bonuses) != 0);
 		}
 
-		if(pFlag == (UIMask.Resources | UIMask.User | UIMask.Build | UIMask.Attack))
+		if((pFlag & (UIMask.Resources | UIMask.User | UIMask.Build | UIMask.Attack)) == (UIMask.Resources | UIMask.User | UIMask.Build | UIMask.Attack))
 		{
 			updateBuildingPastille();
 			updateQuestAndAchievementPastille();
@@ -662,6 +670,13 @@ public class MainUIScript : SingletonMonoBehaviour<MainUIScript>
 		if(_playerData != null)
 		{
 			_playerData.OnXpChanged -= onPlayerXPChanged;
+			_playerData.OnPlayerNameChanged -= onPlayerNameChanged;
+			_playerData.OnVirtualCurrencyChanged -= OnVirtualCurrencyInitialized;
+			_playerData.OnAllPlayerDataInitialized -= onPlayerInitialized;
+		}
+		if(SingletonMonoBehaviour<MapView>.IsInstantiated)
+		{
+			SingletonMonoBehaviour<MapView>.Instance.OnMapRebuilt -= updateBuildingPastille;
 		}
 		if(GameController.Instance.NotificationController != null)
 		{
