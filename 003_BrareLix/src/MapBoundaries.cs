@@ -143,7 +143,7 @@ public class MapBoundaries
 
 	public BrareLix.Model.int2 LocalPositionToMapCoordinates(Vector3 pLocalPosition)
 	{
-		Vector3 mapCoordinates = PassageMatrix.inverse.MultiplyPoint(pLocalPosition);
+		Vector3 mapCoordinates = PassageMatrix.inverse.MultiplyPoint(pLocalPosition - OriginPosition);
 
 		BrareLix.Model.int2 result = new BrareLix.Model.int2();
 		result.i = Mathf.RoundToInt(mapCoordinates.x);
