@@ -34,7 +34,7 @@ public struct MapQueueEntry
 	
 	public override int GetHashCode()
 	{
-		return this.Name.GetHashCode() + this.Mode.GetHashCode();
+		return (this.Name == null ? 0 : this.Name.GetHashCode()) + this.Mode.GetHashCode();
 	}
 	
 	public override string ToString()
