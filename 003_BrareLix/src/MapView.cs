@@ -164,6 +164,9 @@ public class MapView : SingletonMonoBehaviour<MapView>
 		}
 
         GameController.Instance.OnGameReady -= rebuildMaps;
+        GameController.Instance.OnGameReady -= startListeningPlayerDataEvent;
+        if (_playerData != null)
+            _playerData.OnXpChanged -= manageTempleSignUpgrade;
 	}
 
 	protected void Update()
