@@ -336,7 +336,7 @@ public class MissileView : FightActor{
 			currentDirection = trajectory[_count] - trajectory[_count - 1];
 			currentDirection.Normalize();
 			
-			trajectory.Add(currentDirection * GetSpeed() * 10);
+			trajectory.Add(trajectory[_count] + currentDirection * GetSpeed() * 10);
 		}
 		else if(MissileTrajectoryType == TrajectoryType.Straight_NoDragInAttack)
 		{
