@@ -47,6 +47,8 @@ public class NetworkCalls
 
         public int MergedCount;
 
+        public List<Delegate> Callbacks;
+
         public NetworkCallMerger()
         {
             _history = new List<Data>();
@@ -55,6 +57,7 @@ public class NetworkCalls
 
         public void Flush()
         {
+            _history.Clear();
             _history.Add(_currentCalls);
 
             _currentCalls = new Data();
@@ -65,6 +68,7 @@ public class NetworkCalls
             _currentCalls.UserReadOnlyDataCalls = new Dictionary<string, List<object>>();
 
             MergedCount = 0;
+            Callbacks = new List<Delegate>();
         }
 
         public bool MergeCall(NetworkCallType pType, object pRequest, Delegate pCallback = null)
@@ -86,8 +90,16 @@ public class NetworkCalls
                     break;
 
                 case NetworkCallType.PlayerStats:
-                    _currentCalls.PlayerStatsCalls = new UpdatePlayerStatisticsRequest();
-                    _currentCalls.PlayerStatsCalls.Statistics = new List<StatisticUpdate>(((UpdatePlayerStatisticsRequest)pRequest).Statistics);
+                    if (_currentCalls.PlayerStatsCalls == null)
+                    {
+                        _currentCalls.PlayerStatsCalls = new UpdatePlayerStatisticsRequest();
+                        _currentCalls.PlayerStatsCalls.Statistics = new List<StatisticUpdate>();
+                    }
+                    foreach (var stat in ((UpdatePlayerStatisticsRequest)pRequest).Statistics)
+                    {
+                        _currentCalls.PlayerStatsCalls.Statistics.RemoveAll(s => s.StatisticName == stat.StatisticName);
+                        _currentCalls.PlayerStatsCalls.Statistics.Add(stat);
+                    }
                     break;
 
                 case NetworkCallType.PayCurrency:
@@ -187,6 +199,10 @@ public class NetworkCalls
             }
 
             MergedCount ++;
+            if (pCallback != null)
+            {
+                Callbacks.Add(pCallback);
+            }
             return true;
         }
 
@@ -262,8 +278,16 @@ public class NetworkCalls
     {
         if (networkCallMerger.MergedCount > 0)
         {
+            var mergedCallbacks = networkCallMerger.Callbacks;
             var mergeCall = networkCallMerger.GetNetworkCallObject(true);
-            mergeCall.Callback = new NetworkRunScriptDelegate(this.OnCloudScriptMergeResult);
+            mergeCall.Callback = new NetworkRunScriptDelegate((r) =>
+            {
+                this.OnCloudScriptMergeResult(r);
+                foreach (var c in mergedCallbacks)
+                {
+                    c.DynamicInvoke(c.Method.GetParameters().Length == 0 ? new object[0] : new object[] { r });
+                }
+            });
             _callStack.Add(mergeCall);
 
             Debug.Log("Merged network calls added to callstack");
