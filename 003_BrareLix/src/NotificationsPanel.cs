@@ -54,7 +54,8 @@ public class NotificationsPanel : SingletonMonoBehaviour<NotificationsPanel> {
         {
             for (int i = _pendingNotification.Count-1; i >= 0; --i)
             {
-                Destroy(_pendingNotification[i]);
+                if (_pendingNotification[i] != null)
+                    Destroy(_pendingNotification[i].gameObject);
                 _pendingNotification.RemoveAt(i);
             }
 
@@ -208,6 +209,7 @@ public class NotificationsPanel : SingletonMonoBehaviour<NotificationsPanel> {
             {
                 _pendingNotification.Remove(notifView);
                 notifView.DestroyNotif();
+                Destroy(notifView.gameObject);
             }
         }
     }
