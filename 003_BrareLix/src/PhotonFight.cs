@@ -514,7 +514,7 @@ public class PhotonFight : FightContext
             if(pv == null)
             {
                 CustomDebug.LogWarningFormat("[Fight] Couldn't find the Photon view with id {0}, it might be harmless", pBuildingPhotonId[index]);
-                return;
+                continue;
             }
             var buildingView = pv.GetComponent<BuildingView>();
             if (buildingView != null)
@@ -561,7 +561,7 @@ public class PhotonFight : FightContext
             if(pv == null)
             {
                 CustomDebug.LogWarningFormat("[Fight] Couldn't find the Photon view with id {0}, it might be harmless", id);
-                return;
+                continue;
             }
             StatsHandler component = pv.GetComponent<StatsHandler>();
             if (component != null)
