@@ -44,7 +44,7 @@ public class PlayerBonuses
 
         result = pBaseTimeStamp + upgradeDuration;
 
-        return (long)Math.Round(result * bonus.Value * 0.01f);
+        return (long)Math.Round(result * bonus.Value * 0.01);
     }
 
     public long GetNewTimestampWithBonus(PlayerEntity pUpgradingEntity, MapController pUpgradeController, long pBaseTimeStamp)
@@ -61,7 +61,7 @@ public class PlayerBonuses
 
         result = pBaseTimeStamp + upgradeDuration;
 
-        return (long)Math.Round(result * bonus.Value * 0.01f);
+        return (long)Math.Round(result * bonus.Value * 0.01);
     }
 
     public int CalculateHCWithBonus(int pCurrentHC)
