@@ -121,6 +121,7 @@ public class PowerFightBar : MonoBehaviour {
 					if(localOverlaps != null && localOverlaps.Count != 0){
 						listVerticalOverlaps.Add(localOverlaps);
 					}
+					localOverlaps = null;
 				}
 				previousOverlap = overlap;
 			}
@@ -139,20 +140,20 @@ public class PowerFightBar : MonoBehaviour {
 						Rect firstRect = localOverlaps[0].rect;
 						Vector3 firstPosition = localOverlaps[0].position;
 						for(int k = 1 ; k < localOverlaps.Count; k++){
-							firstRect.height = firstRect.height * 0.5f + Mathf.Abs(localOverlaps[i].position.y - firstPosition.y) + localOverlaps[i].rect.height * 0.5f; 
-							firstPosition = (localOverlaps[i].position + firstPosition) * 0.5f;
+							firstRect.height = firstRect.height * 0.5f + Mathf.Abs(localOverlaps[k].position.y - firstPosition.y) + localOverlaps[k].rect.height * 0.5f; 
+							firstPosition = (localOverlaps[k].position + firstPosition) * 0.5f;
 						}
 
 						KeyValuePair<Vector3, Vector3> newPositions = getNewPositionsToAvoidVerticalOverlap(firstRect, firstPosition, overlapGroup[i+1].lossyScale.y, overlapGroup[i+1].rect, overlapGroup[i+1].position, overlapGroup[i+1].lossyScale.y);
 
 						float newFirstPowerIndicatorHeight = newPositions.Key.y - firstPosition.y;
 						for(int k = 0 ; k < localOverlaps.Count ; k++) {
-							localOverlaps[i].position = new Vector3(localOverlaps[i].position.x, localOverlaps[i].position.y - newFirstPowerIndicatorHeight, localOverlaps[i].position.z);
+							localOverlaps[k].position = new Vector3(localOverlaps[k].position.x, localOverlaps[k].position.y - newFirstPowerIndicatorHeight, localOverlaps[k].position.z);
 						}
 						overlapGroup[i+1].position = newPositions.Value;
 						
 					}
-					localOverlaps.Add(overlapGroup[i]);
+					localOverlaps.Add(overlapGroup[i+1]);
 				}
 			}
 		} while (listVerticalOverlaps.Count != 0);
