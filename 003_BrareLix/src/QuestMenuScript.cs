@@ -69,7 +69,7 @@ public class QuestMenuScript : MonoBehaviour
 			}
 			else
 			{
-				Destroy(qcs);
+				Destroy(qcs.gameObject);
 			}
 		}
 
@@ -84,7 +84,7 @@ public class QuestMenuScript : MonoBehaviour
 				layoutCartouche.transform.SetParent(LayoutPanel, false);
 				layoutCartouche.transform.SetAsLastSibling();
 				gameObject.transform.SetAsLastSibling();
-                TimerOnLayout.transform.SetAsLastSibling();
+                if (TimerOnLayout != null) TimerOnLayout.transform.SetAsLastSibling();
 				gameObject.transform.localPosition = layoutCartouche.transform.localPosition;
 				LayoutElement layoutElement = gameObject.GetComponent<LayoutElement>();
 				if (layoutElement != null)
@@ -125,12 +125,16 @@ public class QuestMenuScript : MonoBehaviour
 		{
 			if (TimerToNext != null && TimerToNext.gameObject.GetActive() && TimerOnLayout != null)
 			{
-				TimerToNext.GetComponent<SmoothUILayoutElement>().OnEndTranslate += delegate() {
-					TimerToNext.GetComponent<Animator>().SetBool("IsOnScreen", true);
-				};
+				TimerToNext.GetComponent<SmoothUILayoutElement>().OnEndTranslate -= onTimerEndTranslate;
+				TimerToNext.GetComponent<SmoothUILayoutElement>().OnEndTranslate += onTimerEndTranslate;
 				TimerToNext.GetComponent<SmoothUILayoutElement>().RefreshPosition(false, 0f);
 			}
 		}
+	}
+
+	private void onTimerEndTranslate ()
+	{
+		TimerToNext.GetComponent<Animator>().SetBool("IsOnScreen", true);
 	}
 
     void Update ()
