@@ -95,6 +95,7 @@ public class RewardScreenScript : MonoBehaviour
 				reward.GetComponent<SmoothUILayoutElement>().RefreshPosition(false, delay);
 				go.transform.SetParent(RewardLayout, false);
 				_rewardsGameobject.Add(reward);
+				_rewardsGameobject.Add(go);
 				delay += TimeBetweenEachReward;
 			}
 		}
