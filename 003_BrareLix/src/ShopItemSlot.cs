@@ -125,7 +125,7 @@ public class ShopItemSlot : MonoBehaviour
 		{
 			if (model.numMaxPerLevel == null
 				|| model.numMaxPerLevel.Count == 0
-				|| model.numMaxPerLevel[townhallLevel - 1] == 0)
+				|| (model.numMaxPerLevel.Count >= townhallLevel && model.numMaxPerLevel[townhallLevel - 1] == 0))
 			{
 				//caclulate min level to unlock this building
 				int minLevel = model.numMaxPerLevel == null ? 0 : model.numMaxPerLevel.FindIndex(n => n != 0) + 1;
