@@ -77,6 +77,7 @@ public class SocialButtonScript : MonoBehaviour
 			Singleton<GameController>.Instance.ReplaceOSSocialController(_newSocialController);
 		}
 
+		_targetedController = _newSocialController;
 		_newSocialController.LinkCurrentAccount();
 		_newSocialController.OnFailed += onLinkAccountFailed;
 		setButtonToDisconnect();
