@@ -294,6 +294,16 @@ public class StatsHandler : Photon.MonoBehaviour
 
     public virtual void RemoveAllDebuffableModifiers()
     {
+        foreach (List<ModifierHandler> modifiers in _DebuffableModifiers.Values)
+        {
+            foreach (ModifierHandler modifier in modifiers)
+            {
+                if (!string.IsNullOrEmpty(modifier.ParentPowerID))
+                {
+                    activePowers[modifier.ParentPowerID]--;
+                }
+            }
+        }
         _DebuffableModifiers.Clear();
     }
 
@@ -352,7 +362,7 @@ public class StatsHandler : Photon.MonoBehaviour
 				}
 				else if (pModifier.IsPercent)
 				{
-					fTmpValue *= baseValue * (pModifier.Value / 100f);
+					fTmpValue *= (pModifier.Value / 100f);
 				}
 				break;
 			case Operand.Equals:
