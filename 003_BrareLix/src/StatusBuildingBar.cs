@@ -1,9 +1,9 @@
 /*
  * Shows a floating icon above a map building. Each frame it finds the building's object and works
- * out a point above its mesh. Without a reward it shows the upgrade sign and decides whether it is
- * visible; with a reward it moves onto that point. Setting PlayerEntity computes the building's
- * current production and listens for currency changes, so the collect button is disabled while
- * storage for that production is full.
+ * out a point above its mesh. Without a reward it moves a little below that point,
+ * shows the upgrade sign and decides whether it is visible; with a reward it moves onto that point.
+ * Setting PlayerEntity computes the building's current production and listens for currency
+ * changes, so the collect button is disabled while storage for that production is full.
  */
 using System.Collections.Generic;
 using BrareLix.Controller;
@@ -20,7 +20,7 @@ public class StatusBuildingBar : MonoBehaviour
         set
         {
             _playerEntity = value;
-            // Each assignment recomputes production and adds another currency-change handler.
+            // Each assignment recomputes production and keeps a single currency-change handler.
             InitOnPlayerEntitySet();
         }
     }
@@ -98,6 +98,7 @@ public class StatusBuildingBar : MonoBehaviour
 		if (CostAndReward == null)
 		{
 			_position = new Vector3(_position.x, _position.y - height, _position.z);
+			_rectTransform.position = RectTransformUtility.WorldToScreenPoint (Camera.main, _position);
 			if (ImageIcon != null)
 			{
 				ImageIcon.GetComponent<Image>().sprite = Sign;
@@ -106,7 +107,7 @@ public class StatusBuildingBar : MonoBehaviour
 		}
 		else
 		{
-			// Only the reward branch moves the icon to the screen point.
+			// The reward branch moves the icon to the unlowered screen point.
 			_rectTransform.position = RectTransformUtility.WorldToScreenPoint (Camera.main, _position);
 		}
 	}
@@ -137,11 +138,17 @@ public class StatusBuildingBar : MonoBehaviour
 		Destroy(gameObject);
 	}
 
+	private void OnDestroy()
+	{
+		GameController.Instance.PlayerData.OnVirtualCurrencyChanged -= onPlayerVirtualCurrencyChanged;
+	}
+
 	private void InitOnPlayerEntitySet()
 	{
 		EntityDefinitionModel definition = GameController.Instance.EntityDefinitionController.GetGameDefinition(_playerEntity.gameDefinitionId);
 		EntityDefinitionNode node = definition.FindNode(n => n.Id == _playerEntity.currentNode);
 		_rewards = GameController.Instance.MapController.GetCurrentProduction(_playerEntity, node);
+		GameController.Instance.PlayerData.OnVirtualCurrencyChanged -= onPlayerVirtualCurrencyChanged;
 		GameController.Instance.PlayerData.OnVirtualCurrencyChanged += onPlayerVirtualCurrencyChanged;
 		// Called once at once, so the button is in the right state before any currency change
 		// happens.
