@@ -43,10 +43,12 @@ public class TabbedViewScript : MonoBehaviour {
         for (int i = 0; i < PanelList.Count; ++i) {
             if (i == pIndex) {
                 PanelList[i].gameObject.SetActive(true);
-                TabList[i].IsSelected = true;
+                if (i < TabList.Count)
+                    TabList[i].IsSelected = true;
             } else {
                 PanelList[i].gameObject.SetActive(false);
-                TabList[i].IsSelected = false;
+                if (i < TabList.Count)
+                    TabList[i].IsSelected = false;
             }
         }
     }
@@ -60,6 +62,10 @@ public class TabbedViewScript : MonoBehaviour {
 
         tes.transform.SetParent(TabPanel, false);
         TabList.Add(tes);
+        int idx = TabList.Count - 1;
+        tes.TabButton.onClick.AddListener(delegate {
+            SwitchTo(idx);
+        });
 
         panelgo.transform.SetParent(PanelPanel, false);
         panelgo.name = panelgo.name.Substring(0, panelgo.name.IndexOf("(Clone)"));
