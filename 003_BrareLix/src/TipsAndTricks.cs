@@ -134,6 +134,7 @@ public class TipsAndTricks : MonoBehaviour
         if (_allTips.Count == 0)
         {
             CustomDebug.LogWarning("[TipsAndTricks] No tips to display, this object will destroy itself in 3..2..1...");
+            _availableTips = new List<TipDataModel>();
             Destroy(gameObject);
             return;
         }
