@@ -29,6 +29,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 		_model = GameController.Instance.EntityDefinitionController.GetGameDefinition(entity.gameDefinitionId);
 		if(_model == null)
 		{
+			_actionEdge = null;
 			return;
 		}
 		_currentNode = _model.FindNodeOrEntry((EntityDefinitionNode n) => n.Id == entity.currentNode);
@@ -93,7 +94,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 
     public void OnButtonTreeRockBreak()
     {
-		if(GameController.Instance.CheckConditions(_actionEdge.Value.conditions))
+		if(_actionEdge != null && GameController.Instance.CheckConditions(_actionEdge.Value.conditions))
 		{
 	 	 	if (_playerData.HasCosts(_costs))
         	{
