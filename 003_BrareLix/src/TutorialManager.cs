@@ -1076,6 +1076,8 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager>
     {
         if(pTarget == null)
         {
+            _fightContext.Player.OnTrajectoryChoosen -= onTrajectoryChoosen;
+            Destroy(_clickHere);
             _current = null;
             return;
         }
@@ -1352,6 +1354,10 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager>
             {
                 _tutorialmissions.RemoveAll(m => m.MissionId == "auto-fix");
                 _timestampOfNextStep = long.MaxValue;
+                if (_targetedButton != null)
+                {
+                    _targetedButton.onClick.RemoveListener(onButtonClicked);
+                }
                 _targetedButton = null;
                 _current = null;
                 return;
@@ -1968,6 +1974,10 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager>
         foreach (string item in playerDatatexts)
         {
             string[] playerDataitem = item.Split("\t".ToCharArray(), 2);
+            if (playerDataitem.Length < 2)
+            {
+                continue;
+            }
             dicoPlayer.Add(playerDataitem[0], playerDataitem[1]);
         }
         _playerData.SetData(dicoPlayer);
