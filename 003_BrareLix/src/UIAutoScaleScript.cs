@@ -16,7 +16,14 @@ public class UIAutoScaleScript : MonoBehaviour
 
     void Start ()
     {
-        trySetCamera();
+        if (_camera == null && trySetCamera())
+        {
+            if (_camera.TwoFingerMoveGesture != null)
+            {
+                _camera.OnOrthographicSizeChanged += SetScaleDependingOnCamSize;
+            }
+            SetScaleDependingOnCamSize();
+        }
     }
 
     void OnEnable()
