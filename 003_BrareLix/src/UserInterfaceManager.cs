@@ -85,8 +85,10 @@ public partial class UserInterfaceManager
 
         public BaseScreenScript GotoScreen(string pName, bool pKeepCurrentInHistory = false)
         {
-            if (_checkIfAllowedToGoTo_Internal != null && !_checkIfAllowedToGoTo_Internal(pName))
-                return null;
+            if (_checkIfAllowedToGoTo_Internal != null)
+                foreach (Func<string, bool> check in _checkIfAllowedToGoTo_Internal.GetInvocationList())
+                    if (!check(pName))
+                        return null;
 
             // Fermeture du current
             if (!string.IsNullOrEmpty(_currentElement))
@@ -118,7 +120,7 @@ public partial class UserInterfaceManager
                 }
             }
 
-            _currentElement = pName;
+            _currentElement = string.Empty;
 
             if (string.IsNullOrEmpty(pName))
             {// Si le nouvell element à null en nom, ferme tout y compris le background
@@ -164,6 +166,7 @@ public partial class UserInterfaceManager
                 }
 
 
+                _currentElement = pName;
                 BaseScreenScript gotoElement = _uiElements[pName];
                 gotoElement.transform.SetAsLastSibling();
                 gotoElement.Open(Name);
