@@ -58,6 +58,7 @@ public class WarningAlreadyUpdatingScript : MonoBehaviour {
 		EntityDefinitionModel entityDefinition = Singleton<GameController>.Instance.EntityDefinitionController.GetGameDefinition(_playerEntity.gameDefinitionId);;
 		EntityDefinitionNode node = entityDefinition.FindNodeOrEntry( (n) => (n.Id == _playerEntity.currentNode) );
 		EntityAction currentTimeAction = node.GetTimeAction();
+		if( currentTimeAction == null ) return;
 
 		int HC = 0;
 
