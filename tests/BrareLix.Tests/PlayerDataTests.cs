@@ -28,6 +28,11 @@ namespace BrareLix.Tests
             Assert.Equal(9, update[PlayerStatistics.BEST_RANK_KEY]);
             Assert.Equal(3, update[PlayerStatistics.TOTAL_WIN_KEY]);
             Assert.False(update.ContainsKey(PlayerStatistics.MISSILE_AMOUNT_PREFIX + "rocket"));
+
+            stats.SetData(new List<StatisticValue> { new StatisticValue { StatisticName = PlayerStatistics.XP_KEY, Value = 1300 } });
+            update = stats.ConvertToUpdateList().ToDictionary(u => u.StatisticName, u => u.Value);
+            Assert.Equal(1300, update[PlayerStatistics.XP_KEY]);
+            Assert.Equal(0, update[PlayerStatistics.TOTAL_WIN_KEY]);
         }
 
         [Fact]
