@@ -61,10 +61,17 @@ namespace BrareLix.Tests
             console.ExecuteCommand("bonus time");
             Program.Tick(1);
             Assert.DoesNotContain(CostAndReward.BONUS_TIME_REDUCED, GameFixture.ServerUserData("Bonuses") ?? "");
+            // Two statistic updates queued together (an XP reward, then the rank as a fight sends it) both reach the server.
+            game.CreditRewardAndUpdateServer(new List<CostAndReward> { new CostAndReward { type = CostAndRewardType.Experience, amount = 10 } });
+            game.NetworkController.UpdateUserStatistics("Rank", game.PlayerData.PlayerStats.RANK);
 
             EngineLoop.Focus(false);
             EngineLoop.Pause(true);
             Assert.Contains(CostAndReward.BONUS_TIME_REDUCED, GameFixture.ServerUserData("Bonuses"));
+            var stats = new Dictionary<string, int>();
+            PlayFabClientAPI.GetPlayerStatistics(new PlayFab.ClientModels.GetPlayerStatisticsRequest(), r => r.Statistics.ForEach(s => stats[s.StatisticName] = s.Value), null);
+            Program.Tick(1);
+            Assert.Equal(game.PlayerData.PlayerStats.XP, stats["Xp"]);
             Assert.True(BrareLix.Core.TimeProvider.IsSynchingTime);
 
             EngineLoop.Pause(false);
