@@ -82,6 +82,10 @@ namespace BrareLix.Tests
 
             missile.AddModifierFromDefinition("power_iem", new ModifierDefinition { Category = ModifierCategory.Debuff });
             Assert.Equal(22, missile.GetCurrentStat(StatType.speed));
+            Assert.Equal(0, missile.activePowers["power_increasespeed"]);
+            Assert.Equal(1, missile.activePowers["power_timer"]);
+            missile.AddModifierFromDefinition("power_boost", Buff(ModifierType.Punctual, Operand.Mult, 150, true));
+            Assert.Equal(30, missile.GetBaseStat(StatType.speed));
             Object.Destroy(missile.gameObject);
         }
     }
