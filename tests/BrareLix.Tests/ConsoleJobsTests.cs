@@ -46,6 +46,9 @@ namespace BrareLix.Tests
         {
             GameController before = _game.Game;
             string account = before.NetworkController.PlayFabId;
+            // A player back days later, with no quest left and the progress saved when the achievement had one tier (its definition has three now).
+            PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> {
+                { "MissionStatus", "ach_win_A@1?3" }, { "MissionUpdate", "0,0" } } }, null, null);
 
             Type("reload", 0);
 
@@ -53,6 +56,8 @@ namespace BrareLix.Tests
             Assert.NotSame(before, _game.Game);
             Assert.Equal(account, _game.Game.NetworkController.PlayFabId);
             Assert.False(_game.Game.NetworkController.IsNewGame);
+            Assert.Equal(MissionProgressStatus.Validated, _game.Game.QuestController.GetPlayerAchievement().Single(m => m.Id == "ach_win_A").objectives[0].Status);
+            Assert.Equal(3, _game.Game.QuestController.GetPlayerMissionsInProgress().Count);
         }
 
         [Fact]
