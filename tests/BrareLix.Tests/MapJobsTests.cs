@@ -181,6 +181,7 @@ namespace BrareLix.Tests
             Assert.Equal(ActionResult.ok, Game.MapController.FinishUpgrade(power, TimeProvider.GetServersNow().Ticks));
             SendQueuedCalls();
             Assert.Equal(level + 1, Player.PowerData.GetFightEntityUpgradeLvl("power_shield"));
+            Assert.NotEmpty(Game.FightEntityController.GetPlayerPower(Player, "power_shield").GetInfos(Game.FightEntityController));
             Assert.Equal("lvl_01", (string)ServerEntity("cityMap", center.id)["currentNode"]);
             Assert.Equal(level + 1, (int)JObject.Parse(ServerData(false)["power_data"])["Infos"].First(i => (string)i["Id"] == "power_shield")["Lvl"]);
         }
