@@ -581,7 +581,7 @@ public abstract class FightContext : StatsHandler
         foreach (BuildingView building in defenseBuildings)
         {
             int indent = size / 2;
-            int indent2 = size - indent;
+            int indent2 = size - indent - 1;
             int2 coords = building.BuildingEntity.coordonates;
             if (coords.i - indent <= coord.i && coord.i <= coords.i + indent2 && coords.j - indent <= coord.j && coord.j <= coords.j + indent2)
             {
