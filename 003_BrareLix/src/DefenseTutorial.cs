@@ -49,7 +49,7 @@ public class DefenseTutorial : IAPlayerDefense
                 return;
 
 
-            Vector3 launcherPos = _launcher.transform.localPosition;
+            Vector3 launcherPos = _launcher.transform.position;
             Vector2 startPointPos = SetStartPoint(launcherPos.x, launcherPos.y + 25);
 
 
