@@ -96,6 +96,17 @@ namespace BrareLix.Tests
             Assert.Equal(Status.Success, tree.Tick(null, context));
             Assert.Equal(Status.Success, tree.Tick(null, context));
             Assert.Equal(4, tree.TotalTicks);
+
+            // Nested repeaters count apart: the outer one completes after the inner one ran its three twice.
+            Repeater outer = tree.CreateNode<Repeater>();
+            outer.repetitions = 2;
+            Repeater inner = tree.CreateNode<Repeater>();
+            inner.repetitions = 3;
+            outer.Child = inner;
+            tree.rootNode.Child = outer;
+            for (int tick = 0; tick < 8; tick++)
+                Assert.Equal(Status.Running, tree.Tick(null, context));
+            Assert.Equal(Status.Success, tree.Tick(null, context));
         }
     }
 }
