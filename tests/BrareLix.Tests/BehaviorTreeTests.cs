@@ -107,6 +107,16 @@ namespace BrareLix.Tests
             for (int tick = 0; tick < 8; tick++)
                 Assert.Equal(Status.Running, tree.Tick(null, context));
             Assert.Equal(Status.Success, tree.Tick(null, context));
+
+            // A time condition against a context field, with no constant, compares the clock with that field.
+            Condition afterStart = tree.CreateNode<Condition>();
+            afterStart.ConditionOption = 1;
+            afterStart.Comparison = ComparisonOperator.GreaterThanField;
+            afterStart.FieldName2 = "fightStart";
+            afterStart.StrValue = "";
+            context.Set("fightStart", -1f);
+            tree.rootNode.Child = afterStart;
+            Assert.Equal(Status.Success, tree.Tick(null, context));
         }
     }
 }
