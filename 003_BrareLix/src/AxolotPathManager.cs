@@ -32,6 +32,20 @@ public class AxolotPathManager : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        if (_mapView != null)
+        {
+            _mapView.OnArchitectModeBegin -= onMoveStart;
+            _mapView.OnArchitectModeDone -= onMoveDone;
+            _mapView.OnMapRebuilt -= onMapReady;
+        }
+        if (_mapController != null)
+        {
+            _mapController.OnEntityCreated -= OnEntityCreated;
+        }
+    }
+
     private void onMoveDone()
     {
         if (_movingEntity != null)
