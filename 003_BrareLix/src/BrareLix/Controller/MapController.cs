@@ -217,7 +217,7 @@ namespace BrareLix.Controller
 				}
 
 				int halfSize = entityDef.sizeOnMap / 2;
-				int rightSize = entityDef.sizeOnMap - halfSize;
+				int rightSize = entityDef.sizeOnMap - halfSize - 1;
 				
 				if (entity.coordonates.i - halfSize <= coord.i && coord.i <= entity.coordonates.i + rightSize
 				 && entity.coordonates.j - halfSize <= coord.j && coord.j <= entity.coordonates.j + rightSize)
