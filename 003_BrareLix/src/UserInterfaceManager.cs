@@ -5,205 +5,171 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class UserInterfaceManager
-{
+/// <summary>
+/// Permet de gérer les éléments d'interface en mettant à disposition différents layers (zones d'apparition des éléments).
+/// </summary>
+public partial class UserInterfaceManager {
 
-    private class UILayer
-    {
+    public delegate bool CheckIfAllowedToGotoScreenDelegate(string pScreenName);
 
-        public Transform Root;
+    public Transform MainRoot;
 
-        private int _priority;
-        private Dictionary<string, BaseScreenScript> _uiElements;
-        private List<string> _previousElements;
-        private string _currentElement;
-        AssetBundleController _assetBundles;
+    Dictionary<string, UILayer> _layers;
+    Dictionary<Transform, int> _layerPriorities;
 
-        public UILayer(AssetBundleController pAssetBundleController, string pName, Transform pRoot, int pPriority)
-        {
-            Name = pName;
-            _assetBundles = pAssetBundleController;
-            Root = pRoot;
-            _uiElements = new Dictionary<string, BaseScreenScript>();
-            _previousElements = new List<string>();
+    public UserInterfaceManager(Transform pRoot) {
+        MainRoot = pRoot;
+        _layers = new Dictionary<string, UILayer>();
+        _layerPriorities = new Dictionary<Transform, int>();
+    }
 
-            createExitBackground();
-        }
+    /// <summary>
+    /// create a new Layer. You must specify the name (unique name that you will use to get this layer) and the priority (the higher it is, the colse to the user the layer will be)
+    /// </summary>
+    /// <param name="pLayerName"></param>
+    /// <param name="pPriority"></param>
+    public void CreateNewLayer(string pLayerName, int pPriority) {
+        if (!_layers.ContainsKey(pLayerName)) {
+            var layerGO = new GameObject(pLayerName + "_Layer", typeof(RectTransform));
+            layerGO.transform.SetParent(MainRoot, false);
+            var layerRT = layerGO.transform as RectTransform;
+            layerRT.anchorMax = Vector2.one;
+            layerRT.anchorMin = Vector2.zero;
+            layerRT.offsetMin = Vector2.zero;
+            layerRT.offsetMax = Vector2.zero;
 
-        public string Name { get; private set; }
 
-        public int Priority
-        {
-            get { return _priority; }
-            private set { _priority = value; }
-        }
-
-        #region Callbacks
-        /// <summary>
-        /// Called after a screen is closed
-        /// </summary>
-        public event Action<BaseScreenScript> OnScreenClosed
-        {
-            add { _onScreenClosed_Internal += value; }
-            remove { _onScreenClosed_Internal -= value; }
-        }
-
-        /// <summary>
-        /// Called after a new screen has opened
-        /// </summary>
-        public event Action<BaseScreenScript> OnScreenOpened
-        {
-            add { _onScreenOpened_Internal += value; }
-            remove { _onScreenOpened_Internal -= value; }
-        }
-        Action<BaseScreenScript> _onScreenClosed_Internal;
-        Action<BaseScreenScript> _onScreenOpened_Internal;
-        #endregion
-
-        public event Func<string, bool> CheckIfAllowedToGoTo
-        {
-            add { _checkIfAllowedToGoTo_Internal += value; }
-            remove { _checkIfAllowedToGoTo_Internal -= value; }
-        }
-
-        Func<string, bool> _checkIfAllowedToGoTo_Internal = null;
-
-        private void createExitBackground()
-        {
-            GameObject exitBackgroundPrefab = _assetBundles.GetAssetInBundle<GameObject>("screens", "ExitBackground");
-            GameObject go = UnityEngine.Object.Instantiate(exitBackgroundPrefab) as GameObject;
-            ExitBackground = go.GetComponent<Button>();
-            ExitBackground.transform.SetParent(Root, false);
-            ExitBackground.onClick.AddListener(delegate
-            {
-                GotoScreen(string.Empty);
-            });
-            ExitBackground.gameObject.SetActive(false);
-        }
-
-        Button ExitBackground;
-
-        public BaseScreenScript GotoScreen(string pName, bool pKeepCurrentInHistory = false)
-        {
-            if (_checkIfAllowedToGoTo_Internal != null)
-                foreach (Func<string, bool> check in _checkIfAllowedToGoTo_Internal.GetInvocationList())
-                    if (!check(pName))
-                        return null;
-
-            // Fermeture du current
-            if (!string.IsNullOrEmpty(_currentElement))
-            {
-                if (_currentElement == pName)
-                {
-                    return _uiElements[pName];
-                }
-
-                // Gestion des precedents éléments
-                if (pKeepCurrentInHistory)
-                {
-                    _previousElements.Add(_currentElement);
-                }
-                else if (!string.IsNullOrEmpty(pName))
-                {
-                    _previousElements.Clear();
-                }
-
-                // Fermeture de l'élement courant
-                BaseScreenScript currentScreen = _uiElements[_currentElement];
-                if (currentScreen != null)
-                {
-                    currentScreen.Close();
-                    if (!pKeepCurrentInHistory && _onScreenClosed_Internal != null)
-                    {
-                        _onScreenClosed_Internal(currentScreen);
-                    }
+            var layer = new UILayer(GameController.Instance.AssetBundleController, pLayerName, layerGO.transform, pPriority);
+            _layers[pLayerName] = layer;
+            layerGO.transform.SetSiblingIndex(pPriority);
+            foreach (var other in _layerPriorities) {
+                int otherIndex = other.Key.GetSiblingIndex();
+                int index = layerGO.transform.GetSiblingIndex();
+                if (other.Value > pPriority && otherIndex < index) {
+                    layerGO.transform.SetSiblingIndex(otherIndex);
+                } else if (other.Value <= pPriority && otherIndex > index) {
+                    layerGO.transform.SetSiblingIndex(otherIndex);
                 }
             }
+            _layerPriorities[layerGO.transform] = pPriority;
 
-            _currentElement = string.Empty;
-
-            if (string.IsNullOrEmpty(pName))
-            {// Si le nouvell element à null en nom, ferme tout y compris le background
-                // On va au dialog précédent
-                if (_previousElements.Count > 0)
-                {
-                    int previousIndex = _previousElements.Count;
-                    string previous = _previousElements[previousIndex - 1];
-                    _previousElements.RemoveAt(previousIndex - 1);
-
-                    return GotoScreen(previous);
-                }
-
-                ExitBackground.gameObject.SetActive(false);
-                return null;
-            }
-            else
-            {
-                // Création du nouvel élément
-                if (!_uiElements.ContainsKey(pName) || _uiElements[pName] == null)
-                {
-                    GameObject componentResource = _assetBundles.GetAssetInBundle<GameObject>("screens", pName);
-
-                    if (componentResource != null)
-                    {
-                        GameObject go = (GameObject)GameObject.Instantiate(componentResource);
-                        go.name = pName;
-                        go.transform.SetParent(Root, false);
-                        BaseScreenScript screenScript = go.GetComponent<BaseScreenScript>();
-                        if (screenScript != null)
-                        {
-                            _uiElements[pName] = screenScript;
-                        }
-                        else
-                        {
-                            throw new BrarelixCustomException(string.Format("[UserInterfaceManager>UILayer] The screen {0} should have a component inheriting from BaseScreenScript", pName));
-                        }
-                    }
-                    else
-                    {
-                        throw new BrarelixCustomException(String.Format("[UserInterfaceManager>UILayer] Error while trying to get the screen {0}", pName));
-                    }
-                }
+        } else {
+            Debug.LogError(string.Format("[UserInterfaceManager] the layer {0} already exist", pLayerName));
+        }
+    }
 
 
-                _currentElement = pName;
-                BaseScreenScript gotoElement = _uiElements[pName];
-                gotoElement.transform.SetAsLastSibling();
-                gotoElement.Open(Name);
+    #region Callbacks
+    /// <summary>
+    /// Called after a screen is closed
+    /// </summary>
+    public void AddCallOnScreenClosed(Action<BaseScreenScript> pCallback) {
+        foreach (string key in _layers.Keys) {
+            _layers[key].OnScreenClosed += pCallback;
+        }
+    }
 
-                ExitBackground.gameObject.SetActive(gotoElement.Background != BaseScreenScript.BackgroundType.None);
-                ExitBackground.interactable = (gotoElement.Background == BaseScreenScript.BackgroundType.ExitBackground);
+    public void RemoveCallOnScreenClosed(Action<BaseScreenScript> pCallback) {
+        foreach (string key in _layers.Keys) {
+            _layers[key].OnScreenClosed -= pCallback;
+        }
+    }
 
-                if (_onScreenOpened_Internal != null)
-                {
-                    _onScreenOpened_Internal(gotoElement);
-                }
+    /// <summary>
+    /// Called after a new screen has opened
+    /// </summary>
+    public void AddCallOnScreenOpened(Action<BaseScreenScript> pCallback) {
+        foreach (string key in _layers.Keys) {
+            _layers[key].OnScreenOpened += pCallback;
+        }
+    }
 
-                return gotoElement;
-            }
+    public void RemoveCallOnScreenOpened(Action<BaseScreenScript> pCallback) {
+        foreach (string key in _layers.Keys) {
+            _layers[key].OnScreenOpened -= pCallback;
+        }
+    }
+
+    /// <summary>
+    /// add a call on a specific layer to ask it if it's allowed to go on the screen
+    /// </summary>
+    /// <param name="pLayerName"></param>
+    /// <param name="pMethodChecking"></param>
+    public void AddCallForCheckIfAllowedToGotoScreen(string pLayerName, Func<string, bool> pMethodChecking) {
+        if (_layers.ContainsKey(pLayerName) == true) {
+            _layers[pLayerName].CheckIfAllowedToGoTo += pMethodChecking;
+        } else {
+            Debug.LogError(string.Format("[UserInterfaceManager:AddCallForCheckIfAllowedToGotoScreen] The layer {0} has never been created", pLayerName));
+        }
+    }
+
+    /// <summary>
+    /// remove a call on a specific layer to ask it if it's allowed to go on the screen
+    /// </summary>
+    /// <param name="pLayerName"></param>
+    /// <param name="pMethodChecking"></param>
+    public void RemoveCallForCheckIfAllowedToGotoScreen(string pLayerName, Func<string, bool> pMethodChecking) {
+        if (_layers.ContainsKey(pLayerName) == true) {
+            _layers[pLayerName].CheckIfAllowedToGoTo -= pMethodChecking;
+        } else {
+            Debug.LogError(string.Format("[UserInterfaceManager:RemoveCallForCheckIfAllowedToGotoScreen] The layer {0} has never been created", pLayerName));
+        }
+    }
+   
+    #endregion
+
+    /// <summary>
+    /// Permet d'afficher un élément sur un layer donné
+    /// Deux cas sont pris en compte :
+    /// 1) Si pElementName == string vide, supprime l'élément courant s'il y en a un. Si un ancien élément est présent dans l'historique, celui ci s'affiche
+    /// 2) sinon affiche l'élement en essayant de récupérer le prefab correspondant dans l'asset bundle "screens"
+    /// </summary>
+    /// <param name="pLayerName"></param>
+    /// <param name="pScreenName"></param>
+    /// <param name="pKeepCurrentInHistory">Si oui, le dialog sera gardé en historique pour pouvoir y revenir avec un "GotoScreenOnLayer(pLayerName, string.Empty);"</param>
+    public BaseScreenScript GotoScreenOnLayer(string pLayerName, string pScreenName, bool pKeepCurrentInHistory = false) {
+        if (_layers.ContainsKey(pLayerName)) {
+            return _layers[pLayerName].GotoScreen(pScreenName, pKeepCurrentInHistory);
         }
 
-        public BaseScreenScript GetCurrentScreen()
-        {
-            if (string.IsNullOrEmpty(_currentElement) == false)
-            {
-                return _uiElements[_currentElement];
-            }
-            return null;
+        Debug.LogError(string.Format("[UserInterfaceManager:GotoScreenOnLayer] The layer {0} has never been created", pLayerName));
+        return null;
+    }
+
+    /// <summary>
+    /// Returns the current screen on the layer pName. If not screen is open on this layer,
+    /// NULL is returned.
+    /// </summary>
+    /// <param name="pLayerName"></param>
+    /// <returns></returns>
+    public BaseScreenScript GetCurrentScreenOnLayer(string pLayerName) {
+        if (_layers.ContainsKey(pLayerName)) {
+            return _layers[pLayerName].GetCurrentScreen();
         }
 
-        public void ClearHistory()
-        {
-            _previousElements.Clear();
+        Debug.LogError(string.Format("[UserInterfaceManager:GetCurrentScreenOnLayer] The layer {0} has never been created", pLayerName));
+        return null;
+    }
+
+    /// <summary>
+    /// vide l'historique du layer
+    /// </summary>
+    /// <param name="pLayerName"></param>
+    public void ClearLayerHistory(string pLayerName) {
+        if (_layers.ContainsKey(pLayerName)) {
+            _layers[pLayerName].ClearHistory();
+            return;
         }
 
-        public string GetPreviousScreenName()
-        {
-            if (_previousElements.Count > 0)
-            {
-                return _previousElements[_previousElements.Count - 1];
-            }
-            return string.Empty;
+        Debug.LogError(string.Format("[UserInterfaceManager:ClearLayerHistory] The layer {0} has never been created", pLayerName));
+    }
+
+    public string GetPreviousScreenNameOnLayer(string pLayerName) {
+        if (_layers.ContainsKey(pLayerName)) {
+            return _layers[pLayerName].GetPreviousScreenName();
         }
+
+        Debug.LogError(string.Format("[UserInterfaceManager:GetPreviousScreenNameOnLayer] The layer {0} has never been created", pLayerName));
+        return string.Empty;
     }
 }
