@@ -2,7 +2,7 @@
 // PhotonTargets): an offline server. The local player is alone in its room and is the master client;
 // RPCs to All/AllViaServer run at once on the target PhotonView's [PunRPC] methods, RPCs to
 // Others reach nobody. Connect/lobby/room calls answer through PUN's callback messages on the next frame.
-// The PUN enums and interfaces the project copied (ConnectionState, LobbyType, ...) stay in 003_BrareLix/src.
+// The PUN enums and interfaces the project copied (ConnectionState, LobbyType, ...) stay in src.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 // Stand-in for the PlayFab client SDK's models (PlayFab.ClientModels): the requests and results of
 // the PlayFabClientAPI calls the game makes, with only the members the game sets or reads. The
-// older models in 003_BrareLix/src/PlayFab/ClientModels/PlayerServerModel.cs are not repeated here.
+// older models in src/PlayFab/ClientModels/PlayerServerModel.cs are not repeated here.
 using System;
 using System.Collections.Generic;
 using PlayFab.SharedModels;

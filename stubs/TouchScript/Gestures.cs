@@ -1,6 +1,6 @@
 // Stand-in for the TouchScript gesture library (TouchScript, TouchScript.Gestures, .Layers, .Hit):
 // a plain stand-in with no input: no touch reaches the gestures, so their events are never raised.
-// 003's TouchScript/Utils is the project's own.
+// src/TouchScript/Utils is the project's own.
 using System;
 using UnityEngine;
 using TouchScript.Hit;
