@@ -172,31 +172,31 @@ namespace BrareLix.BehaviorTree
 		/// example "apple" against "banana" gives a negative result, so LowerThan passes. The
 		/// operator mapping matches CompareFloatValues.
 		/// </summary>
-		private bool CompareStringValues(ComparisonOperator Comparison, string num1, string num2)
+		private bool CompareStringValues(ComparisonOperator Comparison, string text1, string text2)
 		{
 			switch (Comparison)
 			{
 			case ComparisonOperator.LowerThan:
 			case ComparisonOperator.LowerThanField:
 				
-				return num1.CompareTo(num2) < 0;
+				return text1.CompareTo(text2) < 0;
 				
 			case ComparisonOperator.GreaterThan:
 			case ComparisonOperator.GreaterThanField:
 				
-				return num1.CompareTo(num2) > 0;
+				return text1.CompareTo(text2) > 0;
 				
 			case ComparisonOperator.Equals:
 			case ComparisonOperator.EqualsToField:
-				return num1.CompareTo(num2) == 0;
+				return text1.CompareTo(text2) == 0;
 				
 			case ComparisonOperator.LowerThanOrEqual:
 			case ComparisonOperator.LowerThanOrEqualToField:
-				return num1.CompareTo(num2) <= 0;
+				return text1.CompareTo(text2) <= 0;
 				
 			case ComparisonOperator.GreaterThanOrEqual:
 			case ComparisonOperator.GreaterThanOrEqualToField:
-				return num1.CompareTo(num2) >= 0;
+				return text1.CompareTo(text2) >= 0;
 				
 			default:
 				
