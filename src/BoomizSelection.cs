@@ -202,7 +202,7 @@ public class BoomizSelection : MonoBehaviour
 		// Go to upgrade screen
 		BaseScreenScript newScreenLaunched = GameController.Instance.ScreenManager.Goto(ScreenManager.LayerName.SUBSCREENS, "BuildingUpgrade");
 
-		long completeDelay = (long)(nextUpgradeData.UpgradeTimeSec) * 10000000 - player.Bonuses.GetNewTimestampWithBonus(pFightEntity, _fightEntityController, player, 0);
+		long completeDelay = nextUpgradeData.UpgradeTimeSec * System.TimeSpan.TicksPerSecond - player.Bonuses.GetNewTimestampWithBonus(pFightEntity, _fightEntityController, player, 0);
 
 		newScreenLaunched.GetComponent<LaunchBuildingUpgrade>().SetEntity(pFightEntity, nextUpgradeData.UpgradeCosts, nextUpgradeData.UpgradeConditions, (long)completeDelay);
 	}

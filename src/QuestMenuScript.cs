@@ -142,8 +142,8 @@ public class QuestMenuScript : MonoBehaviour
         if (TimerToNext != null && TimerToNext.gameObject.GetActive())
         {
             long currentTime = TimeProvider.GetServersNow().Ticks;
-            long milliToNextQuest = (((currentTime / TimeSpan.TicksPerDay) + 1) * TimeSpan.TicksPerDay) - currentTime;
-            TimerToNext.SetTimer(milliToNextQuest / 10000000);
+            long ticksToNextQuest = (((currentTime / TimeSpan.TicksPerDay) + 1) * TimeSpan.TicksPerDay) - currentTime;
+            TimerToNext.SetTimer(ticksToNextQuest / TimeSpan.TicksPerSecond);
         }
     }
 }

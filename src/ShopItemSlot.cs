@@ -60,7 +60,7 @@ public class ShopItemSlot : MonoBehaviour
 
 			if (buildingTime != null)
 			{
-				BuildingTime.text = Utils.RemainingTimeToString(buildingTime.Value.delay * 10000000L, DateDisplay.Hours | DateDisplay.Minutes | DateDisplay.Seconds);
+				BuildingTime.text = Utils.RemainingTimeToString(buildingTime.Value.delay * TimeSpan.TicksPerSecond, DateDisplay.Hours | DateDisplay.Minutes | DateDisplay.Seconds);
 			}
 			else
 			{

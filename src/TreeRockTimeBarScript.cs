@@ -23,7 +23,7 @@ public class TreeRockTimeBarScript : MonoBehaviour
 
     public bool DelayOut()
     {
-        if (_currentTime - timestamp > (long)(delay * 10000000))
+        if (_currentTime - timestamp > (long)(delay * TimeSpan.TicksPerSecond))
         {
             Destroy(gameObject);
             return true;
@@ -34,14 +34,14 @@ public class TreeRockTimeBarScript : MonoBehaviour
     {
         SetCurrentTime();
 
-        if (_currentTime - timestamp <= (long)(delay * 10000000))
+        if (_currentTime - timestamp <= (long)(delay * TimeSpan.TicksPerSecond))
         {
             Image[] list = gameObject.GetComponentsInChildren<Image>();
 
             if(list[1].name == "ProgressBar")
             {
                 _progressBar = list[1];
-                _progressBar.fillAmount = (_currentTime - timestamp) / (float)(delay * 10000000);
+                _progressBar.fillAmount = (_currentTime - timestamp) / (delay * TimeSpan.TicksPerSecond);
             }
             
         }
@@ -49,8 +49,8 @@ public class TreeRockTimeBarScript : MonoBehaviour
     string GetStringTime()
     {
         int i;
-        long l = (long)(delay*10000000) - _currentTime + timestamp;
-        l = (long)(l / 10000000);
+        long l = (long)(delay*TimeSpan.TicksPerSecond) - _currentTime + timestamp;
+        l = l / TimeSpan.TicksPerSecond;
         string text = string.Empty;
         if (l > 24 * 60 * 60)
         {
@@ -88,7 +88,7 @@ public class TreeRockTimeBarScript : MonoBehaviour
     public void TextTimeRemaining()
     {
         SetCurrentTime();
-        if (_currentTime -timestamp <= (long)(delay * 10000000))
+        if (_currentTime -timestamp <= (long)(delay * TimeSpan.TicksPerSecond))
         {
             _timeText = gameObject.GetComponentInChildren<Text>();
             _timeText.text = GetStringTime();

@@ -332,12 +332,12 @@ namespace BrareLix.Controller
             if (playerFightEntity is PlayerMissile)
 			{
                 UpgradeData upgradeData = GetFightEntityUpgradeDataForCurrentLevel(pPlayerData, playerFightEntity.Definition);
-                upgradeDuration = upgradeData.UpgradeTimeSec * 10000000L;
+                upgradeDuration = upgradeData.UpgradeTimeSec * TimeSpan.TicksPerSecond;
 			}
 			else if (playerFightEntity is PlayerPower)
 			{
                 UpgradeData upgradeData = GetFightEntityUpgradeDataForCurrentLevel(pPlayerData, playerFightEntity.Definition);
-                upgradeDuration = upgradeData.UpgradeTimeSec * 10000000L;
+                upgradeDuration = upgradeData.UpgradeTimeSec * TimeSpan.TicksPerSecond;
 			}
 
             return upgradeDuration;
