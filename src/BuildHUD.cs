@@ -41,7 +41,7 @@ public class BuildHUD : MonoBehaviour
 	/// <param name="pScene">P scene.</param>
 	private void OnClosed(BaseScreenScript pScene)
 	{
-		if (KaboomScene.Context != null && ((BaseScreenScript)pScene) == GetComponent<BaseScreenScript>()) {
+		if (KaboomScene.Context != null && pScene == GetComponent<BaseScreenScript>()) {
 			_gc.MapController.ValidateEntityPurchase(TimeProvider.GetServersNow().Ticks);
 
 			_gestureComponent.AllowInteractionOnlyOn(null);

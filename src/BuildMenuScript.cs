@@ -316,7 +316,7 @@ public class BuildMenuScript : MonoBehaviour
             return null;
         }
 
-        GameObject buyButtonContainer = (GameObject)Instantiate(_buildMenuObjectModel);
+        GameObject buyButtonContainer = Instantiate(_buildMenuObjectModel);
         buyButtonContainer.name = "Cartouche_" + pShopItem.catalogItem.ItemId;
         buyButtonContainer.transform.SetParent(ScrollPanel, false);
         buyButtonContainer.GetComponent<Button>().onClick.AddListener(() => onBuyButtonClick(pShopItem));

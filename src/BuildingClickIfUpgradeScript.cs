@@ -59,14 +59,14 @@ public class BuildingClickIfUpgradeScript : MonoBehaviour
         {
             MissileDefinition missile = GameController.Instance.FightEntityController.GetFightEntityDefinition<MissileDefinition>(_playerData.MissileData.Upgrading);
             UpgradeData upgradeData = GameController.Instance.FightEntityController.GetFightEntityUpgradeDataForCurrentLevel(_playerData, missile);
-            long timeDelai = (long)upgradeData.UpgradeTimeSec;
+            long timeDelai = upgradeData.UpgradeTimeSec;
             RemainingTime = (timeDelai * TimeSpan.TicksPerSecond) - (TimeProvider.GetServersNow().Ticks - _playerEntity.timestamp);
         }
         else if (_timeAction.actionType == ActionType.DynamicTime && _timeAction.actionId == "UPGRADING_POWER")
         {
             PowerDefinition power = GameController.Instance.FightEntityController.GetFightEntityDefinition<PowerDefinition>(_playerData.PowerData.Upgrading);
             UpgradeData upgradeData = GameController.Instance.FightEntityController.GetFightEntityUpgradeDataForCurrentLevel(_playerData, power);
-            long timeDelai = (long)upgradeData.UpgradeTimeSec;
+            long timeDelai = upgradeData.UpgradeTimeSec;
             RemainingTime = (timeDelai * TimeSpan.TicksPerSecond) - (TimeProvider.GetServersNow().Ticks - _playerEntity.timestamp);
         }
         else

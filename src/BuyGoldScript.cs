@@ -53,7 +53,7 @@ public class BuyGoldScript : MonoBehaviour
                 }
                 else if (textChild.gameObject.name == "Quantity")
                 {
-                    textChild.text = ((uint)item.Bundle.BundledVirtualCurrencies["HC"]).ToString();
+                    textChild.text = item.Bundle.BundledVirtualCurrencies["HC"].ToString();
                 }
                 else if (textChild.gameObject.name == "Name")
                 {

@@ -6,8 +6,8 @@ using BrareLix.Model;
 
 [InputValue("Context Type", typeof(FightContextType))]
 
-[OutputValue((int)0, "SUCCESS")]
-[OutputValue((int)1, "FAIL")]
+[OutputValue(0, "SUCCESS")]
+[OutputValue(1, "FAIL")]
 
 public class CreateFightContext : MonoBehaviour, IFSMState
 {

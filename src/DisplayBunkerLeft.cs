@@ -140,7 +140,7 @@ public class DisplayBunkerLeft : MonoBehaviour
 		{
 
 			//attack icon
-			GameObject gun_clone = (GameObject)GameObject.Instantiate(_bunkerIconModel);
+			GameObject gun_clone = GameObject.Instantiate(_bunkerIconModel);
 			
 			if(FightView.Instance.Context.Player.IsDefending)
 			{
@@ -152,7 +152,7 @@ public class DisplayBunkerLeft : MonoBehaviour
 			_bunkerIconsAttack.Enqueue(gun_clone);
 
 			//defense icon
-			GameObject bunker_clone = (GameObject)GameObject.Instantiate(_bunkerIconModel);
+			GameObject bunker_clone = GameObject.Instantiate(_bunkerIconModel);
 
 			if(FightView.Instance.Context.Player.IsDefending)
 			{

@@ -89,7 +89,7 @@ namespace BrareLix.Model
 
 			double biasedValue = getBiasedvalue(pResourceCode);
 
-			double value = (double)(biasedValue * amplitude + mean);
+			double value = biasedValue * amplitude + mean;
 
 			if (value > maxProbabilityValue) {
 				value = maxProbabilityValue;

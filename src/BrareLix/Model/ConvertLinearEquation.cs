@@ -60,7 +60,7 @@ namespace BrareLix.Model
 				float lastYIntercertOfEquation = lastEquation.yIntercept;
 				convertedValue =  (int) Mathf.Floor(pReferenceAmountToConvert / unitToConvert / ((lastCoeffOfEquation * pReferenceAmountToConvert / unitToConvert) + lastYIntercertOfEquation));
 				convertedValue = Mathf.RoundToInt(convertedValue * pAmountToConvert / pReferenceAmountToConvert);
-				convertedValue = (int)Mathf.Max(1, convertedValue);
+				convertedValue = Mathf.Max(1, convertedValue);
 				return convertedValue;
 			}
 
@@ -73,7 +73,7 @@ namespace BrareLix.Model
 				{
 					convertedValue =  (int) Mathf.Floor(pReferenceAmountToConvert / unitToConvert / ((currentEquation.coeff * pReferenceAmountToConvert / unitToConvert) + currentEquation.yIntercept));
 					convertedValue = Mathf.RoundToInt(convertedValue * pAmountToConvert / pReferenceAmountToConvert);
-					convertedValue = (int)Mathf.Max(1, convertedValue);
+					convertedValue = Mathf.Max(1, convertedValue);
 					return convertedValue;
 
 				}

@@ -277,7 +277,7 @@ namespace BrareLix.Model
 					UpdateExperiencePlayer(car.amount);
 					shouldInvokeOnVirtualCurrencyChanged=true;
 					shouldInvokeOnXpChanged=true;
-					realRewards.Add(car.Clone() as CostAndReward);
+					realRewards.Add(car.Clone());
 				}else if(car.type==CostAndRewardType.Bonus)
 				{
 					Bonuses.AddTimedBonus(new PlayerTimedBonusModel(){
