@@ -45,8 +45,8 @@ public class BuildingRecoltBarHandler : BuildingUIElementHandler
                 var entityModel = mapView.GetEntityModel(playerEntity);
                 float maxProduction = GameController.Instance.MapController.GetMaxProduction(entityModel,currentNode);
                 bool display = maxProduction > 0
-                    ? cRewards.amount > maxProduction * 0.2f ||
-                        Mathf.Approximately(cRewards.amount, maxProduction * 0.2f)
+                    ? cRewards.amount > maxProduction * DISPLAY_THRESHOLD ||
+                        Mathf.Approximately(cRewards.amount, maxProduction * DISPLAY_THRESHOLD)
                     : cRewards.amount > 0;
                 if (display)
                     createUIElement("RecoltBuildingBar");

@@ -84,7 +84,7 @@ namespace BrareLix.Tools
             if ((pDateFlag & DateDisplay.MilliSeconds) != 0)
             {
                 // One millisecond is 10,000 ticks (10,000,000 / 1000).
-                lResult += assignDateFlag(TimeProvider.TICKS_IN_SECOND / 1000, "{0}" + milisecond + " ", ref lRemainingTime);
+                lResult += assignDateFlag(TimeProvider.TICKS_IN_SECOND / TimeProvider.MILISECONDS_IN_SECOND, "{0}" + milisecond + " ", ref lRemainingTime);
             }
             // Each part ends with a space, so a non-empty result has a trailing space. Zero counts
             // are omitted, and zero or negative ticks, ticks below the smallest selected unit, or
