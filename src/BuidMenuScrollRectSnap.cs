@@ -35,8 +35,8 @@ public class BuidMenuScrollRectSnap : MonoBehaviour
 
   public void ScrollPanelForAchievement()
   {
-    float cartoucheWidth = 180;
-    float cartoucheHeight = 680;
+    float cartoucheHeight = 180;
+    float cartoucheWidth = 680;
     _achievementLayout = true;
 
     _childCount = gameObject.transform.childCount; //Because of the cartouche and vertical list support
@@ -47,6 +47,6 @@ public class BuidMenuScrollRectSnap : MonoBehaviour
     }
 
     RectTransform rT = GetComponent<RectTransform>();
-    rT.sizeDelta = new Vector2(cartoucheHeight, cartoucheWidth * _childCount);
+    rT.sizeDelta = new Vector2(cartoucheWidth, cartoucheHeight * _childCount);
   }
 }

@@ -28,9 +28,9 @@ public class ConnectionPanelScript : MonoBehaviour
         translateTextButton(DefaultConnect);
     }
 
-    private void translateTextButton(Button facebookConnect)
+    private void translateTextButton(Button pButton)
     {
-        Text[] texts = facebookConnect.GetComponentsInChildren<Text>();
+        Text[] texts = pButton.GetComponentsInChildren<Text>();
         if (texts != null)
         {
             foreach (Text text in texts)

@@ -55,20 +55,20 @@ namespace BrareLix.Model
 			_bfDipersion = new ProbabilityDipersion{ ResourceName = "BF"};
 		}
 
-		private GaussianFunction fillGaussianFunction(int pStartIndex, string[] pSplitLines)
+		private GaussianFunction fillGaussianFunction(int pStartIndex, string[] pColumns)
 		{
 			GaussianFunction gaussian = new GaussianFunction();
 			int parsedValue;
-				if (int.TryParse (pSplitLines [pStartIndex], out parsedValue)) {
+				if (int.TryParse (pColumns [pStartIndex], out parsedValue)) {
 					gaussian.MeanReward = parsedValue;
 				}
-				if (int.TryParse (pSplitLines [pStartIndex + 1], out parsedValue)) {
+				if (int.TryParse (pColumns [pStartIndex + 1], out parsedValue)) {
 					gaussian.DispersionCoefReward = parsedValue;
 				}
-				if (int.TryParse (pSplitLines [pStartIndex + 2], out parsedValue)) {
+				if (int.TryParse (pColumns [pStartIndex + 2], out parsedValue)) {
 					gaussian.MinReward = parsedValue;
 				}
-				if (int.TryParse (pSplitLines [pStartIndex + 3], out parsedValue)) {
+				if (int.TryParse (pColumns [pStartIndex + 3], out parsedValue)) {
 					gaussian.MaxReward = parsedValue;
 				}
 			return gaussian;

@@ -18,11 +18,11 @@ namespace BrareLix.Model
 
 
 
-		public void Add(MissionInProgress pPlayerEntity)
+		public void Add(MissionInProgress pMissionInProgress)
 		{
 			if (PlayerMissions == null)
 				PlayerMissions = new List<MissionInProgress>();
-			PlayerMissions.Add(pPlayerEntity);
+			PlayerMissions.Add(pMissionInProgress);
 		}
 		public bool Remove(MissionInProgress pMissionInProgress)
 		{

@@ -106,9 +106,9 @@ namespace BrareLix.Model
             return this.AllKeys.Contains(pStatName);
         }
 
-        public bool HasStat(StatType pStatString)
+        public bool HasStat(StatType pStatType)
         {
-            return this.HasStat(EnumStatsToString(pStatString));
+            return this.HasStat(EnumStatsToString(pStatType));
         }
 
         public float GetStat(string pKey)
@@ -130,9 +130,9 @@ namespace BrareLix.Model
             }
         }
 
-        public void SetStat(StatType pStatString, float pValue)
+        public void SetStat(StatType pStatType, float pValue)
         {
-            string s = EnumStatsToString(pStatString);
+            string s = EnumStatsToString(pStatType);
             if (this.AllKeys.Contains(s))
             {
                 this._stats[s] = pValue;
@@ -162,25 +162,25 @@ namespace BrareLix.Model
             return this.GetStat(EnumStatsToString(pStatId));
         }
 
-        public static string EnumStatsToString(StatType pStatString)
+        public static string EnumStatsToString(StatType pStatType)
         {
-            if (!cachedStringEnum.ContainsKey((int)pStatString))
+            if (!cachedStringEnum.ContainsKey((int)pStatType))
             {
-                switch (pStatString)
+                switch (pStatType)
                 {
                     case StatType.damage:
                         {
-                            cachedStringEnum.Add((int)pStatString, DAMAGE_TO_MISSILE);
+                            cachedStringEnum.Add((int)pStatType, DAMAGE_TO_MISSILE);
                             break;
                         }
                     default:
                         {
-                            cachedStringEnum.Add((int)pStatString, pStatString.ToString());
+                            cachedStringEnum.Add((int)pStatType, pStatType.ToString());
                             break;
                         }
                 }
             }
-            return cachedStringEnum[(int) pStatString];
+            return cachedStringEnum[(int) pStatType];
         }
 
         public static Stats operator +(Stats pLeftStats, Stats pRightStats)
