@@ -161,8 +161,7 @@ public abstract class BuildingUIElementHandler : MonoBehaviour
             return 0;
 
 
-        var height = uiElement.GetComponentsInChildren<RectTransform>(true).Max(childRectTransform => childRectTransform.rect.height * uiElement.transform.localScale.y);
-        return height;
+        return uiElement.GetComponentsInChildren<RectTransform>(true).Max(childRectTransform => childRectTransform.rect.height * uiElement.transform.localScale.y);
     }
 
     public void SetActive(bool pActive)

@@ -156,7 +156,6 @@ public class BuildingUpgradeBarHandler : BuildingUIElementHandler
 
     private long getUpgradeRemainingTime(long pNow, long pUpgradeDuration)
     {
-        var remainingTime = playerEntity.timestamp + pUpgradeDuration - pNow;
-        return remainingTime;
+        return playerEntity.timestamp + pUpgradeDuration - pNow;
     }
 }

@@ -47,8 +47,7 @@ namespace BrareLix.Model
 					return 0;
 				var VecI = AxisLengthI / NumberOfCaseI;
 				var VecJ = AxisLengthJ / NumberOfCaseJ;
-				var realHorizontalSize = Mathf.Abs(Vector2.Dot(VecI, Vector2.right)) + Mathf.Abs(Vector2.Dot(VecJ, Vector2.right));
-				return realHorizontalSize;
+				return Mathf.Abs(Vector2.Dot(VecI, Vector2.right)) + Mathf.Abs(Vector2.Dot(VecJ, Vector2.right));
 			}
 		}
 		
@@ -102,8 +101,7 @@ namespace BrareLix.Model
 		public int2 LocalPositionToMapCoordinates(Vector3 pLocalPosition)
 		{
 			Vector3 coords = PassageMatrixInverse.MultiplyPoint(pLocalPosition - OriginPosition);
-			var intRoundVec = new int2 {  i = Mathf.RoundToInt(coords.x), j = Mathf.RoundToInt(coords.y) };
-			return intRoundVec;
+			return new int2 {  i = Mathf.RoundToInt(coords.x), j = Mathf.RoundToInt(coords.y) };
 		}
 
 		[Serializable]

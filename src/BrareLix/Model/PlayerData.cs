@@ -347,8 +347,7 @@ namespace BrareLix.Model
 			if(!VirtualCurrency.ContainsKey(code))
 				throw new System.NotImplementedException();
 			
-			bool haveCost = (pCost.amount <= VirtualCurrency[code].Current);
-            return haveCost;
+			return pCost.amount <= VirtualCurrency[code].Current;
 		}
 
 		/// <summary>

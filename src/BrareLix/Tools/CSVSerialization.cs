@@ -517,9 +517,7 @@ namespace BrareLix.Tools
 			var linedata = serializeMultiColumnMember(pSubMembers, pMemberType);
 			if (linedata == null) return null;
 
-			var cachedresult = DeserializeLineWithColumnAttribute(linedata, pMemberType);
-
-			return cachedresult;
+			return DeserializeLineWithColumnAttribute(linedata, pMemberType);
 		}
 
 		private static string serializeMultiColumnMember(string[] pSubMembers, Type pMemberType)
