@@ -219,11 +219,11 @@ public abstract class FightContext : StatsHandler
         where TPlayers : BoomizFightingPlayer
         where TOpponent : BoomizFightingPlayer
     {
-        Player = (BoomizFightingPlayer)gameObject.AddComponent<TPlayers>();
+        Player = gameObject.AddComponent<TPlayers>();
         Player.SetPlayerData(pPlayersData);
         Player.IsLocalPlayer = true;
 
-        Opponent = (BoomizFightingPlayer)gameObject.AddComponent<TOpponent>();
+        Opponent = gameObject.AddComponent<TOpponent>();
         Opponent.SetPlayerData(pOpponentsData);
         Opponent.IsLocalPlayer = false;
 

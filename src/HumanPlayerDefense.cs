@@ -143,7 +143,7 @@ public class HumanPlayerDefense : HumanPlayer
        
         if (selectedDefinition.Type == FightEntityType.Missile)
         {
-            var missileHittingPoint = (Vector3)Camera.main.ScreenToWorldPoint(_transformGesture.ScreenPosition);
+            var missileHittingPoint = Camera.main.ScreenToWorldPoint(_transformGesture.ScreenPosition);
             var missileDefinition = selectedDefinition as MissileDefinition;
             if (missileDefinition.trajectoryType == TrajectoryType.Custom)
             {

@@ -109,7 +109,7 @@ public class IAPlayerDefense : BoomizFightingPlayer
 			{
 				if (curMissile == null) continue;
 				//Pas le même owner 
-				if ((UnityEngine.Object)curMissile.Owner == (UnityEngine.Object)this) continue;
+				if (curMissile.Owner == this) continue;
 				
 				
 				missileChoosed = curMissile;

@@ -231,7 +231,7 @@ public class LaunchBuildingUpgrade : MonoBehaviour
         }
         foreach (UpgradeInfo u in info)
         {
-            GameObject element = GameObject.Instantiate(StatUI) as GameObject;
+            GameObject element = GameObject.Instantiate(StatUI);
             element.transform.SetParent(StatPanel, false);
             element.transform.localPosition = new Vector3(0, currentHeight, 0);
             currentHeight -= SpacingBetweenStats;

@@ -44,7 +44,7 @@ public class LocalFight : FightContext
       throw new AssetNotFoundException("missiles", pMissileId);
     }
 
-    GameObject Missile = (GameObject)GameObject.Instantiate(MissileAsset);
+    GameObject Missile = GameObject.Instantiate(MissileAsset);
     Missile.transform.position = new Vector3(pPosition.x, pPosition.y);
     Missile.transform.rotation = pQuaternion;
     
@@ -55,7 +55,7 @@ public class LocalFight : FightContext
     if (Mview.DoInstantiateEffectWithMissile && !String.IsNullOrEmpty(Mview.MissileEffectName))
     {
       if (missileEffectInstanceSpecific (Mview.MissileEffectName)) {
-        GameObject instantiatedMissileEffect = (GameObject) GameObject.Instantiate(_assetBundleController.GetAssetInBundle<GameObject>("missiles", Mview.MissileEffectName));
+        GameObject instantiatedMissileEffect = GameObject.Instantiate(_assetBundleController.GetAssetInBundle<GameObject>("missiles", Mview.MissileEffectName));
         instantiatedMissileEffect.transform.position = Mview.transform.position;
         MissileEffect MEffect = instantiatedMissileEffect.GetComponent<MissileEffect>();
         MEffect.MissileViewComponent = Mview;
@@ -77,7 +77,7 @@ public class LocalFight : FightContext
 	GameObject InstantiatedMissileEffect;
     MissileView MissileViewComp = MissileObject.GetComponent<MissileView>();
     if(String.IsNullOrEmpty(MissileViewComp.MissileEffectName)) { CustomDebug.LogError("No Missile effect"); }
-    InstantiatedMissileEffect = (GameObject) GameObject.Instantiate(_assetBundleController.GetAssetInBundle<GameObject>("missiles", MissileViewComp.MissileEffectName));
+    InstantiatedMissileEffect = GameObject.Instantiate(_assetBundleController.GetAssetInBundle<GameObject>("missiles", MissileViewComp.MissileEffectName));
     InstantiatedMissileEffect.transform.position = MissileViewComp.transform.position;
     MissileEffect MEffect = InstantiatedMissileEffect.GetComponent<MissileEffect>();
     MEffect.MissileViewComponent = MissileViewComp;
@@ -97,7 +97,7 @@ public class LocalFight : FightContext
     }
 
     GameObject InstantiatedMissileEffect;
-    InstantiatedMissileEffect = (GameObject)GameObject.Instantiate(_assetBundleController.GetAssetInBundle<GameObject>("missiles", "KnightMight"));
+    InstantiatedMissileEffect = GameObject.Instantiate(_assetBundleController.GetAssetInBundle<GameObject>("missiles", "KnightMight"));
     InstantiatedMissileEffect.transform.SetParent(MissileObject.transform);
     InstantiatedMissileEffect.transform.position = MissileObject.transform.position;
     InstantiatedMissileEffect.transform.rotation = MissileObject.transform.rotation;
@@ -216,7 +216,7 @@ public class LocalFight : FightContext
     // Creating the prefab
     AssetBundleController bdc = Controller.Singleton<GameController>.Instance.AssetBundleController;
 
-    GameObject EntityObject = (GameObject)GameObject.Instantiate(bdc.GetAssetInBundle<GameObject>("entities", BUILDING_PREFAB_NAME));
+    GameObject EntityObject = GameObject.Instantiate(bdc.GetAssetInBundle<GameObject>("entities", BUILDING_PREFAB_NAME));
 
     EntityObject.name = "Building_" + pEntity.gameDefinitionId + "(" + pEntity.id + ")";
     EntityObject.transform.localPosition = pLocalPosition;

@@ -12,8 +12,8 @@ using BrareLix.Model;
 using ExitGames.Client.Photon;
 using UnityEngine;
 
-[OutputValue((int)0, "FOUND")]
-[OutputValue((int)1, "ABORTED")]
+[OutputValue(0, "FOUND")]
+[OutputValue(1, "ABORTED")]
 
 public class Matchmaking : MonoBehaviour, IFSMState
 {

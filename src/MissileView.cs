@@ -598,7 +598,7 @@ public class MissileView : FightActor{
 				Destroy(speedFeedbackGO);
 			}
 			
-			speedFeedbackGO = GameObject.Instantiate(_fxRes) as GameObject;
+			speedFeedbackGO = GameObject.Instantiate(_fxRes);
 			speedFeedbackGO.transform.SetParent(transform);
 			speedFeedbackGO.transform.localPosition = new Vector3(0, 0, _fxRes.transform.localPosition.z);
 		}

@@ -120,7 +120,7 @@ public class PayToSaveTimeConvert : MonoBehaviour
 
     private GameObject instanciateCartouche()
     {
-        GameObject newObject = (GameObject)GameObject.Instantiate(Singleton<GameController>.Instance.AssetBundleController.GetAssetInBundle<GameObject>("screens", "Cartouche_Resource"));
+        GameObject newObject = GameObject.Instantiate(Singleton<GameController>.Instance.AssetBundleController.GetAssetInBundle<GameObject>("screens", "Cartouche_Resource"));
         newObject.transform.SetParent(ResourcesParent, false);
 
         return newObject;

@@ -83,7 +83,7 @@ public class ShieldView : FightActor
 			return;
 		}
 
-		GameObject instantiatedHUD = (GameObject)Instantiate(HUDPrefab);
+		GameObject instantiatedHUD = Instantiate(HUDPrefab);
 		instantiatedHUD.transform.SetParent(transform, false);
 
 		Image[] images = instantiatedHUD.transform.GetComponentsInChildren<Image>();

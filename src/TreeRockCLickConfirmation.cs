@@ -68,7 +68,7 @@ public class TreeRockCLickConfirmation : MonoBehaviour {
 		int spaceBetween = 20;
 		foreach (CostAndReward r in _rewards)
 		{
-            GameObject temp = Instantiate(display) as GameObject;
+            GameObject temp = Instantiate(display);
 			ResourcesCartouche cartouche = temp.GetComponent<ResourcesCartouche>();
 			temp.transform.SetParent(RewardPanel,false);
 			temp.transform.localScale = Vector3.one;

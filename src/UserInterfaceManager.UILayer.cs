@@ -71,7 +71,7 @@ public partial class UserInterfaceManager
         private void createExitBackground()
         {
             GameObject exitBackgroundPrefab = _assetBundles.GetAssetInBundle<GameObject>("screens", "ExitBackground");
-            GameObject go = UnityEngine.Object.Instantiate(exitBackgroundPrefab) as GameObject;
+            GameObject go = UnityEngine.Object.Instantiate(exitBackgroundPrefab);
             ExitBackground = go.GetComponent<Button>();
             ExitBackground.transform.SetParent(Root, false);
             ExitBackground.onClick.AddListener(delegate
@@ -146,7 +146,7 @@ public partial class UserInterfaceManager
 
                     if (componentResource != null)
                     {
-                        GameObject go = (GameObject)GameObject.Instantiate(componentResource);
+                        GameObject go = GameObject.Instantiate(componentResource);
                         go.name = pName;
                         go.transform.SetParent(Root, false);
                         BaseScreenScript screenScript = go.GetComponent<BaseScreenScript>();
