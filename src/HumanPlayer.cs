@@ -18,13 +18,11 @@ public class HumanPlayer : BoomizFightingPlayer
 			case PowerTargetingSystem.Area:
 				break;
 			case PowerTargetingSystem.Building:
-				Vector3 worldPosition = FirstPosition;
-				int2 b = SingletonMonoBehaviour<FightView>.Instance.WorldPositionToMapCoordinates(worldPosition, MapType.Defense);
+				int2 b = SingletonMonoBehaviour<FightView>.Instance.WorldPositionToMapCoordinates(FirstPosition, MapType.Defense);
 				powerBuildingClickedOn = SingletonMonoBehaviour<FightView>.Instance.Context.GetBuildingAt(b);
 				break;
 			case PowerTargetingSystem.Boomiz:
-				Vector3 worldPosition2 = FirstPosition;
-				boomizClickedOn = SingletonMonoBehaviour<FightView>.Instance.GetMissileAt(worldPosition2);
+				boomizClickedOn = SingletonMonoBehaviour<FightView>.Instance.GetMissileAt(FirstPosition);
 				break;
 			default:
 				break;
