@@ -18,8 +18,8 @@ public class HumanPlayer : BoomizFightingPlayer
 			case PowerTargetingSystem.Area:
 				break;
 			case PowerTargetingSystem.Building:
-				int2 b = SingletonMonoBehaviour<FightView>.Instance.WorldPositionToMapCoordinates(FirstPosition, MapType.Defense);
-				powerBuildingClickedOn = SingletonMonoBehaviour<FightView>.Instance.Context.GetBuildingAt(b);
+				int2 mapCoordinates = SingletonMonoBehaviour<FightView>.Instance.WorldPositionToMapCoordinates(FirstPosition, MapType.Defense);
+				powerBuildingClickedOn = SingletonMonoBehaviour<FightView>.Instance.Context.GetBuildingAt(mapCoordinates);
 				break;
 			case PowerTargetingSystem.Boomiz:
 				boomizClickedOn = SingletonMonoBehaviour<FightView>.Instance.GetMissileAt(FirstPosition);
