@@ -10,7 +10,7 @@ public class AnimationFightText: MonoBehaviour
 		GameObject pfAnimationFightText = BrareLix.Controller.Singleton<BrareLix.Controller.GameController>.Instance.AssetBundleController.GetAssetInBundle<GameObject>("hud", "FightRewardText");
 		if(pfAnimationFightText != null)
 		{
-			GameObject myAnimationFighText = (GameObject)Instantiate(pfAnimationFightText);
+			GameObject myAnimationFighText = Instantiate(pfAnimationFightText);
 			GameObject canvas = SingletonMonoBehaviour<FightView>.Instance.FightUiRoot;
 	
 			if(canvas != null && myAnimationFighText != null)

@@ -204,7 +204,7 @@ public class BoomizSelection : MonoBehaviour
 
 		long completeDelay = nextUpgradeData.UpgradeTimeSec * System.TimeSpan.TicksPerSecond - player.Bonuses.GetNewTimestampWithBonus(pFightEntity, _fightEntityController, player, 0);
 
-		newScreenLaunched.GetComponent<LaunchBuildingUpgrade>().SetEntity(pFightEntity, nextUpgradeData.UpgradeCosts, nextUpgradeData.UpgradeConditions, (long)completeDelay);
+		newScreenLaunched.GetComponent<LaunchBuildingUpgrade>().SetEntity(pFightEntity, nextUpgradeData.UpgradeCosts, nextUpgradeData.UpgradeConditions, completeDelay);
 	}
 
 	/// <summary>

@@ -923,7 +923,7 @@ namespace BrareLix.Controller
 		/// <param name="pUpgradingEntity">P upgrading entity.</param>
 		public long GetUpgradeDuration (IUpgradable pUpgradingEntity)
 		{
-			long duration = (long)(-1);
+			long duration = -1;
 			if (pUpgradingEntity is PlayerEntity) {
 				PlayerEntity targetEntity = (pUpgradingEntity as PlayerEntity);
 				EntityDefinitionNode entityNode = SingletonMonoBehaviour<MapView>.Instance.GetEntityCurrentNode (targetEntity);
