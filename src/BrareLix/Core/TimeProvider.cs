@@ -29,8 +29,8 @@ namespace BrareLix.Core
         /// <summary>
         /// 24 × 60 × 60 seconds at 10,000,000 ticks per second.
         /// </summary>
-        public const long TICKS_PER_DAY = 864000000000;
-        public const long TICKS_IN_SECOND = 10000000;
+        public const long TICKS_PER_DAY = TimeSpan.TicksPerDay;
+        public const long TICKS_IN_SECOND = TimeSpan.TicksPerSecond;
 
         static long ServerClientTimeOffset;
 
