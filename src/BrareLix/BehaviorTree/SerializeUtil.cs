@@ -10,15 +10,13 @@ namespace BrareLix.BehaviorTree {
         // To string.
         private static string UTF8ByteArrayToString(byte[] characters) {
             UTF8Encoding encoding = new UTF8Encoding();
-            string constructedString = encoding.GetString(characters);
-            return (constructedString);
+            return encoding.GetString(characters);
         }
 
         // To byte array.
         private static byte[] StringToUTF8ByteArray(string pXmlString) {
             UTF8Encoding encoding = new UTF8Encoding();
-            byte[] byteArray = encoding.GetBytes(pXmlString);
-            return byteArray;
+            return encoding.GetBytes(pXmlString);
         }
 
         // Output to an XML string.

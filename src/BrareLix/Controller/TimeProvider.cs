@@ -90,9 +90,7 @@ namespace BrareLix.Controller {
     /// <returns></returns>
     public static DateTime GetServersNow() {
       // Current date and time synthesized from local machine results in a time zone of UTC/GMT.
-      DateTime result = DateTime.UtcNow.AddTicks(ServerClientTimeOffset);
-
-      return result;
+      return DateTime.UtcNow.AddTicks(ServerClientTimeOffset);
     }
 
     /// <summary>

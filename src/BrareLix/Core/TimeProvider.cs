@@ -59,8 +59,7 @@ namespace BrareLix.Core
         /// <returns>Server's time now</returns>
         public static DateTime GetServersNow()
         {
-            DateTime lResult = DateTime.UtcNow.AddTicks(ServerClientTimeOffset);
-            return lResult;
+            return DateTime.UtcNow.AddTicks(ServerClientTimeOffset);
         }
 
         /// <summary>
