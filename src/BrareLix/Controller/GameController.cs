@@ -527,9 +527,9 @@ namespace BrareLix.Controller
                 {
                     continue;
                 }
-                long ticksDuration = cycle.Value.delay;
-                float rateByTicks = (float)timespan / (float)ticksDuration;
-                ratePerHour += reward.amount * rateByTicks;
+                long cycleDurationSeconds = cycle.Value.delay;
+                float cycleRate = (float)timespan / (float)cycleDurationSeconds;
+                ratePerHour += reward.amount * cycleRate;
             }
             return ratePerHour;
         }
