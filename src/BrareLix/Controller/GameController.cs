@@ -655,12 +655,12 @@ namespace BrareLix.Controller
                     return;
                 }
                 CurrencyCurrentMax currency = PlayerData.VirtualCurrency[resourceCode];
-                int newAmount = targetAmount - currency.Current;
+                int amountToAdd = targetAmount - currency.Current;
                 currency.Current = targetAmount;
-                if (newAmount != 0)
+                if (amountToAdd != 0)
                 {
                     // To keep server updated
-                    this.NetworkController.SetVirtualCurrency(resourceCode, newAmount);
+                    this.NetworkController.SetVirtualCurrency(resourceCode, amountToAdd);
                     PlayerData.VirtualCurrency[resourceCode] = currency;
                 }
             }
