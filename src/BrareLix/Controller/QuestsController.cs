@@ -278,11 +278,11 @@ namespace BrareLix.Controller
 			List<Mission> missions = AllMissions.Values.ToList().FindAll(
 				(m) => !m.IsAchievement && m.MissionId != pBlackListedMissions && mips.Find((mip) => mip.Id == m.MissionId) == null);
 
-			if (mips.Count > 3)
+			if (mips.Count > MAX_QUEST_COUNT)
 			{
 				removeQuestUntilMaxQuestCount();
 			}
-			else if (mips.Count == 3)
+			else if (mips.Count == MAX_QUEST_COUNT)
 			{
 				return;
 			}
