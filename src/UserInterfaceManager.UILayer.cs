@@ -24,6 +24,7 @@ public partial class UserInterfaceManager
             Name = pName;
             _assetBundles = pAssetBundleController;
             Root = pRoot;
+            Priority = pPriority;
             _uiElements = new Dictionary<string, BaseScreenScript>();
             _previousElements = new List<string>();
 

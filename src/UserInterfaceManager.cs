@@ -15,12 +15,10 @@ public partial class UserInterfaceManager {
     public Transform MainRoot;
 
     Dictionary<string, UILayer> _layers;
-    Dictionary<Transform, int> _layerPriorities;
 
     public UserInterfaceManager(Transform pRoot) {
         MainRoot = pRoot;
         _layers = new Dictionary<string, UILayer>();
-        _layerPriorities = new Dictionary<Transform, int>();
     }
 
     /// <summary>
@@ -42,16 +40,15 @@ public partial class UserInterfaceManager {
             var layer = new UILayer(GameController.Instance.AssetBundleController, pLayerName, layerGO.transform, pPriority);
             _layers[pLayerName] = layer;
             layerGO.transform.SetSiblingIndex(pPriority);
-            foreach (var other in _layerPriorities) {
-                int otherIndex = other.Key.GetSiblingIndex();
+            foreach (var other in _layers.Values) {
+                int otherIndex = other.Root.GetSiblingIndex();
                 int index = layerGO.transform.GetSiblingIndex();
-                if (other.Value > pPriority && otherIndex < index) {
+                if (other.Priority > pPriority && otherIndex < index) {
                     layerGO.transform.SetSiblingIndex(otherIndex);
-                } else if (other.Value <= pPriority && otherIndex > index) {
+                } else if (other.Priority <= pPriority && otherIndex > index) {
                     layerGO.transform.SetSiblingIndex(otherIndex);
                 }
             }
-            _layerPriorities[layerGO.transform] = pPriority;
 
         } else {
             Debug.LogError(string.Format("[UserInterfaceManager] the layer {0} already exist", pLayerName));
