@@ -225,13 +225,7 @@ public class FightDragFeedback : MonoBehaviour
 			}
 		}
 
-		foreach (var lInstanciatedTrajectoryDotEntry in _instanciatedTrajectoryDots)
-		{
-			Destroy(lInstanciatedTrajectoryDotEntry.Value);
-		}
-		_instanciatedTrajectoryDots.Clear();
-
-		_noDragZone.SetActive(false);
+		clearTrajectoryFeedback();
 	}
 	#endregion Attack Events Handling
 
@@ -342,13 +336,7 @@ public class FightDragFeedback : MonoBehaviour
 			forceExplosionPointDestruction();
 		}
 
-		foreach (var lInstanciatedTrajectoryDotEntry in _instanciatedTrajectoryDots)
-		{
-			Destroy(lInstanciatedTrajectoryDotEntry.Value);
-		}
-		_instanciatedTrajectoryDots.Clear();
-
-		_noDragZone.SetActive(false);
+		clearTrajectoryFeedback();
 	}
 	#endregion Defense Events Handling
 
