@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Xml;
 using BrareLix.BehaviorTree;
 using UnityEngine;
 using Xunit;
@@ -117,6 +119,24 @@ namespace BrareLix.Tests
             context.Set("fightStart", -1f);
             tree.rootNode.Child = afterStart;
             Assert.Equal(Status.Success, tree.Tick(null, context));
+
+            // A fight condition saved under a comma-decimal culture reads back the same number under another.
+            BoomizCondition saved = tree.CreateNode<BoomizCondition>(), loaded = tree.CreateNode<BoomizCondition>();
+            saved.NumValue = 1.5f;
+            XmlElement element = new XmlDocument().CreateElement("Condition");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+                saved.Serialize(ref element);
+                CultureInfo.CurrentCulture = new CultureInfo("en-US");
+                loaded.Deserialize(element);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(1.5f, loaded.NumValue);
         }
     }
 }

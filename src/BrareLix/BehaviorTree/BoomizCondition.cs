@@ -257,12 +257,12 @@ namespace BrareLix.BehaviorTree
 		
 		public void Serialize(ref XmlElement el)
 		{
-			// NumValue is written with float.ToString and read back with float.Parse, and both use
-			// the current culture's number format.
+			// NumValue is written and read back with the invariant culture's number format, so a
+			// tree saved on one device reads the same on a device with another culture.
 			el.SetAttribute("ConditionOption", ((int)ConditionOption).ToString());
 			el.SetAttribute("FieldName1", FieldName1);
 			el.SetAttribute("Comparison", ((int)Comparison).ToString());
-			el.SetAttribute("NumValue", NumValue.ToString());
+			el.SetAttribute("NumValue", NumValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			el.SetAttribute("StrValue", StrValue);
 			el.SetAttribute("FieldName2", FieldName2);
 			el.SetAttribute("IsStringField2", (IsStringField2) ? bool.TrueString : bool.FalseString);
@@ -274,7 +274,7 @@ namespace BrareLix.BehaviorTree
 			FieldName1 = el.GetAttribute("FieldName1");
 			
 			Comparison = (FightActorComparisonOperator)int.Parse(el.GetAttribute("Comparison"));
-			NumValue = float.Parse(el.GetAttribute("NumValue"));
+			NumValue = float.Parse(el.GetAttribute("NumValue"), System.Globalization.CultureInfo.InvariantCulture);
 			StrValue = el.GetAttribute("StrValue");
 			
 			FieldName2 = el.GetAttribute("FieldName2");
