@@ -52,6 +52,18 @@ namespace BrareLix.Tests
             Assert.Equal("25h ", Utils.RemainingTimeToString(ticks, DateDisplay.Hours));
             Assert.Equal("1h ", Utils.RemainingTimeToString(3600 * TimeProvider.TICKS_IN_SECOND, DateDisplay.Days | DateDisplay.Hours | DateDisplay.Minutes));
             Assert.Equal("", Utils.RemainingTimeToString(0, DateDisplay.Seconds));
+
+            // Another language translates the unit keys again, not the labels of the last one.
+            LocalizationManager.Language = "fr";
+            LocalizationManager.InitLocalization(new[] { "hr=heure" }, true);
+            try
+            {
+                Assert.Equal("25heure ", Utils.RemainingTimeToString(ticks, DateDisplay.Hours));
+            }
+            finally
+            {
+                LocalizationManager.Language = "en";
+            }
         }
 
         [Fact]

@@ -36,14 +36,14 @@ namespace BrareLix.Tools
             // language they belong to, so later calls in the same language skip the lookups.
             if (!cachedFor.Equals(LocalizationManager.Language))
             {
-                year = LocalizationManager.ToLocalized(year);
-                month = LocalizationManager.ToLocalized(month);
-                week = LocalizationManager.ToLocalized(week);
-                day = LocalizationManager.ToLocalized(day);
-                hour = LocalizationManager.ToLocalized(hour);
-                minute = LocalizationManager.ToLocalized(minute);
-                second = LocalizationManager.ToLocalized(second);
-                milisecond = LocalizationManager.ToLocalized(milisecond);
+                year = LocalizationManager.ToLocalized("$year");
+                month = LocalizationManager.ToLocalized("$month");
+                week = LocalizationManager.ToLocalized("$week");
+                day = LocalizationManager.ToLocalized("$day");
+                hour = LocalizationManager.ToLocalized("$hr");
+                minute = LocalizationManager.ToLocalized("$min");
+                second = LocalizationManager.ToLocalized("$sec");
+                milisecond = LocalizationManager.ToLocalized("$millisec");
                 cachedFor = LocalizationManager.Language;
             }
             // Units are taken from largest to smallest, and each selected unit consumes its share
@@ -99,8 +99,8 @@ namespace BrareLix.Tools
         public static string cachedFor = "";
 
         /// <summary>
-        /// Unit labels appended after each count; they start as localization keys and are replaced
-        /// by their translation in RemainingTimeToString.
+        /// Unit labels appended after each count; they start as localization keys and
+        /// RemainingTimeToString replaces them by those keys' translation in the current language.
         /// </summary>
         public static string year     = "$year";
         public static string month    = "$month";
