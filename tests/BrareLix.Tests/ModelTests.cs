@@ -3,6 +3,7 @@ using BrareLix.Core;
 using BrareLix.Lang;
 using BrareLix.Model;
 using BrareLix.Tools;
+using UnityEngine;
 using Xunit;
 
 namespace BrareLix.Tests
@@ -64,6 +65,15 @@ namespace BrareLix.Tests
             {
                 LocalizationManager.Language = "en";
             }
+        }
+
+        [Fact]
+        public void FindsWhereTwoLinesCrossAndNoPointForParallelLines()
+        {
+            Vector3 point = Vector3.zero;
+            Assert.True(Utils.TryToFindIntersectionPointBetweenLines(new Vector3(0, 0, 0), new Vector3(2, 2, 0), new Vector3(0, 2, 0), new Vector3(2, 0, 0), ref point));
+            Assert.Equal(new Vector3(1, 1, 0), point);
+            Assert.False(Utils.TryToFindIntersectionPointBetweenLines(new Vector3(0, 0, 0), new Vector3(1, 1, 0), new Vector3(0, 1, 0), new Vector3(1, 2, 0), ref point));
         }
 
         [Fact]

@@ -296,13 +296,12 @@ namespace BrareLix.Tools
 
         static bool tryGetCoefToFindIntersectionPointBetweenLines(float pDirection1x, float pDirection1y, float pDirection2x, float pDirection2y , float pPoint1x , float pPoint1y , float pPoint2x , float pPoint2y , ref float pCoef )
         {
-            float determinist = pDirection1x * pDirection2y + pDirection1y * pDirection2x;
+            float determinist = pDirection1x * pDirection2y - pDirection1y * pDirection2x;
             if (determinist == 0) {
                 return false;
             } else {
-                int sign = (pDirection2x > 0 && pDirection2y > 0 || pDirection2x < 0 && pDirection2y < 0) ? -1 : 1;
                 pCoef = (pPoint2x - pPoint1x) * pDirection2y;
-                pCoef = pCoef + sign * ((pPoint2y - pPoint1y) * pDirection2x);
+                pCoef = pCoef - ((pPoint2y - pPoint1y) * pDirection2x);
                 pCoef = pCoef / determinist;
                 return true;
             }
