@@ -42,6 +42,7 @@ namespace BrareLix.Tests
             try
             {
                 controller.StartLoading(loader, infos);
+                Assert.True(controller.HasCurrentLoading()); // the manifest is downloading
                 for (int i = 0; i < 10 && !controller.IsInitialized; ++i)
                     EngineLoop.Tick();
 

@@ -44,6 +44,7 @@ namespace BrareLix.Behaviour
 			public void				LoadManifest()
 			{
 				_isLoadingManifest = true;
+				_isDone = false;
 				
 				string		cacheId	= "";
 				string		plateform = "";
