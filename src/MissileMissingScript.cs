@@ -24,6 +24,7 @@ public class MissileMissingScript : MonoBehaviour
         Button missilelauncher = pGameObject.GetComponent<Button>();
         if (missilelauncher != null)
         {
+            missilelauncher.onClick.RemoveListener(pOnButtonSelected);
             missilelauncher.onClick.AddListener(pOnButtonSelected);
         }
     }
