@@ -325,11 +325,10 @@ public abstract class FightContext : StatsHandler
 
         ModifierPerLevel pModfierPerLevel = pPowerDefinition.ModifierPerLevel[pOwner.GetFightEntityLevel(pPowerDefinition.id) - 1];
 
-        List<StatsHandler> targetedGroups = new List<StatsHandler>();
-        targetedGroups.AddRange(pRestrictedTargets);    //the restricted targets have priority on the other targets
-
         for (int i = 0; i < pModfierPerLevel.modifiers.Count; i++)
         {
+            List<StatsHandler> targetedGroups = new List<StatsHandler>();
+            targetedGroups.AddRange(pRestrictedTargets);    //the restricted targets have priority on the other targets
             ModifierDefinition modifierDefinition = pModfierPerLevel.modifiers[i];
             switch (modifierDefinition.Category)
             {
