@@ -148,7 +148,7 @@ public class PowerFightBar : MonoBehaviour {
 
 						float newFirstPowerIndicatorHeight = newPositions.Key.y - firstPosition.y;
 						for(int k = 0 ; k < localOverlaps.Count ; k++) {
-							localOverlaps[k].position = new Vector3(localOverlaps[k].position.x, localOverlaps[k].position.y - newFirstPowerIndicatorHeight, localOverlaps[k].position.z);
+							localOverlaps[k].position = new Vector3(localOverlaps[k].position.x, localOverlaps[k].position.y + newFirstPowerIndicatorHeight, localOverlaps[k].position.z);
 						}
 						overlapGroup[i+1].position = newPositions.Value;
 						
